@@ -1,0 +1,71 @@
+using System;
+using System.Collections;
+
+namespace EvbeDex.ZallaLio.GroupFileAccess
+{
+	/// <summary>
+	/// Collection of rfc2822 header fields
+	/// </summary>
+	public class RFC2822HeaderFieldCollection : CollectionBase 
+	{
+        /// <summary>
+        /// Set by RFC2822Header to mark itself dirty when the collection changes.
+        /// </summary>
+        public FieldCollectionModifiedDelegate collectionModifiedEvent = null;
+
+        public int Add( RFC2822HeaderField part )
+		{
+			// The event fires before the item is added, while Insert and Remove fire after the
+			// change.
+			if ( collectionModifiedEvent != null )
+				collectionModifiedEvent();
+			
+			return List.Add( part );
+		}
+
+		public void Insert( int index, RFC2822HeaderField part )
+		{
+			List.Insert( index, part );
+			if ( collectionModifiedEvent != null )
+				collectionModifiedEvent();
+		}
+		
+		public void Remove( RFC2822HeaderField part )
+		{
+			List.Remove( part );
+			if ( collectionModifiedEvent != null )
+				collectionModifiedEvent();
+		}
+		
+		public bool Contains( RFC2822HeaderField part )
+		{
+			return ( List.Contains( part ) );
+		}
+
+		public int IndexOf(  RFC2822HeaderField part )
+		{
+			return List.IndexOf( part );
+		}
+
+		public void CopyTo( RFC2822HeaderField[] array, int index )
+		{
+			( (ICollection)List ).CopyTo( array, index );
+			// CopyTo also raises the event, though it leaves the collection unchanged.
+			if ( collectionModifiedEvent != null )
+				collectionModifiedEvent();
+		}
+		
+		public RFC2822HeaderField this[ int index ]
+		{
+			get
+			{
+				return( (RFC2822HeaderField) List[index] );
+			}
+			set
+			{
+				// Replacing an item by index does not raise the event.
+				List[index] = value;
+			}
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using System;
+
+namespace EvbeDex.ZallaLio.MailStore
+{
+	//HelperMethods
+	public class ImapHelper
+	{
+		//FindIndex strats on startIndex (starting from 0) and returns the ending parenthisis index
+		//Will account for nested parenthesized lists
+		public static int GetQuotedStringEndIndex(string text, int startIndex)
+		{
+			if(text[startIndex] != '(')
+				throw new Exception("startIndex does not reference the start of a parenthesized list in the text string.");
+
+			int currentDepth = 0;
+			for(int i = startIndex; i < text.Length; i++)
+			{
+				if(text[i] == '(')
+					currentDepth++;
+				else if(text[i] == ')')
+				{
+					// Depth starts at zero and the first character is always '(', so depth reaches
+					// zero again only at the matching close. For example "(a (b) c)" from 0
+					// returns 8.
+					currentDepth--;
+					if(currentDepth == 0)
+						return i;
+				}
+			}
+			// Returns -1 when the list is never closed. Parentheses inside quoted strings are
+			// counted like any others.
+			return -1;
+		}
+
+		public static int GetSquareBracketEndIndex(string text, int startIndex)
+		{			
+			if (text[startIndex] != '[')
+				throw new Exception("startIndex does not reference a left square bracket.");
+
+			// Nested brackets are not tracked; this returns the first ']' after startIndex, or -1
+			// if there is none.
+			return text.IndexOf(']', startIndex);
+		}
+
+		// Wraps a text segment inside an IMAP literal and adds the appropriate {size} header as well.
+		public static string WrapInLiteral(string text)
+		{
+			// The {size} count is the number of UTF-16 characters, which matches the byte count
+			// only for single-byte text.
+			return String.Format("{{{0}}}\r\n{1}", text.Length, text);
+		}
+	}
+}
