@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using EvbeDex.Utilities.Data;
 
 namespace EvbeDex.ZallaLio.GroupFileAccess
 {

@@ -1,5 +1,4 @@
 using System;
-using EvbeDex.Common.Xml;
 
 namespace EvbeDex.ZallaLio.MailStore
 {

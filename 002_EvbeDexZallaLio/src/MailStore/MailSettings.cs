@@ -1,4 +1,3 @@
-using EvbeDex.Common.Xml;
 
 namespace EvbeDex.ZallaLio.MailStore
 {

@@ -129,7 +129,7 @@ namespace EvbeDex.ZallaLio.MailStore
             ArrayList directoryList=new ArrayList();
             string subFolderName;
             // An Inbox directory is always created, so the rebuilt list never lacks an Inbox.
-            string root=Path.Combine(path,"Inbox");
+            string root=System.IO.Path.Combine(path,"Inbox");
 
             subMailboxPaths.Clear();
             // The cached Mailbox objects are dropped under the same lock other readers use, so no
@@ -804,7 +804,7 @@ namespace EvbeDex.ZallaLio.MailStore
             }
 
             // mailbox does not exist
-            msource = new Mailbox(Path.Combine(path , String.Format("{0}\\", subFolderName)), subFolderName);
+            msource = new Mailbox(System.IO.Path.Combine(path , String.Format("{0}\\", subFolderName)), subFolderName);
 
             // Register callback for updating size.
             msource.sizeUpdateEvent += new MailboxSizeUpdateDelegate(UpdateMailboxSize);
@@ -846,7 +846,7 @@ namespace EvbeDex.ZallaLio.MailStore
                 msource = (Mailbox)mailboxHash[mailboxHashKey];
             else
             {
-                msource = new Mailbox(Path.Combine(path , String.Format("{0}\\", subFolderName)), subFolderName);
+                msource = new Mailbox(System.IO.Path.Combine(path , String.Format("{0}\\", subFolderName)), subFolderName);
 
                 // Register callback for updating size.
                 msource.sizeUpdateEvent += new MailboxSizeUpdateDelegate(UpdateMailboxSize);
@@ -882,7 +882,7 @@ namespace EvbeDex.ZallaLio.MailStore
                     return(false);
             }
             // mailbox does not exist
-            if (!Mailbox.Create(Path.Combine(path,mailboxName),mailboxName,out msource))
+            if (!Mailbox.Create(System.IO.Path.Combine(path,mailboxName),mailboxName,out msource))
                 return(false);
 
             // Register callback for updating size.
@@ -1072,7 +1072,7 @@ namespace EvbeDex.ZallaLio.MailStore
                     srcMailboxes.Add(srcMailbox);
                     string newName=(newMailboxName + mboxInfo.name.Substring(existingMboxNameUpper.Length));
                     Mailbox destMailbox = null;
-                    if (!Mailbox.Create(Path.Combine(path,newName),mboxInfo.name,out destMailbox))
+                    if (!Mailbox.Create(System.IO.Path.Combine(path,newName),mboxInfo.name,out destMailbox))
                         return(false);
                     destMailboxes.Add(destMailbox);
                 }

@@ -39,7 +39,7 @@ namespace EvbeDex.ZallaLio.SPF
 			try 
 			{
 				DnsLookupLib.DnsLookup lookup = new DnsLookupLib.DnsLookup();
-                DnsAnswer answer = lookup.QueryDnsServer(domain, QueryType.DNS_RECORDTYPE_MX);
+                DnsAnswer answer = lookup.QueryDnsServer(domain, QueryType.MX);
                 MxRecord[] recs = answer.GetMxRecords();
 				retVal = new string[recs.Length];				
 				for (int cnt = 0; cnt < recs.Length; cnt++) retVal[cnt] = recs[cnt].exchange;

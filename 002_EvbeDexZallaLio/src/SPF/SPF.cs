@@ -678,11 +678,10 @@ namespace EvbeDex.ZallaLio.SPF
                 // shared server list.
                 DnsLookupLib.DnsLookup.dnsServers = new string[] { dnsServers[0] };
                 DnsLookupLib.DnsLookup query = new DnsLookupLib.DnsLookup();
-                DnsAnswer response = query.QueryDnsServer(domain, DnsLookupLib.QueryType.DNS_RECORDTYPE_TXT);
-				string[] txt = DnsLookup.GetTxtRecords(domain);
+                DnsAnswer response = query.QueryDnsServer(domain, DnsLookupLib.QueryType.TXT);
 				// When several TXT records start with "v=spf1 ", the last one wins; the trailing
-				// space rules out prefixes such as "v=spf10".
-				foreach (string txtRecord in txt) if (txtRecord.ToLower().StartsWith("v=spf1 ")) spfRecord = txtRecord;
+				// space rules out prefixes such as "v=spf10". A record's strings are joined.
+				foreach (TxtRecord txtRecord in response.GetTxtRecords()) if (string.Join("", txtRecord.textArr).ToLower().StartsWith("v=spf1 ")) spfRecord = string.Join("", txtRecord.textArr);
 			} 
 			catch {}
             return spfRecord;
