@@ -62,7 +62,7 @@ namespace EvbeDex.ZallaLio.SPF
 				matchDomain = parts[1];
 				return true;
 			} 
-			else if (text == "a" || text.StartsWith("a:")) 
+			else if (text == "a" || text.StartsWith("a:") || text.StartsWith("a/")) 
 			{
 				type = MechanismType.A;
 				if (text.Length > 1) GetDomainSpecAndCIDR(text, ref matchDomain, ref cidr);
@@ -435,10 +435,9 @@ namespace EvbeDex.ZallaLio.SPF
 			this.recursiveCount = recursiveCount;
 			// "/" and "%" are treated as address separators.
 			this.sender = this.sender.Replace("/", "@").Replace("%", "@").Trim().ToLower();
-			// This assignment goes to the parameter, not the field, so the "postmaster" prefix
-			// never reaches this.sender.
-			if (sender.StartsWith("@")) sender = "postmaster" + sender;
-			else sender = "postmaster@" + sender;
+			// A sender without a local part becomes postmaster of its domain.
+			if (this.sender.StartsWith("@")) this.sender = "postmaster" + this.sender;
+			else if (this.sender.IndexOf('@') == -1) this.sender = "postmaster@" + this.sender;
 		}
 		#endregion
 
@@ -559,12 +558,8 @@ namespace EvbeDex.ZallaLio.SPF
 				checker.callCount = this.callCount;
 				checker.DoCheck();
 				result = checker.result;
-				// Reasons are only copied from the child on Pass.
-				if (result == SPFCheckResultType.Pass) 
-				{
-					failReason = checker.failReason;
-					failExplanation = checker.failExplanation;
-				}
+				failReason = checker.failReason;
+				failExplanation = checker.failExplanation;
 				return;
 			}				
 		}	
@@ -644,7 +639,7 @@ namespace EvbeDex.ZallaLio.SPF
 			}
 			if (spfItem.StartsWith("all") 
 				|| spfItem.StartsWith("include") 
-				|| spfItem == "a"  || spfItem.StartsWith("a:") 
+				|| spfItem == "a"  || spfItem.StartsWith("a:") || spfItem.StartsWith("a/")
 				|| spfItem.StartsWith("mx")
 				|| spfItem.StartsWith("ptr")
 				|| spfItem.StartsWith("ip4")

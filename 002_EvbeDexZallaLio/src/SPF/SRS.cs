@@ -35,7 +35,7 @@ namespace EvbeDex.ZallaLio.SPF
 				SRS1 newsrs1 = new SRS1();
 				newsrs1.bForwardingDomain = srs0.SendingServer;
 				newsrs1.bHHH = srs0.HHH;
-				newsrs1.bTT = TimeStamp.Generate();
+				newsrs1.bTT = srs0.TT;
 				newsrs1.OriginalSenderServer = srs0.OriginalSenderServer;
 				newsrs1.OriginalSenderUser = srs0.OriginalSenderUser;
 				newsrs1.SendingServer = thisDomainName;
@@ -257,7 +257,7 @@ namespace EvbeDex.ZallaLio.SPF
 				return System.String.Format("{0}={1}={2}={3}={4}@{5}",
 					this.SRSVersion,
 					this.HHH,
-					TimeStamp.Generate(),
+					this.TT,
 					this.OriginalSenderServer,
 					this.OriginalSenderUser,
 					this.SendingServer);

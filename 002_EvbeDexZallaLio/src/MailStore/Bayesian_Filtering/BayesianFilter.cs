@@ -115,6 +115,13 @@ public class BayesianFilter
                         spamFreq = fs.ReadUInt32();
                         goodFreq = fs.ReadUInt32();
 
+                        // Every token keeps its counts, so the next update averages with them;
+                        // tokens left without a probability yield the default.
+                        Token counted = new Token(tokenHash);
+                        counted.spamCount = spamFreq;
+                        counted.hamCount = goodFreq;
+                        tokenHT[tokenHash] = counted;
+
                         // Minimum number of token occurances required to be used
                         if (spamFreq+goodFreq<5)
                             continue;
@@ -186,12 +193,12 @@ public class BayesianFilter
 
                 // Add the non-zero values to the hash table
                 foreach ( Token item in SpamList )
-                    tokenHT.Add( item.token, item );
+                    ((Token) tokenHT[item.token]).probability = item.probability;
 
                 // Add the non-zero values to the hash table
                 foreach ( Token item in GoodList )
-                    if ( !tokenHT.Contains(item.token) )
-                        tokenHT.Add( item.token, new Token(item.token, 1-item.probability) );
+                    if ( ((Token) tokenHT[item.token]).probability == 0 )
+                        ((Token) tokenHT[item.token]).probability = 1-item.probability;
 
                 // Spam entries are added first, so a token on both lists keeps its spam
                 // probability.
@@ -232,8 +239,23 @@ public class BayesianFilter
         }
     }
 
+    /// <summary>
+    /// Writes each token that has a probability, strongest spam first, one "token probability" a line.
+    /// </summary>
     public void Dump(string dumpFilepath)
     {
+        if (!loaded)
+            Load();
+
+        lock (tokenHT.SyncRoot)
+        {
+            ArrayList items = new ArrayList(tokenHT.Values);
+            items.Sort();
+            using (StreamWriter sw = new StreamWriter(dumpFilepath))
+                foreach (Token item in items)
+                    if (item.probability != 0)
+                        sw.WriteLine(item);
+        }
     }
 
     /// <summary>
@@ -325,19 +347,17 @@ public class BayesianFilter
         if (tokenProbabilities.Length == 0)
             return 0.00F;
 
-        // The products start from element 0 and the loop also starts at 0, so the first
-        // probability counts twice.
         float numerator = tokenProbabilities[0];
         float denominator = 1-tokenProbabilities[0];
 
-        for( int i = 0; i < tokenProbabilities.Length; i++)
+        for( int i = 1; i < tokenProbabilities.Length; i++)
         {
             numerator *= tokenProbabilities[i];
             denominator *= (1-tokenProbabilities[i]);
         }
 
         // Combined as p1..pn / (p1..pn + (1-p1)..(1-pn)). Example: 0.9 and 0.8 give 0.72 / (0.72 +
-        // 0.02) = 0.97 when counted once.
+        // 0.02) = 0.97.
         return numerator / (numerator+denominator);
     }
 

@@ -74,8 +74,7 @@ public class BayesianFilterUpdater
             bFilter.Load();
 
         this.bFilter = bFilter;
-        // Loaded entries are Tokens with only a probability, so their stored counts are 0 and the
-        // counts read from the file are not carried over.
+        // Loaded entries carry the counts read from the file, so the new counts are averaged with them.
         this.tokensHT = bFilter.tokenHT;
 
         this.spamFolderPaths = spamFolderPaths;
@@ -238,20 +237,25 @@ public class BayesianFilterUpdater
         uint sc = 0;
         uint gc = 0;
 
-        // Update the spam count
-        double factor = ((double)tokenItem.newSpamCount/(double)spamFilesProcessed);
-        // If no spam files were processed the division is 0/0 or x/0 and the cast result is not a
-        // meaningful count.
-        sc = (uint)(factor * BIAS);
-        sc += tokenItem.spamCount;
-        // Halving averages the new and old counts with equal weight.
-        tokenItem.spamCount = sc/2;
+        // A side with no files read keeps its old counts.
+        if (spamFilesProcessed > 0)
+        {
+            // Update the spam count
+            double factor = ((double)tokenItem.newSpamCount/(double)spamFilesProcessed);
+            sc = (uint)(factor * BIAS);
+            sc += tokenItem.spamCount;
+            // Halving averages the new and old counts with equal weight.
+            tokenItem.spamCount = sc/2;
+        }
 
-        // Update the non spam count
-        factor = ((double)tokenItem.newHamCount/(double)hamFilesProcessed);
-        gc = (uint)(factor*BIAS);
-        gc += tokenItem.hamCount;
-        tokenItem.hamCount = gc/2;
+        if (hamFilesProcessed > 0)
+        {
+            // Update the non spam count
+            double factor = ((double)tokenItem.newHamCount/(double)hamFilesProcessed);
+            gc = (uint)(factor*BIAS);
+            gc += tokenItem.hamCount;
+            tokenItem.hamCount = gc/2;
+        }
     }
 
     /// <summary>

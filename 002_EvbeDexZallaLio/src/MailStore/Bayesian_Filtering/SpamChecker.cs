@@ -43,9 +43,8 @@ public class SpamChecker
     }
 
     /// <summary>
-    /// Slots never filled stay at 0 and are passed on as 0 probabilities, so a message with fewer
-    /// than 15 distinct tokens still multiplies in zeros, and any 0 in the list drives the result
-    /// to 0.
+    /// Slots fill in order and only the filled ones are rated, so a message with fewer than 15
+    /// distinct tokens is rated on the tokens it has.
     /// </summary>
     public float GetSpamProbability()
     {
@@ -53,8 +52,12 @@ public class SpamChecker
         tokenizer.newTokensEvent += new NewTokensDelegate(tokenizer_newTokensEvent);
         tokenizer.AnalyzeFile( emailFilePath );
 
-        float[] mostSignificantProbs = new float[15];
-        for ( int i = 0; i < 15; i++ )
+        int filled = 0;
+        while ( filled < 15 && probabilities[filled,0] > 0 )
+            filled++;
+
+        float[] mostSignificantProbs = new float[filled];
+        for ( int i = 0; i < filled; i++ )
             mostSignificantProbs[i] = (float)probabilities[i,1];
 
         // Raise the event - allowing the event handler to track the
@@ -67,9 +70,8 @@ public class SpamChecker
     }
 
     /// <summary>
-    /// Each token takes the first slot whose deviation it beats and overwrites it; nothing is
-    /// shifted down, so the slots are not sorted and a strong token can replace a stronger one's
-    /// neighbour rather than the weakest. Example: slots 0.4, 0.1 and a new 0.3 overwrites slot 1.
+    /// Each token overwrites the weakest slot (the first empty one while any is left) if its
+    /// deviation beats it.
     /// </summary>
     private void tokenizer_newTokensEvent(string token)
     {
@@ -80,31 +82,25 @@ public class SpamChecker
         double deviation = Math.Abs(prob-0.5);
 
         // Check the array for slot to insert word token and probablity
+        int i = 0;
+        for ( int j = 1; j < 15; j++ )
+            if ( probabilities[j,0] < probabilities[i,0] )
+                i = j;
 
-        for ( int i = 0; i < 15; i++ )
+        // If the deviation is higher than the current deviation
+        if ( deviation > probabilities[i,0] )
         {
-            // If the deviation is higher than the current deviation
-            if ( deviation > probabilities[i,0] )
-            {
-                // Overwrite the slot
-                probabilities[i,0] = deviation;
-                // prob is the looked-up value, so unknown tokens arrive as 0.40 with deviation
-                // 0.10.
-                probabilities[i,1] = prob;
+            // Overwrite the slot
+            probabilities[i,0] = deviation;
+            // prob is the looked-up value, so unknown tokens arrive as 0.40 with deviation
+            // 0.10.
+            probabilities[i,1] = prob;
 
-                // Check to see if the most significant words event is assigned
-                if ( mostSignificantWordsEvent != null )
-                    // Set the string
-                    mostSignificantTokens[i] = token;
-
-                // Break out of the loop
-                break;
-            }
-
-
+            // Check to see if the most significant words event is assigned
+            if ( mostSignificantWordsEvent != null )
+                // Set the string
+                mostSignificantTokens[i] = token;
         }
-
-
     }
 }
 }

@@ -11,7 +11,7 @@ using EvbeDex.Common;
 public class StatUpdater
 {
     /// <summary>
-    /// These tables and goodTokenizer are not read or written by any shown member.
+    /// These tables and tokenizers are not read or written by any shown member.
     /// </summary>
     private Hashtable spamHT = new Hashtable();
     private Hashtable nonSpamHT = new Hashtable();
@@ -24,17 +24,14 @@ public class StatUpdater
     }
 
     /// <summary>
-    /// destinationFile and maxFilesPerFolder are not used; each call adds another handler, so
-    /// repeated calls raise the event once more per token.
+    /// Learns each spam folder in turn, at most maxFilesPerFolder files of it, into the stat file
+    /// destinationFile, averaged with the counts it already holds.
     /// </summary>
     public void UpdateSpamStatistics(string destinationFile, string[] spamFolders, int maxFilesPerFolder)
     {
-        // Add the token event handler for new tokens
-        spamTokenizer.newTokensEvent += new NewTokensDelegate(spamTokenizer_newTokensEvent);
-
         // Loop thru specified spam folders
         foreach (string folder in spamFolders)
-            spamTokenizer.AnalyzeFolder(folder);
+            new BayesianFilterUpdater(new BayesianFilter(destinationFile), new string[] { folder }, new string[0], destinationFile, maxFilesPerFolder).DoUpdate();
     }
 
     private void spamTokenizer_newTokensEvent(string token)
