@@ -36,6 +36,7 @@ namespace Tests.Spam
 			Assert.Equal(SPFCheckResultType.Pass, Check("127.0.0.1", "mx.spf.test").result);
 			Assert.Equal(SPFCheckResultType.Fail, Check("127.0.0.9", "mx.spf.test").result);
 			Assert.Equal(SPFCheckResultType.Pass, Check("127.0.0.1", "ptr.spf.test").result);
+			Assert.Equal(MechanismResult.NotMatch, new Mechanism().Match("127.0.0.1", "", "localhost", "ptr:host"));
 			Assert.Equal(MechanismResult.Match, new Mechanism().Match("127.0.0.9", "", "localhost", "a/24"));
 		}
 

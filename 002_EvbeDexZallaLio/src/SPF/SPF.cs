@@ -219,8 +219,9 @@ namespace EvbeDex.ZallaLio.SPF
 			if (hostname.Length == 0) return MechanismResult.NotMatch;
 			// The reverse name is only accepted if it resolves forward to the same IP.
 			if (!ValidateHostname(hostname, ip)) return MechanismResult.NotMatch;
-			// This is a plain suffix test, so "evilexample.com" matches "example.com".
-			if (hostname.ToLower().EndsWith(matchDomain)) return MechanismResult.Match;
+			// The name must be the domain or end in "." and the domain, so "evilexample.com" does
+			// not match "example.com".
+			if (hostname.ToLower() == matchDomain || hostname.ToLower().EndsWith("." + matchDomain)) return MechanismResult.Match;
 			return MechanismResult.NotMatch;
 		}
 
