@@ -48,7 +48,9 @@ namespace EvbeDex.ZallaLio.Remoting
 
 		static RemoteMail()
 		{
-			ChannelServices.RegisterChannel(new TcpClientChannel());
+			// RemoteServers or RemoteSpool may have brought in the tcp channel already.
+			if(ChannelServices.GetChannel("tcp") == null)
+				ChannelServices.RegisterChannel(new TcpClientChannel());
 
 			// Host lookup failures are swallowed on purpose, so that type initialisation cannot
 			// fail. If it did, every later use of RemoteMail in the AppDomain would throw
