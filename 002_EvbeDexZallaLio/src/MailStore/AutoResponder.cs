@@ -17,25 +17,26 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// </summary>
 		public string Get7bitSubject()
 		{
-			StringBuilder readableSubject = new StringBuilder(this.subject.Length * 3);
+			byte[] bytes = Encoding.UTF8.GetBytes(this.subject);
+			StringBuilder readableSubject = new StringBuilder(bytes.Length * 3);
 			bool isForeignCharSets = false;
-			// '=' and '_' are escaped because Q encoding uses them to mark hex bytes and spaces.
-			// Example: "a b" becomes "a_b".
-			for (int i=0; i < this.subject.Length; i++)
-				if (this.subject[i] == '=' || this.subject[i] == '_')
-					readableSubject.AppendFormat("={0:X2}", (int)this.subject[i]);
-				else if (this.subject[i] > 127)
+			// '=', '?' and '_' are escaped because Q encoding uses them to mark hex bytes, the
+			// word's end and spaces. Example: "a b" becomes "a_b".
+			for (int i=0; i < bytes.Length; i++)
+				if (bytes[i] == '=' || bytes[i] == '?' || bytes[i] == '_')
+					readableSubject.AppendFormat("={0:X2}", bytes[i]);
+				else if (bytes[i] > 127)
 				{
 					isForeignCharSets = true;
-					readableSubject.AppendFormat("={0:X2}", (int)this.subject[i]);
+					readableSubject.AppendFormat("={0:X2}", bytes[i]);
 				}
-				else if (this.subject[i] == ' ')
+				else if (bytes[i] == ' ')
 					readableSubject.Append('_');
 				else
-					readableSubject.Append(this.subject[i]);
+					readableSubject.Append((char)bytes[i]);
 
 			if (isForeignCharSets)
-				return String.Format("=?ISO-8859-1?Q?{0}?=", readableSubject.ToString());
+				return String.Format("=?UTF-8?Q?{0}?=", readableSubject.ToString());
 			else
 				return subject;
 		}

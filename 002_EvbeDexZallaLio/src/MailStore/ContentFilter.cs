@@ -181,8 +181,7 @@ namespace EvbeDex.ZallaLio.MailStore
                     else
                     {
 
-                        // Both sides are uppercased for a case-insensitive compare, except fields
-                        // GetFilterText returns unconverted.
+                        // Both sides are uppercased for a case-insensitive compare.
                         s = filter.searchString.ToUpper();
                         text = GetFilterText(filter.field, message);
                         addFilter = false;
@@ -232,13 +231,11 @@ namespace EvbeDex.ZallaLio.MailStore
 			{
 				case ContentFilterFieldType.FromAddress: return message.Header["from"].ToUpper();
                 case ContentFilterFieldType.HeaderText: return message.Header.ToString().ToUpper();
-				// Sender and SendingServerIP are not uppercased, so they compare against the
-				// uppercased search text as is.
-				case ContentFilterFieldType.Sender: return message.Header.ReturnPath;
+				case ContentFilterFieldType.Sender: return message.Header.ReturnPath.ToUpper();
 				case ContentFilterFieldType.SpamWeight: return message.Header["x-zallalio-spam"];
 				case ContentFilterFieldType.Subject: return message.Header["subject"].ToUpper();
                 case ContentFilterFieldType.ToAddress: return message.Header["to"].ToUpper();
-                case ContentFilterFieldType.SendingServerIP: return message.Header.SendersIP;
+                case ContentFilterFieldType.SendingServerIP: return message.Header.SendersIP.ToUpper();
 				default: return "";
 			}
 		}

@@ -81,6 +81,7 @@ namespace EvbeDex.ZallaLio.MailStore
         {
             string type = "";
             string argument = "";
+            bool bypassInbox = false;
             string tag = "";
 
             while (reader.Read())
@@ -101,14 +102,14 @@ namespace EvbeDex.ZallaLio.MailStore
                     {
                         case "type": type = reader.Value; break;
                         case "argument": argument = reader.Value; break;
+                        case "bypassinbox": bypassInbox = bool.Parse(reader.Value); break;
                     }
                 }
             }
 
-            // An action without a type is dropped and null returned; loaded actions always have
-            // bypassInbox false.
+            // An action without a type is dropped and null returned.
             if (type != "")
-                return new ContentFilterAction2(false, type, argument);
+                return new ContentFilterAction2(bypassInbox, type, argument);
             else
                 return null;
         }
@@ -122,6 +123,7 @@ namespace EvbeDex.ZallaLio.MailStore
         {
             writer.WriteStartElement(tagName);
             writer.WriteElementString("type", this.type.ToString());
+            writer.WriteElementString("bypassInbox", this.bypassInbox.ToString());
             // An empty argument is omitted and reads back as "".
             if (this.argument != "")
                 writer.WriteElementString("argument", this.argument);

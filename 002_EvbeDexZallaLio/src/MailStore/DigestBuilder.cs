@@ -134,9 +134,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					sw.Write(String.Format("{0}\r\n", footerText));
 				}
 				
-                // The last delimiter has no trailing "--", so the digest is written without a
-                // closing boundary.
-                sw.Write("\r\n--{0}\r\n", Boundary);
+                sw.Write("\r\n--{0}--\r\n", Boundary);
             }
         }
         

@@ -18,6 +18,13 @@ namespace EvbeDex.ZallaLio.MailStore
         private int cleanTempBlockHashCounter;
         private int cleanWatchHashCounter;
 
+        public KillListManager()
+        {
+            this.killList = new ArrayList();
+            this.temporarySenderBlockHash = new Hashtable();
+            this.senderWatchHash = new Hashtable();
+        }
+
         public ArrayList TemporaryBlockList
         {
             get

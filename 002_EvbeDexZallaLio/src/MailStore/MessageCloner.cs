@@ -53,16 +53,15 @@ namespace EvbeDex.ZallaLio.MailStore
 				using( StreamWriter sw = new StreamWriter( newFilePath, false, System.Text.Encoding.Default ) )
 				{
 
-					// The header text ends each line with CRLF but adds no blank line itself, so
-					// the separator depends on RFC2822Header.ToString.
+					// The header text ends with the blank line that separates it from the body.
 					sw.Write( header.ToString() );
 
 					// write out to a new file with prepended or appended text
 					if( prependTextToBody )
 						sw.Write( prependBodyText + "\r\n" );
 
-					// This read drops the blank line that ended the header, so only the body lines
-					// after it are copied.
+					// The blank line that ended the header was read above, so this reads the first
+					// body line.
 					input = sr.ReadLine();
 					while( input != null )
 					{
@@ -95,6 +94,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					input = sr.ReadLine();
 				}
 
+				headerBuilder.Append( "\r\n" );
 				header = new RFC2822Header( headerBuilder.ToString() );
 			}
 		}
