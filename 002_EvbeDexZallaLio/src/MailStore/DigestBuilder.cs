@@ -71,6 +71,7 @@ namespace EvbeDex.ZallaLio.MailStore
             // while the file is open.
             using (sw = new StreamWriter(filePath, false, System.Text.Encoding.Default))
             {
+                sw.NewLine = "\r\n";
 				header["MIME-Version"] = @"1.0";
                 header["Content-Type"] = String.Format("multipart/mixed;\r\n\tcharset={0};\r\n\tboundary={1}", System.Text.Encoding.Default.HeaderName, Boundary);
                 header["Date"] = RFC2822Formatter.FormatDate(DateTime.Now);

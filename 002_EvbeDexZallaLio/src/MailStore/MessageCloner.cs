@@ -52,6 +52,7 @@ namespace EvbeDex.ZallaLio.MailStore
 
 				using( StreamWriter sw = new StreamWriter( newFilePath, false, System.Text.Encoding.Default ) )
 				{
+					sw.NewLine = "\r\n";
 
 					// The header text ends with the blank line that separates it from the body.
 					sw.Write( header.ToString() );
