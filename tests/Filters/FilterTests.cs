@@ -124,7 +124,9 @@ namespace Tests.Filters
 			Assert.Equal(6, parsed.MainPart.Parts.Count);
 			Assert.Contains("Subject: Two", parsed.MainPart.Parts[3].Header.Text);
 			Assert.Contains("third", parsed.ExtractPart(parsed.MainPart.Parts[5]));
-			Assert.EndsWith("--\r\n", File.ReadAllText(path));
+			string text = File.ReadAllText(path);
+			Assert.EndsWith("--\r\n", text);
+			Assert.DoesNotContain("\n", text.Replace("\r\n", ""));
 		}
 
 		[Fact]
