@@ -45,9 +45,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		// Wraps a text segment inside an IMAP literal and adds the appropriate {size} header as well.
 		public static string WrapInLiteral(string text)
 		{
-			// The {size} count is the number of UTF-16 characters, which matches the byte count
-			// only for single-byte text.
-			return String.Format("{{{0}}}\r\n{1}", text.Length, text);
+			return String.Format("{{{0}}}\r\n{1}", System.Text.Encoding.Default.GetByteCount(text), text);
 		}
 	}
 }

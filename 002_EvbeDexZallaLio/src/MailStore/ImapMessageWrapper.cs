@@ -28,8 +28,7 @@ namespace EvbeDex.ZallaLio.MailStore
 
 					DateTime internalDate = message.InternalDate;
 
-					// The day is not zero-padded, e.g. "7-Mar-2008 09:05:00 +0100".
-					internalDateStr = string.Format("{0}-{1}-{2} {3} {4}",
+					internalDateStr = string.Format("{0:d2}-{1}-{2} {3} {4}",
 						internalDate.Day, GetEnglishMonth(internalDate), internalDate.Year, 
 						internalDate.ToString("HH\\:mm\\:ss"), utcStr);
 				}
@@ -149,6 +148,10 @@ namespace EvbeDex.ZallaLio.MailStore
 				case "RFC822.TEXT":
 					if (!peekMode)
 						message.Flags.isSeen = true;
+
+					resp = string.Format("{0} {{{1}}}\r\n", originalItem, message.MainPart.BodySize);
+					byteFeeder(Encoding.Default.GetBytes(resp));
+					message.FeedMessagePart(byteFeeder, message.MainPart.BodyStartFilePosition - message.MainPart.HeaderStartFilePosition, message.MainPart.BodySize);
 					break;
 
 					// just returns message flags
@@ -204,7 +207,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			string to = AddressWrap(header["to"]);
 			string cc = AddressWrap(header["cc"]);
 			string bcc = AddressWrap(header["bcc"]);
-			string inReplyTo = AddressWrap(header["inReplyTo"]);
+			string inReplyTo = header["in-reply-to"].Length == 0 ? "NIL" : QuoteWrap(header["in-reply-to"]);
 			string messageId = header["message-id"];
 
 			// When the message has no Date header, the stored internal date is used so the
@@ -238,13 +241,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				switch (bodySection.sectionName)
 				{
 					case "HEADER":
-						partValue = message.Header.ToString();
-						// The literal count is the string's character count, which matches the
-						// byte count only when Encoding.Default maps each character to one byte.
-						resp = string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, partValue.Length);
-						byteFeeder(Encoding.Default.GetBytes(resp));
-						byteFeeder(Encoding.Default.GetBytes(partValue));
-
+						FeedSection(bodySection, message.Header.ToString());
 						break;
 
 					case "HEADER.FIELDS":
@@ -262,9 +259,7 @@ namespace EvbeDex.ZallaLio.MailStore
 						// counted in its length.
 						sb.Append("\r\n");
 
-						resp = string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, sb.Length);
-						byteFeeder(Encoding.Default.GetBytes(resp));
-						byteFeeder(Encoding.Default.GetBytes(sb.ToString()));
+						FeedSection(bodySection, sb.ToString());
 
 						break;
 
@@ -289,30 +284,26 @@ namespace EvbeDex.ZallaLio.MailStore
 
 						sb.Append("\r\n");
 
-						resp = string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, sb.Length);
-						byteFeeder(Encoding.Default.GetBytes(resp));
-						byteFeeder(Encoding.Default.GetBytes(sb.ToString()));
+						FeedSection(bodySection, sb.ToString());
 
 						break;
 
 					case "TEXT":
-						resp = string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, message.MainPart.BodySize);
+						int partialOffset = Math.Min(bodySection.startOffset, message.MainPart.BodySize);
+						int length = Math.Min(bodySection.maxBytes, message.MainPart.BodySize - partialOffset);
+						resp = string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, length);
 						byteFeeder(Encoding.Default.GetBytes(resp));
 
 						// The body starts this many bytes after the header, so the feed skips the
-						// header and sends exactly BodySize bytes.
+						// header and the partial offset.
 						int headerLength = message.MainPart.BodyStartFilePosition - message.MainPart.HeaderStartFilePosition;
 
-						message.FeedMessagePart(byteFeeder, headerLength, message.MainPart.BodySize);
+						message.FeedMessagePart(byteFeeder, headerLength + partialOffset, length);
 
 						break;
 
 					case "MIME":
-						byte[] headerBytes = Encoding.Default.GetBytes(message.MainPart.Header.Text);
-						resp = string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, headerBytes.Length);
-						byteFeeder(Encoding.Default.GetBytes(resp));
-						byteFeeder(headerBytes);
-
+						FeedSection(bodySection, message.MainPart.Header.Text);
 						break;
 			
 					case "SUBSECTION":
@@ -370,26 +361,13 @@ namespace EvbeDex.ZallaLio.MailStore
 				}
 			}
 
-			if (isHeader)
-			{
-				return;
-			}
+			// HEADER and TEXT of a message/rfc822 part name the header and text of the message it
+			// holds; TEXT then takes the body path below.
+			if ((isHeader || isText) && mimePart.Header.ContentType.ToLower() == "message" && mimePart.Parts.Count == 1)
+				mimePart = mimePart.Parts[0];
 
-			if (isText)
-			{
-				return;
-			}
-
-			if (isMime)
-			{
-				byte[] bytes;
-				bytes = Encoding.Default.GetBytes(mimePart.Header.Text);
-
-				resp = string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, bytes.Length);
-				
-				byteFeeder(Encoding.Default.GetBytes(resp));
-				byteFeeder(bytes);
-			}
+			if (isHeader || isMime)
+				FeedSection(bodySection, mimePart.Header.Text);
 			else
 			{
 				int startOffset = 0;
@@ -465,7 +443,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				// last, as a multipart body list requires.
 				parts.AddItem(mimeSubType);
 
-				return parts.ToString();
+				return parts.ToString().Replace(") (", ")(");
 			}
 			else
 			{
@@ -487,9 +465,9 @@ namespace EvbeDex.ZallaLio.MailStore
 				if (contentTransferEncoding != null)
 					mimeBodyEncoding = RFC2822Helper.EnQuote(contentTransferEncoding.PrimaryValue);
 
-				for (int i=0; i<mimePart.Header.Fields.Count; i++)
+				if (contentType != null)
 				{
-					MimeHeaderField field = mimePart.Header.Fields[i];
+					MimeHeaderField field = contentType;
 
 					// process paramaters
 					for (int ii=0; ii<field.Parameters.Count; ii++)
@@ -590,9 +568,9 @@ namespace EvbeDex.ZallaLio.MailStore
 				if (contentTransferEncoding != null)
 					mimeBodyEncoding = RFC2822Helper.EnQuote(contentTransferEncoding.PrimaryValue);
 
-				for (int i=0; i<mimePart.Header.Fields.Count; i++)
+				if (contentType != null)
 				{
-					MimeHeaderField field = mimePart.Header.Fields[i];
+					MimeHeaderField field = contentType;
 
 					// process paramaters
 					for (int ii=0; ii<field.Parameters.Count; ii++)
@@ -640,6 +618,21 @@ namespace EvbeDex.ZallaLio.MailStore
 			}
 
 			return parts.ToString();
+		}
+
+		/// <summary>
+		/// Sends text as the section's literal, cut to the section's partial range.
+		/// </summary>
+		private void FeedSection(BodySection bodySection, string text)
+		{
+			byte[] bytes = Encoding.Default.GetBytes(text);
+			int offset = Math.Min(bodySection.startOffset, bytes.Length);
+			int length = Math.Min(bodySection.maxBytes, bytes.Length - offset);
+
+			byteFeeder(Encoding.Default.GetBytes(string.Format("{0} {{{1}}}\r\n", bodySection.responseItem, length)));
+			byte[] section = new byte[length];
+			Array.Copy(bytes, offset, section, 0, length);
+			byteFeeder(section);
 		}
 
 		private string QuoteWrap(string text)

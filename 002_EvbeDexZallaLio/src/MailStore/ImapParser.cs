@@ -72,39 +72,40 @@ namespace EvbeDex.ZallaLio.MailStore
             {
                 retVal.sectionName = "SUBSECTION";
                 retVal.sectionArgs = sectionSpecifier.Length != 0 ? sectionSpecifier.Split('.') : new string[0];
-                // The partial range is read from partItem, not the bracket content, e.g.
-                // "BODY[1.2]<100.50>" gives startOffset 100 and maxBytes 50.
-                int start = partItem.IndexOf("<");
-                if (start != -1 && partItem.EndsWith(">"))
+            }
+
+            // The partial range is read from partItem, not the bracket content, e.g.
+            // "BODY[1.2]<100.50>" gives startOffset 100 and maxBytes 50.
+            int start = partItem.IndexOf("<");
+            if (start != -1 && partItem.EndsWith(">"))
+            {
+                // Takes the text between '<' and the trailing '>', then splits "100.50" into
+                // exactly two numbers; any other shape leaves the defaults.
+                string[] ss = partItem.Substring(start + 1, partItem.Length - start - 2).Split('.');
+                if(ss.Length == 2)
                 {
-                    // Takes the text between '<' and the trailing '>', then splits "100.50" into
-                    // exactly two numbers; any other shape leaves the defaults.
-                    string[] ss = partItem.Substring(start + 1, partItem.Length - start - 2).Split('.');
-                    if(ss.Length == 2)
+                    // A number that fails to convert is ignored, so startOffset may be set
+                    // while maxBytes keeps its default.
+                    try
                     {
-                        // A number that fails to convert is ignored, so startOffset may be set
-                        // while maxBytes keeps its default.
-                        try
-                        {
-                            retVal.startOffset = Convert.ToInt32(ss[0]);
-                            retVal.maxBytes = Convert.ToInt32(ss[1]);
-                        }
-                        catch
-                        {
-                        }
+                        retVal.startOffset = Convert.ToInt32(ss[0]);
+                        retVal.maxBytes = Convert.ToInt32(ss[1]);
+                    }
+                    catch
+                    {
                     }
                 }
-
-                // The response echoes only the start offset, e.g. "BODY[1.2]<100.50>" becomes
-                // "BODY[1.2]<100>", as the fetch reply names the origin octet but not the length.
-                retVal.responseItem = partItem.Substring(0,partItem.IndexOf("]")+1);
-                // -1 means no range was given; it is reset to 0 so callers can always read from
-                // startOffset.
-                if(retVal.startOffset != -1)
-                    retVal.responseItem += string.Format("<{0}>",retVal.startOffset);
-                else
-                    retVal.startOffset = 0;
             }
+
+            // The response echoes only the start offset, e.g. "BODY[1.2]<100.50>" becomes
+            // "BODY[1.2]<100>", as the fetch reply names the origin octet but not the length.
+            retVal.responseItem = partItem.Substring(0,partItem.IndexOf("]")+1);
+            // -1 means no range was given; it is reset to 0 so callers can always read from
+            // startOffset.
+            if(retVal.startOffset != -1)
+                retVal.responseItem += string.Format("<{0}>",retVal.startOffset);
+            else
+                retVal.startOffset = 0;
 
             return retVal;
         }

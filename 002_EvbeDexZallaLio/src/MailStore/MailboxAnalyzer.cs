@@ -40,6 +40,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			bool hasUidSet = false;
 			bool hasSequenceSet = false;
 			MessageSet incomingMessageSet = new MessageSet();
+			ArrayList notPositions = new ArrayList();
 			int i;
 
 			// Folds NOT forms sent as a single argument, with or without parentheses, into the UN*
@@ -215,9 +216,7 @@ namespace EvbeDex.ZallaLio.MailStore
 						continue;
 
 					case "HEADER":
-						// Only index+1 is bounds-checked, but two operands are read; HEADER with a
-						// single argument goes past the end of the array.
-						if (searchArguments.Length > (index + 1))
+						if (searchArguments.Length > (index + 2))
 						{
 							index += 2;
 							argument = searchArguments[index - 1];
@@ -282,12 +281,9 @@ namespace EvbeDex.ZallaLio.MailStore
 						searchKeyList.Add(key);
 						continue;
 
-					// Prefixes "un" to the next argument, so NOT SEEN becomes UNSEEN on the next
-					// pass. It only works for keys that have an UN* form; anything else falls
-					// through to the sequence-set parse.
+					// The key that the next argument adds is negated once the arguments are read.
 					case "NOT":
-						if (((index + 1) < searchArguments.Length))
-							searchArguments[index + 1] = "un" + searchArguments[index + 1];
+						notPositions.Add(searchKeyList.Count);
 						continue;
 
 					case "OLD":
@@ -510,7 +506,8 @@ namespace EvbeDex.ZallaLio.MailStore
 							index+=1;
 							argument = searchArguments[index];
 							
-							if (incomingMessageSet.AddUIDSet(argument))
+							// "*" is the highest UID in the folder
+							if (messageList.Count > 0 && incomingMessageSet.AddUIDSet(argument.Replace("*", ((MailMessage)messageList[messageList.Count - 1]).Uid.ToString())))
 								hasUidSet = true;
 						}
 						else
@@ -561,8 +558,8 @@ namespace EvbeDex.ZallaLio.MailStore
 						continue;
 				}
 				// An argument that is not a keyword must parse as a sequence set, otherwise the
-				// search is rejected.
-				if (incomingMessageSet.AddSequenceSet(searchArguments[index].Trim()))
+				// search is rejected. "*" is the highest sequence number in the folder.
+				if (incomingMessageSet.AddSequenceSet(searchArguments[index].Trim().Replace("*", messageList.Count.ToString())))
 				{
 					hasSequenceSet = true;
 					continue;
@@ -571,6 +568,12 @@ namespace EvbeDex.ZallaLio.MailStore
 				rejectionInfo = "invalid arguments";
 				return false;
 			}
+			foreach (int n in notPositions)
+				if (n < searchKeyList.Count)
+					searchKeyList[n] = new NotKey((SearchKey)searchKeyList[n]);
+			// A search made only of sets matches every message in them.
+			if (searchKeyList.Count == 0)
+				searchKeyList.Add(new AllKey());
 			// Sequence numbers are 1-based positions in the snapshot, counted before any
 			// filtering.
 			uint sequenceNumber = 0;
@@ -591,9 +594,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					if (hasUidSet && !incomingMessageSet.IsUIDInMessageSet(message.Uid))
 						continue;
 
-					// Every key must match (logical AND). With no keys this loop never runs, so
-					// nothing is added; a search made only of UID or sequence sets returns no
-					// messages.
+					// Every key must match (logical AND).
 					for (int j = 0; j < searchKeyList.Count; j++)
 					{
 						searchKey = (SearchKey)searchKeyList[j];

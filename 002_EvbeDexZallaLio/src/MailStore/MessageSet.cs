@@ -118,8 +118,7 @@ namespace EvbeDex.ZallaLio.MailStore
 							}
 							else
 							{
-								// A reversed range such as "7:3" is kept as given and then matches
-								// nothing, because IsInRange needs start <= value <= end.
+								// A reversed range such as "7:3" means "3:7".
 								start = UInt32.Parse( rangeVals[0] );
 								end = UInt32.Parse( rangeVals[1] );
 								messageSequenceRangeList.Add( new MessageRange( start, end, false ) );
@@ -257,8 +256,8 @@ namespace EvbeDex.ZallaLio.MailStore
 
 			public MessageRange( uint startValue, uint endValue, bool asterisk )
 			{
-				this.startValue = startValue;
-				this.endValue = endValue;
+				this.startValue = Math.Min( startValue, endValue );
+				this.endValue = Math.Max( startValue, endValue );
 				this.asterisk = asterisk;
 			}
 

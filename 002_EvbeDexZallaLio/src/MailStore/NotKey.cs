@@ -24,7 +24,7 @@ namespace EvbeDex.ZallaLio.MailStore
 
 		public override bool Match(MailMessage message)
 		{
-			return false;
+			return !this.searchKey.Match(message);
 		}
 	}
 }

@@ -16,11 +16,9 @@ namespace EvbeDex.ZallaLio.MailStore
 
 		public override bool Match(MailMessage message)
 		{
-			// Bounds are inclusive in both directions: with size 100, a 100-byte message matches
-			// both SMALLER and LARGER.
-			if (lessThan && message.Size <= size)
+			if (lessThan && message.Size < size)
 				return true;
-			else if (lessThan == false && message.Size >= size)
+			else if (lessThan == false && message.Size > size)
 				return true;
 
 			return false;
