@@ -9,8 +9,7 @@ namespace EvbeDex.ZallaLio.MailStore
 	public class ImapMessageWrapper
 	{
 		/// <summary>
-		/// Built once and cached. The zone offset comes from the server's current local time, not
-		/// the date of the message, so it can be off by the daylight saving difference.
+		/// Built once and cached, with the server's zone offset at the message's date.
 		/// </summary>
 		private string InternalDateStr
 		{
@@ -18,10 +17,10 @@ namespace EvbeDex.ZallaLio.MailStore
 			{
 				if (internalDateStr == "")
 				{
-					TimeSpan utcOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
-					// Example: an offset of -5:00 formats as "-05-00"; a positive offset such as
+					TimeSpan utcOffset = TimeZone.CurrentTimeZone.GetUtcOffset(message.InternalDate);
+					// Example: an offset of -3:30 formats as "-0330"; a positive offset such as
 					// 2:00 gives "0200" and gets a leading "+".
-					string utcStr = string.Format("{0:d2}{1:d2}", utcOffset.Hours, utcOffset.Minutes);
+					string utcStr = string.Format("{0:d2}{1:d2}", utcOffset.Hours, Math.Abs(utcOffset.Minutes));
 		
 					if (!utcStr.StartsWith("-"))
 						utcStr = "+" + utcStr;
