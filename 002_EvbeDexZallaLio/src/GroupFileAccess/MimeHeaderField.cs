@@ -106,8 +106,9 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 							end = GetParameterEndIndex( text, i );
 						 
 							// The parameter ends just before the next unquoted semicolon, so a
-							// quoted ";" stays inside its value.
+							// quoted ";" stays inside its value. The scan goes on from there.
 							subString = text.Substring( start, end - start + 1 );
+							i = end;
 
 							// get attribute and parameter value
 							int equalSignIndex = subString.IndexOf( '=' );
@@ -123,14 +124,14 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 						case '"' :
 							start = i;
 							i = RFC2822Helper.GetQuotedStringEndIndex( text, i );
-							// A quoted string replaces the primary value even after one was found.
+							// A quoted primary value is kept without its quotes.
 							primaryValue = RFC2822Helper.DeQuote( text.Substring( start, i - start + 1 ) );
 							primaryValueFound = true;
 							break;
 	
 						case '(' :
 							// Comments are skipped whole and never read as separators.
-							i = RFC2822Helper.GetCommentEndIndex( text, i ) + 1;
+							i = RFC2822Helper.GetCommentEndIndex( text, i );
 							break;
 					}
 				}

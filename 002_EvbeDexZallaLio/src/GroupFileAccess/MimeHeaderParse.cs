@@ -5,8 +5,8 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 	public partial class MimeHeader
 	{
 		/// <summary>
-		/// Reads the fields and splits the Content-Type value into type and subtype; a header
-		/// without one keeps the defaults.
+		/// Reads the fields and splits the Content-Type value into type and subtype, for example
+		/// "text/plain (c)" into "text" and "plain"; a header without one keeps the defaults.
 		/// </summary>
 		private void Parse()
 		{
@@ -24,7 +24,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 			if ( typeParts.Length == 2 && typeParts[ 0 ].Trim().Length > 0 )
 			{
 				contentType = typeParts[ 0 ].Trim();
-				contentSubtype = typeParts[ 1 ].Trim();
+				contentSubtype = typeParts[ 1 ].Split( ' ', '\t', '(' )[ 0 ];
 			}
 		}
 	}

@@ -11,9 +11,8 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 			// The offset is taken once, at type load, from the local zone's offset at that moment;
 			// a daylight-saving change after that is not reflected.
 			TimeSpan gmtOffset = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
-			// For a +1:00 offset this gives "0100". Negative offsets give "-5-30" style text for
-			// -5:30, and no '+' sign is ever written.
-			gmtOffsetStr = string.Format("{0:d2}{1:d2}", gmtOffset.Hours, gmtOffset.Minutes);			
+			// For a +1:00 offset this gives "+0100", for -5:30 "-0530".
+			gmtOffsetStr = string.Format("{0}{1:d2}{2:d2}", (gmtOffset < TimeSpan.Zero) ? "-" : "+", Math.Abs(gmtOffset.Hours), Math.Abs(gmtOffset.Minutes));			
 		}
 
 		public static string FormatDate(DateTime date) 

@@ -352,7 +352,7 @@ namespace EvbeDex.ZallaLio.MailStore
 
 			if(!gFile.Add(messagePath,uid,false,ref headerText))
 				return false;
-			MailMessage message = new MailMessage(gFile,uid,now,size,flags);
+			MailMessage message = new MailMessage(gFile,uid,now,(int)gFile.GetHeaderItem(uid).Size,flags);
 			AddMessage(message);
 			return true;
 		}
@@ -844,10 +844,10 @@ namespace EvbeDex.ZallaLio.MailStore
 				else
 					msgSetPart1 = msgSetPart2 = curMsgSetStr;
 
-				// A "*" start maps to the lowest message; a "*" end maps to the highest. Both
-				// assume the list is sorted by uid.
+				// A "*" start maps to the lowest message, or to the highest when "*" stands alone;
+				// a "*" end maps to the highest. Both assume the list is sorted by uid.
 				if(msgSetPart1 == "*")
-					startsAt = LowMessage.Uid;
+					startsAt = (colonIndex == -1) ? HighMessage.Uid : LowMessage.Uid;
 				else
 				{
 					try
@@ -1450,6 +1450,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				// Any read failure, including a missing or truncated config file, falls back to
 				// rebuilding the index from the .grp and .eml files on disk.
 				Rebuild();
+				mailboxSize = size;
 			}
 			finally{
 				if(bR != null)
@@ -1457,9 +1458,8 @@ namespace EvbeDex.ZallaLio.MailStore
 				if(s != null)
 					s.Close();
 			}
-			// Size is always recomputed from the loaded records, overriding the stored header
-			// value. After a Rebuild in the catch this still sets size to the partial sum, or 0 if
-			// nothing was read.
+			// Size is always recomputed from the loaded records, or taken from the Rebuild,
+			// overriding the stored header value.
 			size = mailboxSize;
 			if(sizeUpdateEvent != null)
 				sizeUpdateEvent(name, size);	

@@ -148,8 +148,8 @@ namespace EvbeDex.ZallaLio.MailStore
             {
                 // Turns an absolute directory into a name relative to the root. For example, with
                 // path "C:\m" and dir "C:\m\Work\Old", this gives "\Work\Old", and the next line
-                // strips the leading separator to give "Work\Old".
-                subFolderName=dir.Substring(path.Length,dir.Length-path.Length);
+                // strips the leading separator to give "Work\Old". Names always use '\'.
+                subFolderName=dir.Substring(path.Length,dir.Length-path.Length).Replace(System.IO.Path.DirectorySeparatorChar,'\\');
                 subFolderName=(subFolderName.StartsWith("\\") ? subFolderName.Substring(1) : subFolderName);
                 Mailbox mb=new Mailbox(dir,subFolderName);
                 mb.Rebuild();
@@ -827,13 +827,14 @@ namespace EvbeDex.ZallaLio.MailStore
         {
             bool mboxExists = false;
             Mailbox msource = null;
-            // The name is upper-cased before being used for both the directory path and the
-            // Mailbox name, so a folder loaded here carries an upper-case name.
             subFolderName = subFolderName.ToUpper().Replace("/","\\");
             foreach(MailboxInfo mboxInfoCompare in subMailboxPaths)
             {
                 if(subFolderName==mboxInfoCompare.name.ToUpper())
                 {
+                    // The folder's directory is opened under its registered name, since the
+                    // file system may tell case apart.
+                    subFolderName=mboxInfoCompare.name;
                     mboxExists=true;
                     break;
                 }
@@ -1058,8 +1059,8 @@ namespace EvbeDex.ZallaLio.MailStore
 
                 foreach(MailboxInfo mboxInfo in subMailboxPaths)
                 {
-                    // This is a plain prefix match, so renaming "Work" also takes in "Workshop".
-                    if (!mboxInfo.name.ToUpper().StartsWith(existingMboxNameUpper))
+                    // The folder itself and its subfolders ("Work\Old"), not "Workshop".
+                    if (mboxInfo.name.ToUpper() != existingMboxNameUpper && !mboxInfo.name.ToUpper().StartsWith(existingMboxNameUpper + "\\"))
                         continue;
 
 					if(mboxInfo.name.ToUpper() == newMailboxName.ToUpper())
@@ -1072,14 +1073,14 @@ namespace EvbeDex.ZallaLio.MailStore
                     srcMailboxes.Add(srcMailbox);
                     string newName=(newMailboxName + mboxInfo.name.Substring(existingMboxNameUpper.Length));
                     Mailbox destMailbox = null;
-                    if (!Mailbox.Create(System.IO.Path.Combine(path,newName),mboxInfo.name,out destMailbox))
+                    if (!Mailbox.Create(System.IO.Path.Combine(path,newName),newName,out destMailbox))
                         return(false);
                     destMailboxes.Add(destMailbox);
                 }
                 for (int m = 0; m < subMailboxPaths.Count; m++)
                 {
                     MailboxInfo mboxInfo=(MailboxInfo)subMailboxPaths[m];
-                    if (!mboxInfo.name.ToUpper().StartsWith(existingMboxNameUpper))
+                    if (mboxInfo.name.ToUpper() != existingMboxNameUpper && !mboxInfo.name.ToUpper().StartsWith(existingMboxNameUpper + "\\"))
                     {
                         continue;
                     }
@@ -1096,6 +1097,7 @@ namespace EvbeDex.ZallaLio.MailStore
                     mailboxArr.Clear();
                     mailboxHash.Clear();
                 }
+                rejectionInfo = "";
             }
             Save();
             return true;
@@ -1136,8 +1138,7 @@ namespace EvbeDex.ZallaLio.MailStore
             destMailbox.SaveState();
         }
         /// <summary>
-        /// Subscribing an already subscribed name succeeds without changes. This does not call
-        /// Save, so the change reaches root.cfg only on the next save.
+        /// Subscribing an already subscribed name succeeds without changes.
         /// </summary>
         public bool Subscribe(string mailboxName, out string rejectionInfo)
         {
@@ -1157,13 +1158,10 @@ namespace EvbeDex.ZallaLio.MailStore
                 return false;
             }
             subscribedList.Add(mailboxName);
-            mbox.SaveState();
+            Save();
             return true;
         }
 
-        /// <summary>
-        /// If the folder is no longer registered, GetMailbox returns null and SaveState throws.
-        /// </summary>
         public bool Unsubscribe(string mailboxName, out string rejectionInfo)
         {
             string mailboxNameUpper = mailboxName.Replace("/", "\\").ToUpper();
@@ -1185,8 +1183,7 @@ namespace EvbeDex.ZallaLio.MailStore
                 return false;
             }
 
-            mbox = GetMailbox(mailboxName);
-            mbox.SaveState();
+            Save();
             return(success);
         }
 

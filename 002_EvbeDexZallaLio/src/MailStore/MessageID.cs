@@ -47,6 +47,20 @@ namespace EvbeDex.ZallaLio.MailStore
 		}
 
 		/// <summary>
+		/// Two ids are equal when their uid and position are, so a message set holds each once.
+		/// </summary>
+		public override bool Equals( object obj )
+		{
+			MessageID other = obj as MessageID;
+			return other != null && other.uid == this.uid && other.position == this.position;
+		}
+
+		public override int GetHashCode()
+		{
+			return (int)this.uid ^ this.position;
+		}
+
+		/// <summary>
 		/// The empty message constant
 		/// </summary>
 		public static MessageID Empty = new MessageID( UInt32.MaxValue, Int32.MaxValue );
