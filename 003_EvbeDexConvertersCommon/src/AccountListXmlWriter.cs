@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Security;
 
-using EvbeDex.Converters.Common.Utilities;
-
-namespace EvbeDex.Converters.Common
+namespace EvbeDex.SMConverterLib
 {
 	/// <summary>
 	/// This class allows you to write individual account addresses into
@@ -58,7 +56,7 @@ namespace EvbeDex.Converters.Common
                 if (isHeaderWritten)
                     return;
 
-                using (StreamWriter sw = new StreamWriter(new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read)))
+                using (StreamWriter sw = new StreamWriter(new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Read)))
                 {
                     sw.WriteLine("<?xml version=\"1.0\"?>");
                     sw.WriteLine("<AddressesDataSet>");

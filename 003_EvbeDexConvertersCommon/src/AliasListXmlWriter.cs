@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Security;
 
-using EvbeDex.Converters.Common.Utilities;
-
-namespace EvbeDex.Converters.Common
+namespace EvbeDex.SMConverterLib
 {
 	/// <summary>
 	/// This class allows you to write individual alias information into
@@ -55,7 +53,7 @@ namespace EvbeDex.Converters.Common
 
                 // The file is opened for writing only while sharing reads, so other readers may
                 // watch it during the migration.
-                using (StreamWriter sw = new StreamWriter(new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read)))
+                using (StreamWriter sw = new StreamWriter(new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Read)))
                 {
                     sw.WriteLine("<?xml version=\"1.0\" standalone=\"yes\"?>");
                     // The default namespace on the root element has to match the one used on each

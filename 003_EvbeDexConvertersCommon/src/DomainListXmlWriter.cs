@@ -4,9 +4,7 @@ using System.Collections;
 using System.Security;
 using System.Xml;
 
-using EvbeDex.Converters.Common.Utilities;
-
-namespace EvbeDex.Converters.Common
+namespace EvbeDex.SMConverterLib
 {
 	/// <summary>
 	/// This class allows you to write individiual domain information into

@@ -5,11 +5,11 @@ using System.IO;
 using System.Security;
 using System.Text;
 
-using EvbeDex.Converters.Common.Utilities;
+using EvbeDex.ZallaLio.MailStore;
 
 #endregion
 
-namespace EvbeDex.Converters.Common
+namespace EvbeDex.SMConverterLib
 {
 	#region Enums
 

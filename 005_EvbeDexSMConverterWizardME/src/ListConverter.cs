@@ -108,7 +108,7 @@ namespace EvbeDex.SMConverterWizard_ME
 			switch(list.postingOption)
 			{
 				case List.PostingOptions.Moderated:
-					baseSettings.postingPermissions = PostPermissionType.ModeratorApproval;
+					baseSettings.postingPermissions = PostPermissionType.Moderator;
 					break;
 				case List.PostingOptions.Normal:
 					baseSettings.postingPermissions = PostPermissionType.Anyone;

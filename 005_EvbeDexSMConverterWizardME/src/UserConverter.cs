@@ -147,7 +147,7 @@ namespace EvbeDex.SMConverterWizard_ME
             folderInfo.size = folderSize;
 
 			//serialize the folder info
-			Mailbox.SerializeV2(destFolderPath, folderInfo);
+			EvbeDex.ZallaLio.MailStore.Mailbox.SerializeV2(destFolderPath, folderInfo);
 
 			MailboxInfo mbInfo = new MailboxInfo(folder.name, folderSize); 
 			return mbInfo;

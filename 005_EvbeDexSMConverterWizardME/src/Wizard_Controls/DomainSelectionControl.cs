@@ -20,7 +20,7 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
 		private System.Windows.Forms.Label instructionLabel;
 		private System.ComponentModel.Container components = null;
 		/// <summary>
-		/// Starts true and becomes false only if the user answers No to the overwrite prompt.
+		/// Set true on each DoDone and false only if the user answers No to the overwrite prompt.
 		/// DoValidate returns it, so No keeps the wizard on this page.
 		/// </summary>
 		bool moveOn = true;
@@ -156,6 +156,7 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
             // Names are trimmed and lower-cased, so " Example.COM " becomes "example.com".
             Hashtable localDomains = new Hashtable();
             ArrayList matches = new ArrayList();
+            moveOn = true;
             try
             {              
                 //All selected domains are converted.. Accumulate a list of them.
