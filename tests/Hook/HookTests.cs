@@ -8,10 +8,10 @@ using Xunit;
 namespace Tests.Hook
 {
 	/// <summary>
-	/// Tests that point the source install's registry key elsewhere share the "registry"
-	/// collection, so that they never run beside another test reading the key.
+	/// Tests that point the source install's registry key elsewhere share the "mailserver"
+	/// collection with the wizard's tests, so that they never run beside another test reading the key.
 	/// </summary>
-	[Collection("registry")]
+	[Collection("mailserver")]
 	public class HookTests
 	{
 		static readonly string Sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleInstall");
