@@ -25,6 +25,9 @@ namespace Tests.Remoting
 			Exception refused = Assert.Throws<Exception>(delegate() { RemoteMail.LoadDomain(Password, "r1.test"); });
 			Assert.Contains("already loaded", refused.Message);
 			RemoteMail.ReloadDomain(Password, "r1.test");
+			// The stand-in's output arrives asynchronously: wait for the line before checking it.
+			for (int i = 0; i < 100 && !this.server.Output.Contains("ReloadDomain r1.test: reloaded"); i++)
+				System.Threading.Thread.Sleep(50);
 			Assert.Contains("ReloadDomain r1.test: reloaded", this.server.Output.ToArray());
 		}
 
