@@ -16,13 +16,13 @@ namespace Tests.Imap
 			"Date: Thu, 07 Mar 2024 09:05:00 +0000\r\nMessage-ID: <m1@example.test>\r\nIn-Reply-To: <m0@example.test>\r\n\r\n" +
 			"Shall we meet at the caf\u00e9?\r\nAnn\r\n";
 		const string Report = "From: bob@example.test\r\nTo: ann@example.test\r\nSubject: Report\r\n" +
-			"Date: Sun, 10 Mar 2024 12:00:00 +0000\r\nContent-Type: multipart/mixed; boundary=XX\r\n\r\n" +
+			"Date: Sun, 10 Mar 2024 12:00:00 +0000\r\nContent-Type: multipart/mixed; boundary=\"XX\"\r\n\r\n" +
 			"--XX\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nSee the report.\r\n" +
-			"--XX\r\nContent-Type: application/pdf; name=r.pdf\r\nContent-Disposition: attachment; filename=r.pdf\r\n" +
+			"--XX\r\nContent-Type: application/pdf; name=\"r.pdf\"\r\nContent-Disposition: attachment; filename=\"r.pdf\"\r\n" +
 			"Content-Transfer-Encoding: base64\r\n\r\nJVBERi0xLjQK\r\n--XX--\r\n";
-		const string Short = "From: carl@example.test\r\nTo: ann@example.test\r\nSubject: Hi\r\nDate: Tue, 12 Mar 2024 08:00:00 +0000\r\n\r\nH\u00e9\r\n";
+		const string Short = "From: carl@example.test\r\nTo: ann@example.test\r\nSubject: Hi\r\nDate: Tue, 12 Mar 2024 08:00:00 +0000\r\n\r\nHi\r\n";
 		const string Forward = "From: dora@example.test\r\nTo: ann@example.test\r\nSubject: Fwd: Minutes\r\nX-Priority: 1\r\n" +
-			"Date: Fri, 15 Mar 2024 17:30:00 +0000\r\nContent-Type: multipart/mixed; boundary=YY\r\n\r\n" +
+			"Date: Fri, 15 Mar 2024 17:30:00 +0000\r\nContent-Type: multipart/mixed; boundary=\"YY\"\r\n\r\n" +
 			"--YY\r\n\r\nSee below.\r\n--YY\r\nContent-Type: message/rfc822\r\n\r\nSubject: Minutes\r\n\r\nThe minutes follow.\r\n--YY--\r\n";
 
 		public string Root = Path.Combine(Path.GetTempPath(), "imap-" + Guid.NewGuid().ToString("N"));
@@ -53,12 +53,12 @@ namespace Tests.Imap
 		}
 
 		/// <summary>
-		/// Runs each FETCH item of the request over message n and returns what the wrapper sent.
+		/// Runs each FETCH item of the request over the message and returns what the wrapper sent.
 		/// </summary>
-		byte[] FetchBytes(int n, string items)
+		static byte[] FetchBytes(MailMessage message, string items)
 		{
 			MemoryStream sent = new MemoryStream();
-			ImapMessageWrapper wrapper = new ImapMessageWrapper(this.folder.Box.GetMessage(n), delegate(byte[] b) { sent.Write(b, 0, b.Length); });
+			ImapMessageWrapper wrapper = new ImapMessageWrapper(message, delegate(byte[] b) { sent.Write(b, 0, b.Length); });
 			foreach (string item in ImapParser.ParseFetchItems(items))
 			{
 				if (sent.Length > 0)
@@ -70,13 +70,13 @@ namespace Tests.Imap
 
 		string Fetch(int n, string items)
 		{
-			return Encoding.UTF8.GetString(FetchBytes(n, items));
+			return Encoding.UTF8.GetString(FetchBytes(this.folder.Box.GetMessage(n), items));
 		}
 
 		[Fact]
-		public void Fetch_FlagsSizeDateEnvelopeBodyStructureAndHeaderFields()
+		public void Fetch_FlagsSizeEnvelopeBodyStructureAndHeaderFields()
 		{
-			Assert.Equal("FLAGS (\\FLAGGED) UID 2 RFC822.SIZE 374 " +
+			Assert.Equal("FLAGS (\\FLAGGED) UID 2 RFC822.SIZE 380 " +
 				"ENVELOPE (\"Sun, 10 Mar 2024 12:00:00 +0000\" \"Report\" ((NIL NIL \"bob\" \"example.test\")) ((NIL NIL \"bob\" \"example.test\")) NIL " +
 				"((NIL NIL \"ann\" \"example.test\")) NIL NIL NIL NIL) " +
 				"BODYSTRUCTURE ((\"text\" \"plain\" (\"charset\" \"us-ascii\") NIL NIL \"7bit\" 15 1 NIL NIL NIL)" +
@@ -102,6 +102,20 @@ namespace Tests.Imap
 			Assert.Equal("RFC822.TEXT {34}\r\nShall we meet at the caf\u00e9?\r\nAnn\r\n", Fetch(1, "RFC822.TEXT"));
 			Assert.Equal("BODY[2.HEADER] {20}\r\nSubject: Minutes\r\n\r\n BODY[2.TEXT] {19}\r\nThe minutes follow.",
 				Fetch(4, "(BODY.PEEK[2.HEADER] BODY.PEEK[2.TEXT])"));
+		}
+
+		[Fact]
+		public void BodyLiteral_AnnouncesTheBytesThatFollow()
+		{
+			// A message delivered from a file, with a two-byte character in its body
+			string path = Path.Combine(this.folder.Root, "new.eml"), header = "";
+			File.WriteAllText(path, "Subject: Caf\u00e9\r\n\r\nCaf\u00e9\r\n");
+			Mailbox box = new Mailbox(Path.Combine(this.folder.Root, "New"), "New");
+			Assert.True(box.AddMessage(path, new MessageFlags(), 0, ref header));
+
+			byte[] reply = FetchBytes(box.GetMessage(1), "(RFC822.SIZE BODY.PEEK[])");
+			Assert.Equal("RFC822.SIZE 25 BODY[] {25}\r\n", Encoding.ASCII.GetString(reply, 0, 28));
+			Assert.Equal(28 + 25, reply.Length);
 		}
 	}
 
