@@ -105,17 +105,18 @@ namespace Tests.Imap
 		}
 
 		[Fact]
-		public void BodyLiteral_AnnouncesTheBytesThatFollow()
+		public void NewMessage_RecentShownOnce_BodyLiteralCountsBytes()
 		{
-			// A message delivered from a file, with a two-byte character in its body
+			// A recent message delivered from a file, with a two-byte character in its body
 			string path = Path.Combine(this.folder.Root, "new.eml"), header = "";
 			File.WriteAllText(path, "Subject: Caf\u00e9\r\n\r\nCaf\u00e9\r\n");
 			Mailbox box = new Mailbox(Path.Combine(this.folder.Root, "New"), "New");
-			Assert.True(box.AddMessage(path, new MessageFlags(), 0, ref header));
+			Assert.True(box.AddMessage(path, new MessageFlags(false, false, false, false, false, true), 0, ref header));
 
-			byte[] reply = FetchBytes(box.GetMessage(1), "(RFC822.SIZE BODY.PEEK[])");
-			Assert.Equal("RFC822.SIZE 25 BODY[] {25}\r\n", Encoding.ASCII.GetString(reply, 0, 28));
-			Assert.Equal(28 + 25, reply.Length);
+			byte[] reply = FetchBytes(box.GetMessage(1), "(FLAGS RFC822.SIZE BODY.PEEK[])");
+			Assert.Equal("FLAGS (\\RECENT) RFC822.SIZE 25 BODY[] {25}\r\n", Encoding.ASCII.GetString(reply, 0, 44));
+			Assert.Equal(44 + 25, reply.Length);
+			Assert.Equal("FLAGS ()", Encoding.ASCII.GetString(FetchBytes(box.GetMessage(1), "FLAGS")));
 		}
 	}
 
@@ -156,6 +157,7 @@ namespace Tests.Imap
 			Assert.Equal("4", Search("*"));
 			Assert.Equal("3,4", Search("*:3"));
 			Assert.Equal("4", Search("UID *"));
+			Assert.Equal("1,2", Search("UNKEYWORD $Junk 1:2"));
 
 			int size = this.folder.Box.GetMessage(3).Size;
 			Assert.Equal("", Search("SMALLER " + size + " 3"));

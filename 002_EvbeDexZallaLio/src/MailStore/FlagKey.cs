@@ -53,8 +53,8 @@ namespace EvbeDex.ZallaLio.MailStore
 						return (message.Flags.isSeen);
 			}
 
-			// An unknown flag or keyword never matches, even when not is set.
-			return false;
+			// No keywords are stored, so an unknown keyword is never set.
+			return not;
 		}
 	}
 }

@@ -78,10 +78,6 @@ namespace EvbeDex.ZallaLio.MailStore
 			string partValue = "";
 			partItem = partItem.Trim().ToUpper();
 
-			// Any fetch clears the recent flag, including FLAGS, so a later FLAGS reply never
-			// shows \RECENT.
-			message.Flags.isRecent = false;
-
 			switch (partItem)
 			{
 				// returns the body structure 
@@ -195,6 +191,10 @@ namespace EvbeDex.ZallaLio.MailStore
 					GetComplexPart(partItem);
 					break;
 			}
+
+			// Any fetch clears the recent flag once its reply is sent, so only the first FLAGS
+			// reply shows \RECENT.
+			message.Flags.isRecent = false;
 		}
 
 		private void GetEnvelope(RFC2822Header header, out string partValue)
