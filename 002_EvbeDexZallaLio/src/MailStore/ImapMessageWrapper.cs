@@ -230,7 +230,6 @@ namespace EvbeDex.ZallaLio.MailStore
 		private void GetComplexPart(string partItem)
 		{
 			StringBuilder sb = null;
-			string partValue = "";
 
 			if (partItem.StartsWith("BODY"))
 			{
