@@ -117,6 +117,10 @@ namespace Tests.Imap
 			Assert.Equal("FLAGS (\\RECENT) RFC822.SIZE 25 BODY[] {25}\r\n", Encoding.ASCII.GetString(reply, 0, 44));
 			Assert.Equal(44 + 25, reply.Length);
 			Assert.Equal("FLAGS ()", Encoding.ASCII.GetString(FetchBytes(box.GetMessage(1), "FLAGS")));
+
+			// The same message appended as text counts its stored bytes too
+			box.AppendMessage("", DateTime.Now, File.ReadAllText(path));
+			Assert.Equal("RFC822.SIZE 25", Encoding.ASCII.GetString(FetchBytes(box.GetMessage(2), "RFC822.SIZE")));
 		}
 	}
 
@@ -169,6 +173,8 @@ namespace Tests.Imap
 
 			Assert.Equal("1,3,4", Search("NOT FROM bob"));
 			Assert.Equal("2,4", Search("NOT SEEN NOT DELETED"));
+			Assert.Equal("invalid arguments", Search("NOT NEW"));
+			Assert.Equal("invalid arguments", Search("NOT 1:2 SEEN"));
 		}
 	}
 }

@@ -315,7 +315,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			GroupFile gFile = GetGroupFile(now);
 			
 			gFile.AddFromText(ref messageText,uid);
-			MailMessage message = new MailMessage(gFile,uid,now,messageText.Length,flags);
+			MailMessage message = new MailMessage(gFile,uid,now,(int)gFile.GetHeaderItem(uid).Size,flags);
 			AddMessage(message);
 		}
 		
@@ -685,7 +685,7 @@ namespace EvbeDex.ZallaLio.MailStore
 						break;
 				}
 			}
-			MailMessage message = new MailMessage(gFile,uid,internalDate,messageText.Length,mFlags);
+			MailMessage message = new MailMessage(gFile,uid,internalDate,(int)gFile.GetHeaderItem(uid).Size,mFlags);
 			AddMessage(message);
 		}
 		

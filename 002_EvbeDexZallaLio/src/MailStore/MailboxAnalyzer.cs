@@ -40,7 +40,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			bool hasUidSet = false;
 			bool hasSequenceSet = false;
 			MessageSet incomingMessageSet = new MessageSet();
-			ArrayList notPositions = new ArrayList();
+			int notFrom = -1, notIndex = -1;
 			int i;
 
 			// Folds NOT forms sent as a single argument, with or without parentheses, into the UN*
@@ -102,8 +102,22 @@ namespace EvbeDex.ZallaLio.MailStore
 			}
 			// Each case consumes its own operands by advancing index and then continues. Arguments
 			// that match no case fall through to the sequence-set parse.
-			while (++index < searchArguments.Length)
+			while (++index <= searchArguments.Length)
 			{
+				// The argument after NOT has been read: it must have added exactly one key, which is
+				// negated.
+				if (notFrom >= 0 && (index > notIndex + 1 || index == searchArguments.Length))
+				{
+					if (searchKeyList.Count != notFrom + 1)
+					{
+						rejectionInfo = "invalid arguments";
+						return false;
+					}
+					searchKeyList[notFrom] = new NotKey((SearchKey)searchKeyList[notFrom]);
+					notFrom = -1;
+				}
+				if (index == searchArguments.Length)
+					break;
 				switch (searchArguments[index].ToUpper())
 				{
 					case "ALL":
@@ -281,9 +295,12 @@ namespace EvbeDex.ZallaLio.MailStore
 						searchKeyList.Add(key);
 						continue;
 
-					// The key that the next argument adds is negated once the arguments are read.
+					// The key that the next argument adds is negated; NOT NOT is refused.
 					case "NOT":
-						notPositions.Add(searchKeyList.Count);
+						if (notFrom >= 0)
+							break;
+						notFrom = searchKeyList.Count;
+						notIndex = index;
 						continue;
 
 					case "OLD":
@@ -568,9 +585,6 @@ namespace EvbeDex.ZallaLio.MailStore
 				rejectionInfo = "invalid arguments";
 				return false;
 			}
-			foreach (int n in notPositions)
-				if (n < searchKeyList.Count)
-					searchKeyList[n] = new NotKey((SearchKey)searchKeyList[n]);
 			// A search made only of sets matches every message in them.
 			if (searchKeyList.Count == 0)
 				searchKeyList.Add(new AllKey());
