@@ -14,13 +14,13 @@ namespace Tests.Hook
 	[Collection("mailserver")]
 	public class HookTests
 	{
-		static readonly string Sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleInstall");
+		internal static readonly string Sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleInstall");
 		static readonly string[] Names = { "Configuration Directory", "Mail Root", "Encrypt Passwords" };
 
 		/// <summary>
 		/// Sets the key's values (null deletes one) for the action, then puts back what was there.
 		/// </summary>
-		static void WithInstall(string config, string mailRoot, object encrypt, Action action)
+		internal static void WithInstall(string config, string mailRoot, object encrypt, Action action)
 		{
 			bool hadParent = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Mail Enable") != null;
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(Config.RegistryKeyPath, true);

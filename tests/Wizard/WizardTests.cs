@@ -31,15 +31,23 @@ namespace Tests.Wizard
 			this.server = server;
 		}
 
+		/// <summary>
+		/// The running test: only its timer answers message boxes.
+		/// </summary>
+		private static WizardTests current;
+
 		private void Start()
 		{
+			current = this;
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 100;
 			timer.Tick += delegate
 			{
+				if (current != this)
+					return;
 				foreach (Form f in Application.OpenForms)
 				{
-					if (f != this.form && f.Visible)
+					if (!(f is SMWizardForm) && f.Visible)
 					{
 						this.captions.Add(f.Text);
 						f.DialogResult = this.answers.Count > 0 ? (DialogResult)this.answers.Dequeue() : DialogResult.OK;
@@ -138,10 +146,31 @@ namespace Tests.Wizard
 			Assert.True(this.form.IsDisposed);
 		}
 
+		[Fact]
+		public void StartChecks_SayWhatIsWrong_AndDisableNext()
+		{
+			string config = Path.Combine(Tests.Hook.HookTests.Sample, "Config");
+			Tests.Hook.HookTests.WithInstall(config, Path.Combine(Path.GetTempPath(), "no-such-install"), null, delegate
+			{
+				Start();
+				Assert.Equal(new object[] { "MailEnable Not Found" }, this.captions.ToArray());
+				Assert.False(((Button)Get(this.form, "nextButton")).Enabled);
+				this.form.Close();
+			});
+			Tests.Hook.HookTests.WithInstall(config, Path.Combine(Tests.Hook.HookTests.Sample, "Postoffices"), 1, delegate
+			{
+				Start();
+				Assert.Equal(new object[] { "MailEnable Not Found", "Passwords Encrypted" }, this.captions.ToArray());
+				Assert.False(((Button)Get(this.form, "nextButton")).Enabled);
+				this.form.Close();
+			});
+		}
+
 		/// <summary>
 		/// Converts the sample install twice into a temporary folder whose domain list already
 		/// holds another domain: the first pass loads each domain into the stand-in, the second
-		/// asks before overwriting, reloads them and leaves well-formed files.
+		/// asks before overwriting, reloads them and leaves well-formed files. A list that can't be
+		/// written is logged and the rest goes on.
 		/// </summary>
 		[Fact]
 		public void ConvertsSampleInstall_ThenOverwritesOnlyAfterYes()
@@ -151,6 +180,10 @@ namespace Tests.Wizard
 			string domainList = Path.Combine(dir, "domainList.xml");
 			Directory.CreateDirectory(dir);
 			File.WriteAllText(domainList, "<?xml version=\"1.0\"?>\r\n<DomainList>\r\n<Domain name=\"other.test\" directory=\"other\" />\r\n</DomainList>");
+			Directory.CreateDirectory(Path.Combine(domains, @"home.test\Lists"));
+			File.WriteAllText(Path.Combine(domains, @"home.test\Lists\family"), "a file where the list's folder goes");
+			string workingFolder = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = dir;
 			try
 			{
 				Start();
@@ -158,6 +191,8 @@ namespace Tests.Wizard
 				Assert.IsType<PostOfficeSelectionControl>(Page());
 				SelectAllAndConvert("LoadDomain home.test: loaded");
 				Assert.Contains("LoadDomain company.test: loaded", this.server.Output.ToArray());
+				Assert.StartsWith("HOME - home.test - family\r\n", ((TextBox)Get(Page(), "logBox")).Text);
+				Assert.StartsWith("HOME - home.test - family", File.ReadAllText(Path.Combine(dir, "conversionLog.txt")));
 
 				// domainList.xml: the existing domain kept, each post office's primary domain, and
 				// the post office name and other domains as aliases
@@ -221,6 +256,7 @@ namespace Tests.Wizard
 			}
 			finally
 			{
+				Environment.CurrentDirectory = workingFolder;
 				Directory.Delete(dir, true);
 			}
 		}
