@@ -12,11 +12,15 @@ namespace Tests
 	public class DnsServerFixture : IDisposable
 	{
 		public const string Address = "127.0.0.2";
+		/// <summary>
+		/// The folder of the tests and their data (the runner's own folder may differ).
+		/// </summary>
+		public static readonly string Folder = Path.GetDirectoryName(typeof(DnsServerFixture).Assembly.Location);
 		private Process process;
 
 		public DnsServerFixture()
 		{
-			string conf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "dns.conf");
+			string conf = Path.Combine(Folder, "data", "dns.conf");
 			ProcessStartInfo info = new ProcessStartInfo("dnsmasq", "--keep-in-foreground --no-resolv --no-hosts --no-poll --bind-interfaces --user=root --pid-file=" +
 				" --listen-address=" + Address + " --port=53 --conf-file=" + conf);
 			info.UseShellExecute = false;

@@ -20,7 +20,7 @@ namespace Tests
 		public MailServerFixture()
 		{
 			Directory.CreateDirectory(this.SpoolFolder);
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MailServer.exe") + "\" \"" + this.SpoolFolder + "\"");
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(DnsServerFixture.Folder, "MailServer.exe") + "\" \"" + this.SpoolFolder + "\"");
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;

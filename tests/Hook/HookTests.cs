@@ -14,7 +14,7 @@ namespace Tests.Hook
 	[Collection("mailserver")]
 	public class HookTests
 	{
-		internal static readonly string Sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleInstall");
+		internal static readonly string Sample = Path.Combine(DnsServerFixture.Folder, "SampleInstall");
 		static readonly string[] Names = { "Configuration Directory", "Mail Root", "Encrypt Passwords" };
 
 		/// <summary>
@@ -158,7 +158,7 @@ namespace Tests.Hook
 		[Fact]
 		public void VCard_ReadsNameOrganizationPhonesAndAddress()
 		{
-			VCard card = new VCard(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleInstall", "Postoffices", "COMPANY", "MAILROOT", "john", "contacts", "jane.vcf"));
+			VCard card = new VCard(Path.Combine(DnsServerFixture.Folder, "SampleInstall", "Postoffices", "COMPANY", "MAILROOT", "john", "contacts", "jane.vcf"));
 			Assert.Equal("Doe", card.Name.FamilyNames[0].Text);
 			Assert.Equal("Jane", card.Name.GivenNames[0].Text);
 			Assert.Equal("Dr.", card.Name.Prefixes[0].Text);

@@ -67,7 +67,7 @@ namespace Tests.Remoting
 		public void AllThreeFacades_InOneProcess_ServersAndSpoolFirst()
 		{
 			AppDomainSetup setup = new AppDomainSetup();
-			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			setup.ApplicationBase = DnsServerFixture.Folder;
 			AppDomain domain = AppDomain.CreateDomain("facades", null, setup);
 			try
 			{
