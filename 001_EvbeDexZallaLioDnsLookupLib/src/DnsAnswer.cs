@@ -252,14 +252,15 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
         if(record.type == ResourceRecordType.TXT)
         {
           rdataIndex = record.rDataIndex;
-          len = (int)data[rdataIndex];
 
           textList.Clear();
-          if(rdataIndex++ < record.rDataIndex + record.rDataLength)
+          while(rdataIndex < record.rDataIndex + record.rDataLength)
           {
+            len = (int)data[rdataIndex++];
             str = new byte[len];
             Array.Copy(data, rdataIndex, str, 0, len);
             textList.Add(System.Text.Encoding.ASCII.GetString(str));
+            rdataIndex += len;
           }
 
           txtRecords.Add(new TxtRecord((string[])textList.ToArray(typeof(string))));

@@ -23,6 +23,8 @@ namespace Tests.DnsLookupLib
 
 			TxtRecord[] txt = lookup.QueryDnsServer("example.test", QueryType.TXT).GetTxtRecords();
 			Assert.Equal("hello from the test zone", string.Join("", txt[0].textArr));
+			txt = lookup.QueryDnsServer("multi.test", QueryType.TXT).GetTxtRecords();
+			Assert.Equal(new string[] { "first part ", "second part ", "third" }, txt[0].textArr);
 		}
 	}
 }

@@ -27,6 +27,7 @@ namespace Tests.Spam
 			SPFChecker fail = Check("127.0.5.1", "fail.spf.test");
 			Assert.Equal(SPFCheckResultType.Fail, fail.result);
 			Assert.Equal("Not Permitted", fail.failReason);
+			Assert.Equal(SPFCheckResultType.Fail, Check("127.0.9.1", "split.spf.test").result);
 		}
 
 		[Fact]
