@@ -118,6 +118,7 @@ namespace Tests.Filters
 			gf.Add(path, 1, true);
 			MimeReader parsed = new MimeReader(gf, 1, -1);
 			Assert.Equal("Digest", parsed.Header["subject"]);
+			Assert.Equal((byte)'F', File.ReadAllBytes(path)[0]);
 			Assert.Equal("mixed", parsed.MainPart.Header.ContentSubtype);
 			// Each message gives a From/Date/Subject part and the message itself; nothing follows
 			// the closing boundary.
@@ -125,6 +126,7 @@ namespace Tests.Filters
 			Assert.Contains("Subject: Two", parsed.MainPart.Parts[3].Header.Text);
 			Assert.Contains("third", parsed.ExtractPart(parsed.MainPart.Parts[5]));
 			string text = File.ReadAllText(path);
+			Assert.Contains("charset=iso-8859-1;", text);
 			Assert.EndsWith("--\r\n", text);
 			Assert.DoesNotContain("\n", text.Replace("\r\n", ""));
 		}
@@ -133,18 +135,20 @@ namespace Tests.Filters
 		public void MessageCloner_PrependsTextToTheBody_WithTheHeaderKeptOrEdited()
 		{
 			string source = Path.Combine(this.dir, "source.eml");
-			File.WriteAllText(source, "From: a@example.test\r\nSubject: Hello\r\n\r\nbody line\r\n");
+			// A Latin-1 body: its 0xE9 byte must come through unchanged, and nothing may precede the header.
+			System.Text.Encoding latin1 = System.Text.Encoding.GetEncoding(28591);
+			File.WriteAllBytes(source, latin1.GetBytes("From: a@example.test\r\nSubject: Hello\r\n\r\nbody line caf\u00e9\r\n"));
 			string copy = Path.Combine(this.dir, "copy.eml");
 
 			MessageCloner cloner = new MessageCloner(source);
 			cloner.PrependBodyText("NOTE");
 			cloner.AppendBodyText("END");
 			cloner.Write(copy);
-			Assert.Equal("From: a@example.test\r\nSubject: Hello\r\n\r\nNOTE\r\nbody line\r\nEND\r\n", File.ReadAllText(copy));
+			Assert.Equal(latin1.GetBytes("From: a@example.test\r\nSubject: Hello\r\n\r\nNOTE\r\nbody line caf\u00e9\r\nEND\r\n"), File.ReadAllBytes(copy));
 
 			cloner.header["Subject"] = "Changed";
 			cloner.Write(copy);
-			Assert.Equal("From: a@example.test\r\nSubject: Changed\r\n\r\nNOTE\r\nbody line\r\nEND\r\n", File.ReadAllText(copy));
+			Assert.Equal("From: a@example.test\r\nSubject: Changed\r\n\r\nNOTE\r\nbody line caf\u00e9\r\nEND\r\n", File.ReadAllText(copy, latin1));
 		}
 
 		[Fact]

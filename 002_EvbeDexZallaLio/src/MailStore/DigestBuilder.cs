@@ -69,11 +69,11 @@ namespace EvbeDex.ZallaLio.MailStore
 
             // sw is kept in a field because MessageLineReceiver writes message lines through it
             // while the file is open.
-            using (sw = new StreamWriter(filePath, false, System.Text.Encoding.Default))
+            using (sw = new StreamWriter(filePath, false, System.Text.Encoding.GetEncoding(28591)))
             {
                 sw.NewLine = "\r\n";
 				header["MIME-Version"] = @"1.0";
-                header["Content-Type"] = String.Format("multipart/mixed;\r\n\tcharset={0};\r\n\tboundary={1}", System.Text.Encoding.Default.HeaderName, Boundary);
+                header["Content-Type"] = String.Format("multipart/mixed;\r\n\tcharset={0};\r\n\tboundary={1}", System.Text.Encoding.GetEncoding(28591).HeaderName, Boundary);
                 header["Date"] = RFC2822Formatter.FormatDate(DateTime.Now);
                 sw.Write(header.ToString());
 				

@@ -41,7 +41,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		public void Write( string newFilePath )
 		{
 
-			using( StreamReader sr = new StreamReader( filePath, System.Text.Encoding.Default ) )
+			using( StreamReader sr = new StreamReader( filePath, System.Text.Encoding.GetEncoding(28591) ) )
 			{
 				// Skips the original header up to the first blank line; the replacement header
 				// written below takes its place.
@@ -50,7 +50,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				while( input != null && input.Trim() != "" )
 					input = sr.ReadLine();
 
-				using( StreamWriter sw = new StreamWriter( newFilePath, false, System.Text.Encoding.Default ) )
+				using( StreamWriter sw = new StreamWriter( newFilePath, false, System.Text.Encoding.GetEncoding(28591) ) )
 				{
 					sw.NewLine = "\r\n";
 
@@ -82,7 +82,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// </summary>
 		void LoadHeader()
 		{
-			using( StreamReader sr = new StreamReader( filePath, System.Text.Encoding.Default ) )
+			using( StreamReader sr = new StreamReader( filePath, System.Text.Encoding.GetEncoding(28591) ) )
 			{
 				String input = sr.ReadLine();
 				StringBuilder headerBuilder = new StringBuilder();
