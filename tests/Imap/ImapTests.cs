@@ -77,7 +77,7 @@ namespace Tests.Imap
 		public void Fetch_FlagsSizeEnvelopeBodyStructureAndHeaderFields()
 		{
 			Assert.Equal("FLAGS (\\FLAGGED) UID 2 RFC822.SIZE 380 " +
-				"ENVELOPE (\"Sun, 10 Mar 2024 12:00:00 +0000\" \"Report\" ((NIL NIL \"bob\" \"example.test\")) ((NIL NIL \"bob\" \"example.test\")) NIL " +
+				"ENVELOPE (\"Sun, 10 Mar 2024 12:00:00 +0000\" \"Report\" ((NIL NIL \"bob\" \"example.test\")) ((NIL NIL \"bob\" \"example.test\")) ((NIL NIL \"bob\" \"example.test\")) " +
 				"((NIL NIL \"ann\" \"example.test\")) NIL NIL NIL NIL) " +
 				"BODYSTRUCTURE ((\"text\" \"plain\" (\"charset\" \"us-ascii\") NIL NIL \"7bit\" 15 1 NIL NIL NIL)" +
 				"(\"application\" \"pdf\" (\"name\" \"r.pdf\") NIL NIL \"base64\" 12 NIL NIL NIL) \"mixed\" (\"boundary\" \"XX\") NIL NIL) " +
@@ -102,6 +102,8 @@ namespace Tests.Imap
 			Assert.Equal("RFC822.TEXT {34}\r\nShall we meet at the caf\u00e9?\r\nAnn\r\n", Fetch(1, "RFC822.TEXT"));
 			Assert.Equal("BODY[2.HEADER] {20}\r\nSubject: Minutes\r\n\r\n BODY[2.TEXT] {19}\r\nThe minutes follow.",
 				Fetch(4, "(BODY.PEEK[2.HEADER] BODY.PEEK[2.TEXT])"));
+			// The last part, a message, ends before its parent's closing boundary.
+			Assert.Equal("BODY[2] {39}\r\nSubject: Minutes\r\n\r\nThe minutes follow.", Fetch(4, "BODY.PEEK[2]"));
 		}
 
 		[Fact]

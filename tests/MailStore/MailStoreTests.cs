@@ -84,7 +84,7 @@ namespace Tests.MailStore
 			string text = "From: a@a.test\r\nContent-Type: multipart/mixed; boundary=\"BB\"\r\n\r\npreamble\r\n" +
 				"--BB\r\nContent-Type: text/plain (c);charset=x\r\n\r\nhello\r\n" +
 				"--BB\r\nContent-Type: multipart/alternative; boundary=CC\r\n\r\n" +
-				"--CC\r\nContent-Type: text/html\r\n\r\n<p>hi</p>\r\n--CC--\r\n--BB--\r\n";
+				"--CC\r\nContent-Type: text/html\r\n\r\n<p>hi</p>\r\n--CC--\r\n--BB--\r\nepilogue\r\n";
 			GroupFile gf = new GroupFile(dir, DateTime.Today);
 			gf.AddFromText(ref text, 1);
 
@@ -99,6 +99,8 @@ namespace Tests.MailStore
 			Assert.Equal("hello\r\n", gf.ExtractPart(plain));
 			MimePart alternative = main.Parts[1];
 			Assert.Equal("alternative", alternative.Header.ContentSubtype);
+			// The last part ends before its parent's closing boundary.
+			Assert.EndsWith("<p>hi</p>\r\n--CC--\r\n", gf.ExtractPart(alternative));
 			Assert.Equal("html", alternative.Parts[0].Header.ContentSubtype);
 			Assert.Equal("<p>hi</p>\r\n", gf.ExtractPart(alternative.Parts[0]));
 		}
@@ -182,6 +184,12 @@ namespace Tests.MailStore
 			// "*" alone is the last message; overlapping ranges give each message once.
 			Assert.Equal(new uint[] { 3 }, Uids(mb.GetMessageSet("*", false)));
 			Assert.Equal(new uint[] { 1, 2, 3 }, Uids(mb.GetMessageSet("1:2,2:3", false)));
+			// A range may be given high to low, "*" is the highest wherever it stands, and a range
+			// without messages adds nothing.
+			Assert.Equal(new uint[] { 1, 2, 3 }, Uids(mb.GetMessageSet("3:1", false)));
+			Assert.Equal(new uint[] { 1, 2, 3 }, Uids(mb.GetMessageSet("3:1", true)));
+			Assert.Equal(new uint[] { 2, 3 }, Uids(mb.GetMessageSet("*:2", false)));
+			Assert.Equal(new uint[] { 1 }, Uids(mb.GetMessageSet("1,99", true)));
 
 			// A replaced header counts the bytes stored, not the size the caller gives.
 			string src = Path.Combine(dir, "in.eml");
@@ -217,6 +225,8 @@ namespace Tests.MailStore
 			Assert.True(mm.RenameMailbox("Work", "Play", out info));
 			Assert.Equal("", info);
 			Assert.True(mm.Subscribe("Play", out info));
+			Assert.False(mm.RenameMailbox("Workshop", "Play", out info));
+			Assert.Equal("mailbox already exists", info);
 
 			mm = new MailboxManager("ann@a.test", dir);
 			Assert.Equal(new string[] { "Inbox", "Play", "Play\\Old", "Workshop" }, Names(mm));
@@ -228,6 +238,9 @@ namespace Tests.MailStore
 			Assert.False(mm.DeleteMailbox("Inbox", out info));
 			Assert.True(mm.DeleteMailbox("Workshop", out info));
 			Assert.Equal(new string[] { "Inbox", "Play", "Play\\Old" }, Names(new MailboxManager("ann@a.test", dir)));
+			// A folder created again after its deletion is selectable.
+			Assert.True(mm.CreateMailbox("Workshop"));
+			Assert.False(new MailboxManager("ann@a.test", dir).GetMailbox("Workshop").NoSelect);
 		}
 
 		static string[] Names(MailboxManager mm)

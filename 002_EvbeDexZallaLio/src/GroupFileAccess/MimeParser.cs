@@ -98,6 +98,10 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 						if ( boundaryIndex < boundaryIndexCount )
 							break;
 					}
+					// After its own closing boundary, the epilogue runs to the parent's next boundary,
+					// where this part ends.
+					if ( closingBoundary && boundaryIndex == boundaryIndexCount )
+						GoToNextBoundary();
 				}
 					break;
 					
@@ -121,10 +125,6 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 				// Subtracts the boundary line and two bytes taken to be its CRLF.
 				part.Size = mlf.FilePosition - part.HeaderStartFilePosition - currentLine.Length - 2;
 			}
-
-			// After a closing boundary, skips ahead to the next boundary of an outer multipart.
-			while ( closingBoundary )
-				GoToNextBoundary();
 		}
 
 

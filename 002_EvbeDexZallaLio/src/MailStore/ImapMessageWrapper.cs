@@ -202,7 +202,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			string date = header["date"];
 			string subject = QuoteWrap(header["subject"]);
 			string from = AddressWrap(header["from"]);
-			string sender = AddressWrap(header["reply-to"]);
+			string sender = header["reply-to"].Length == 0 ? from : AddressWrap(header["reply-to"]);
 			string to = AddressWrap(header["to"]);
 			string cc = AddressWrap(header["cc"]);
 			string bcc = AddressWrap(header["bcc"]);
@@ -222,8 +222,8 @@ namespace EvbeDex.ZallaLio.MailStore
 				messageId = QuoteWrap(messageId);
 
 			partValue = "ENVELOPE ({0} {1} {2} {3} {4} {5} {6} {7} {8} {9})";
-			// from fills both the from and the sender slots; the reply-to value goes into the
-			// reply-to slot.
+			// from fills both the from and the sender slots; the reply-to slot takes the reply-to
+			// value, or from when there is none.
 			partValue = string.Format(partValue, date, subject, from, from, sender, to, cc, bcc, inReplyTo, messageId);
 		}
 

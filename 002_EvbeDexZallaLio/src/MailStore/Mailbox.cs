@@ -844,10 +844,16 @@ namespace EvbeDex.ZallaLio.MailStore
 				else
 					msgSetPart1 = msgSetPart2 = curMsgSetStr;
 
-				// A "*" start maps to the lowest message, or to the highest when "*" stands alone;
-				// a "*" end maps to the highest. Both assume the list is sorted by uid.
+				// "*" is the highest message wherever it stands, and a range may be given high to low,
+				// so "*:5" is "5:*" and "3:1" is "1:3". This assumes the list is sorted by uid.
+				if(msgSetPart1 == "*" || (msgSetPart2 != "*" && Convert.ToUInt32(msgSetPart1) > Convert.ToUInt32(msgSetPart2)))
+				{
+					string swap = msgSetPart1;
+					msgSetPart1 = msgSetPart2;
+					msgSetPart2 = swap;
+				}
 				if(msgSetPart1 == "*")
-					startsAt = (colonIndex == -1) ? HighMessage.Uid : LowMessage.Uid;
+					startsAt = HighMessage.Uid;
 				else
 				{
 					try
@@ -878,10 +884,9 @@ namespace EvbeDex.ZallaLio.MailStore
 							m = GetMessage((int)startsAt);
 						}
 						
-						// A start with no matching message ends the whole lookup with an empty
-						// result, while an end with no match only skips that range.
+						// A range with no matching message adds nothing.
 						if(m == null)
-							return new MessageID[0];
+							continue;
 						startsAt = m.Uid;
 					}
 					catch(Exception)
@@ -1599,9 +1604,10 @@ namespace EvbeDex.ZallaLio.MailStore
 			{
 				mailbox = Get(rootPath,name);
 				// Recreating an existing mailbox bumps uidValidity and resets lastUid, which tells
-				// IMAP clients their cached uids are no longer valid.
+				// IMAP clients their cached uids are no longer valid, and makes it selectable again.
 				mailbox.uidValidityValue++;
 				mailbox.lastUid = 0;
+				mailbox.noSelect = false;
 			}
 			else
 				mailbox = new Mailbox(rootPath,name);

@@ -1059,12 +1059,17 @@ namespace EvbeDex.ZallaLio.MailStore
 
                 foreach(MailboxInfo mboxInfo in subMailboxPaths)
                 {
+					if(mboxInfo.name.ToUpper() == newMailboxName.ToUpper())
+					{
+						rejectionInfo = "mailbox already exists";
+						return false;
+					}
+                }
+                foreach(MailboxInfo mboxInfo in subMailboxPaths)
+                {
                     // The folder itself and its subfolders ("Work\Old"), not "Workshop".
                     if (mboxInfo.name.ToUpper() != existingMboxNameUpper && !mboxInfo.name.ToUpper().StartsWith(existingMboxNameUpper + "\\"))
                         continue;
-
-					if(mboxInfo.name.ToUpper() == newMailboxName.ToUpper())
-						return false;
 
                     Mailbox srcMailbox = GetMailbox(mboxInfo.name);
                     if (srcMailbox == null)
