@@ -73,7 +73,7 @@ namespace EvbeDex.ZallaLio.MailStore
             {
                 sw.NewLine = "\r\n";
 				header["MIME-Version"] = @"1.0";
-                header["Content-Type"] = String.Format("multipart/mixed;\r\n\tcharset={0};\r\n\tboundary={1}", System.Text.Encoding.GetEncoding(28591).HeaderName, Boundary);
+                header["Content-Type"] = String.Format("multipart/mixed;\r\n\tcharset={0};\r\n\tboundary={1}", sw.Encoding.HeaderName, Boundary);
                 header["Date"] = RFC2822Formatter.FormatDate(DateTime.Now);
                 sw.Write(header.ToString());
 				

@@ -1059,11 +1059,11 @@ namespace EvbeDex.ZallaLio.MailStore
 
                 foreach(MailboxInfo mboxInfo in subMailboxPaths)
                 {
-					if(mboxInfo.name.ToUpper() == newMailboxName.ToUpper())
-					{
-						rejectionInfo = "mailbox already exists";
-						return false;
-					}
+                    if (mboxInfo.name.ToUpper() == newMboxNameUpper)
+                    {
+                        rejectionInfo = "mailbox already exists";
+                        return false;
+                    }
                 }
                 foreach(MailboxInfo mboxInfo in subMailboxPaths)
                 {
