@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using EvbeDex.Common;
 using EvbeDex.ZallaLio.GroupFileAccess;
 using EvbeDex.ZallaLio.MailStore;
@@ -169,6 +170,24 @@ namespace Tests.MailStore
 			Assert.True(third.Flags.isFlagged);
 			Assert.Equal(Text(3), TextOf(third));
 			Assert.Equal(mb.Size, reopened.Size);
+
+			// A mailbox.cfg in the legacy formatter layout, one .eml file a message, keeps its flags.
+			string legacy = Path.Combine(dir, "Legacy");
+			Directory.CreateDirectory(legacy);
+			DateTime day = new DateTime(2024, 3, 7, 9, 0, 0);
+			using (FileStream fs = File.Create(Path.Combine(legacy, "mailbox.cfg")))
+				foreach (object v in new object[] { 7u, 2u, false, 0L, 2, 1u, Text(1).Length, day, new MessageFlags(),
+					2u, Text(2).Length, day, new MessageFlags(false, false, true, false, false, false) })
+					new BinaryFormatter().Serialize(fs, v);
+			File.WriteAllText(Path.Combine(legacy, "message_7_1.eml"), Text(1));
+			File.WriteAllText(Path.Combine(legacy, "message_7_2.eml"), Text(2));
+			new Mailbox(legacy, "Legacy");
+			Mailbox converted = new Mailbox(legacy, "Legacy");
+			Assert.Equal(7u, converted.UidValidityValue);
+			Assert.Equal(new uint[] { 1, 2 }, Uids(converted.GetMessageSet("1:*", false)));
+			Assert.False(converted.GetMessage(1).Flags.isSeen);
+			Assert.True(converted.GetMessage(2).Flags.isFlagged);
+			Assert.Equal(Text(2), TextOf(converted.GetMessage(2)));
 		}
 
 		[Fact]

@@ -13,9 +13,21 @@ namespace EvbeDex.ZallaLio.MailStore
 				throw new Exception("startIndex does not reference the start of a parenthesized list in the text string.");
 
 			int currentDepth = 0;
+			bool quoted = false;
 			for(int i = startIndex; i < text.Length; i++)
 			{
-				if(text[i] == '(')
+				// Inside a quoted string a backslash escapes the next character and parentheses
+				// are text.
+				if(quoted)
+				{
+					if(text[i] == '\\')
+						i++;
+					else if(text[i] == '"')
+						quoted = false;
+				}
+				else if(text[i] == '"')
+					quoted = true;
+				else if(text[i] == '(')
 					currentDepth++;
 				else if(text[i] == ')')
 				{
@@ -27,8 +39,7 @@ namespace EvbeDex.ZallaLio.MailStore
 						return i;
 				}
 			}
-			// Returns -1 when the list is never closed. Parentheses inside quoted strings are
-			// counted like any others.
+			// Returns -1 when the list is never closed.
 			return -1;
 		}
 

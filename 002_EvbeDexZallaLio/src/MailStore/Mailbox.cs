@@ -1352,15 +1352,18 @@ namespace EvbeDex.ZallaLio.MailStore
 						// An id matching neither known value means the file predates this binary
 						// layout and was written with BinaryFormatter. It is converted by loading
 						// it the old way and saving it in the new layout, and the rewritten file
-						// is then reopened for reading.
+						// is then reopened for reading past its id, its records loaded afresh.
 						if(id != ID && id != IDOld)
 						{
 							bR.Close();
 							Deserialize_old();
 							SaveState();
 							isOld = true;
+							messageArr.Clear();
+							messageHash.Clear();
 							s = new BufferedStream(new FileStream(ConfigFilePath, FileMode.Open, FileAccess.Read));
 							bR = new BinaryReader(s,Encoding.Default);
+							bR.ReadInt64();
 						}
 						else if(id == IDOld)
 						{
