@@ -171,6 +171,12 @@ namespace Tests.MailStore
 			Assert.Equal(Text(3), TextOf(third));
 			Assert.Equal(mb.Size, reopened.Size);
 
+			// Created again, the folder gives a new message a uid above those it keeps.
+			Assert.True(Mailbox.Create(dir, "Inbox", out reopened));
+			string text5 = Text(5);
+			reopened.AddMessage(ref text5, new MessageFlags());
+			Assert.Equal(new uint[] { 1, 3, 4, 5 }, Uids(reopened.GetMessageSet("1:*", false)));
+
 			// A mailbox.cfg in the legacy formatter layout, one .eml file a message, keeps its flags.
 			string legacy = Path.Combine(dir, "Legacy");
 			Directory.CreateDirectory(legacy);

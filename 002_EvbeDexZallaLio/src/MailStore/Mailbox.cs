@@ -1606,10 +1606,11 @@ namespace EvbeDex.ZallaLio.MailStore
 			if(File.Exists(Path.Combine(rootPath,CFGFILENAME)))
 			{
 				mailbox = Get(rootPath,name);
-				// Recreating an existing mailbox bumps uidValidity and resets lastUid, which tells
-				// IMAP clients their cached uids are no longer valid, and makes it selectable again.
+				// Recreating an existing mailbox bumps uidValidity and resets lastUid to its highest
+				// message, which tells IMAP clients their cached uids are no longer valid while new
+				// uids stay above the messages it keeps, and makes it selectable again.
 				mailbox.uidValidityValue++;
-				mailbox.lastUid = 0;
+				mailbox.lastUid = (mailbox.HighMessage == null) ? 0 : mailbox.HighMessage.Uid;
 				mailbox.noSelect = false;
 			}
 			else

@@ -855,10 +855,16 @@ namespace EvbeDex.ZallaLio.MailStore
                 // This writes the config file through Save each time a folder is first loaded.
                 UpdateMailboxSize(subFolderName, msource.Size);
 
+                // A session that loaded the folder meanwhile has cached it first; that one is used.
                 lock (mailboxArr.SyncRoot)
                 {
-                    mailboxArr.Add(msource);
-                    mailboxHash.Add(mailboxHashKey, msource);
+                    if (mailboxHash.Contains(mailboxHashKey))
+                        msource = (Mailbox)mailboxHash[mailboxHashKey];
+                    else
+                    {
+                        mailboxArr.Add(msource);
+                        mailboxHash.Add(mailboxHashKey, msource);
+                    }
                 }
             }
             return(msource);
