@@ -82,7 +82,7 @@ namespace EvbeDex.ZallaLio.SPF
 			SRS1 srs1 = new SRS1();
 			if (srs1.Parse(email))
 			{
-				if (!srs1.ValidateHash())
+				if (!srs1.ValidateHash() || !TimeStamp.Validate(srs1.bTT))
 					throw new Exception("BOUNCE FAILED VALIDATION on " + thisDomainName);
 
 				batv.HHH = srs1.bHHH;
@@ -94,7 +94,7 @@ namespace EvbeDex.ZallaLio.SPF
 			}
 			else if (batv.Parse(email))
 			{
-				if (!batv.ValidateHash())
+				if (!batv.ValidateHash() || !TimeStamp.Validate(batv.TT))
 					throw new Exception("BOUNCE FAILED VALIDATION on " + thisDomainName);
 
 				return batv.OriginalSenderUser + "@" + batv.OriginalSenderServer;
