@@ -28,6 +28,8 @@ namespace Tests.Spam
 			Assert.Equal(SPFCheckResultType.Fail, fail.result);
 			Assert.Equal("Not Permitted", fail.failReason);
 			Assert.Equal(SPFCheckResultType.Fail, Check("127.0.9.1", "split.spf.test").result);
+			// 7 includes of 7 includes each: more checks in all than maxCalls allows.
+			Assert.Equal(SPFCheckResultType.PermError, Check("127.0.5.1", "fan.spf.test").result);
 		}
 
 		[Fact]

@@ -391,7 +391,7 @@ namespace EvbeDex.ZallaLio.SPF
 		}
 		/// <summary>
 		/// These limits are shared by each checker and its nested checks; the call count is handed
-		/// to each child check.
+		/// to each child check and taken back from it.
 		/// </summary>
 		public static int maxCalls = 100;
 		public static int maxRecursiveCalls = 10;
@@ -558,6 +558,7 @@ namespace EvbeDex.ZallaLio.SPF
 				checker.recursiveCount = recursiveCount + 1;
 				checker.callCount = this.callCount;
 				checker.DoCheck();
+				this.callCount = checker.callCount;
 				result = checker.result;
 				failReason = checker.failReason;
 				failExplanation = checker.failExplanation;
@@ -602,6 +603,7 @@ namespace EvbeDex.ZallaLio.SPF
 			checker.recursiveCount = recursiveCount + 1;
 			checker.callCount = this.callCount;
 			checker.DoCheck();
+			this.callCount = checker.callCount;
 			subCheckResult = checker.result;
 			// Only Pass counts as a match. TempError, PermError and None from the included domain
 			// become Exception, which the caller turns into PermError.
