@@ -43,7 +43,7 @@ namespace EvbeDex.ZallaLio.Remoting
             if(System.Object.ReferenceEquals(rhs,lhs))
                 return true;
             
-            if(((object)rhs==null))
+            if(((object)rhs==null) || ((object)lhs==null))
                 return false; // both are not null but they are not reference equals so they are not equal
             
             if(	lhs.name==rhs.name) 

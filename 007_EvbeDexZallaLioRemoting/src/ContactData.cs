@@ -36,19 +36,19 @@ namespace EvbeDex.ZallaLio.Remoting
         #endregion
 
         /// <summary>
-        /// The HTML-escaped angle brackets make the result ready to show in a page. Whitespace-only
-        /// values count as empty.
+        /// The name and address are HTML-encoded and the angle brackets escaped, so the result is
+        /// ready to show in a page. Whitespace-only values count as empty.
         /// </summary>
         public string NameAndEmail
         {
             get
             {
                 if(fullName.Trim().Length > 0 && email.Trim().Length > 0)
-                    return string.Format("\"{0}\" &lt;{1}&gt;",fullName.Trim(),email.Trim());
+                    return string.Format("\"{0}\" &lt;{1}&gt;",HttpUtility.HtmlEncode(fullName.Trim()),HttpUtility.HtmlEncode(email.Trim()));
                 else if(email.Trim().Length > 0)
-                    return email.Trim();
+                    return HttpUtility.HtmlEncode(email.Trim());
                 else if(fullName.Trim().Length > 0)
-                    return fullName.Trim();
+                    return HttpUtility.HtmlEncode(fullName.Trim());
                 return "";
             }
         }

@@ -256,8 +256,7 @@ namespace EvbeDex.ZallaLio.Remoting
 			if( (object)rhs == (object)lhs )
 				return true;
 
-			// A null lhs with non-null rhs reaches lhs.IsMarked and throws.
-			if( (object)rhs == null )
+			if( (object)rhs == null || (object)lhs == null )
 				return false;
 
 			if(lhs.IsMarked == rhs.IsMarked && lhs.IsSubscribed == rhs.IsSubscribed && lhs.Name == rhs.Name && 

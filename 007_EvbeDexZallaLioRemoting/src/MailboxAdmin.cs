@@ -311,7 +311,7 @@ namespace EvbeDex.ZallaLio.Remoting
             if(System.Object.ReferenceEquals(rhs,lhs))
                 return true;
             
-            if(((object)rhs==null))
+            if(((object)rhs==null) || ((object)lhs==null))
                 return false; // both are not null but they are not reference equals so they are not equal
             
             if(	lhs.replyMessageIndicator==rhs.replyMessageIndicator &&
@@ -419,7 +419,7 @@ namespace EvbeDex.ZallaLio.Remoting
             if(System.Object.ReferenceEquals(rhs,lhs))
                 return true;
             
-            if(((object)rhs==null))
+            if(((object)rhs==null) || ((object)lhs==null))
                 return false; // both are not null but they are not reference equals so they are not equal
             
             if(	lhs.header==rhs.header &&
@@ -511,7 +511,7 @@ namespace EvbeDex.ZallaLio.Remoting
 
         /// <summary>
         /// Used to get the Message part as HTML. If the message has an HTML part, it will be returned,
-        /// otherwise the text part will be returned.
+        /// otherwise the text part, HTML-encoded with its line breaks as &lt;br&gt;.
         /// </summary>
         /// <returns>The HTML string representation of the message</returns>
         public string GetHTML(string defaultEncoding)
@@ -521,7 +521,7 @@ namespace EvbeDex.ZallaLio.Remoting
             this.ProcessPartsRecursive(this.mainPart,sbText,sbHTML,defaultEncoding);
             if(sbHTML.Length > 0)
                 return sbHTML.ToString();
-            return sbText.ToString().Replace("\r\n","<br>");
+            return HttpUtility.HtmlEncode(sbText.ToString()).Replace("\r\n","<br>");
         }
 
         /// <summary>

@@ -209,8 +209,7 @@ namespace EvbeDex.ZallaLio.Remoting
             if( (object)rhs == (object)lhs )
                 return true;
 
-            // If only lhs is null, lhs.UidValidityValue below throws NullReferenceException.
-            if( (object)rhs == null )
+            if( (object)rhs == null || (object)lhs == null )
                 return false;
 
             // Compares the same fields as Equals; size, recipients, flags and attachments are not

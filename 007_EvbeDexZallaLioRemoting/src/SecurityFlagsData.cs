@@ -78,8 +78,7 @@ namespace EvbeDex.ZallaLio.Remoting
 			if( (object)rhs == (object)lhs )
 				return true;
 
-			// A null lhs with non-null rhs throws when lhs is read.
-			if( (object)rhs == null )
+			if( (object)rhs == null || (object)lhs == null )
 				return false;
 
 			if(lhs.isDomainAdmin == rhs.isDomainAdmin && lhs.isSystemAdmin == rhs.isSystemAdmin)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using EvbeDex.ZallaLio.Remoting;
 using Xunit;
@@ -57,6 +58,29 @@ namespace Tests.Remoting
 			RemoteSpool.RemoveMessage(Password, "b.eml", list.messages[1].spoolName);
 			Assert.Equal(2, RemoteSpool.GetSpoolMessageCount(Password, true));
 			Assert.False(File.Exists(Path.Combine(this.server.SpoolFolder, "b.eml")));
+		}
+
+		[Fact]
+		public void ContractData_NullOnTheLeftIsUnequal_TextForPagesIsEncoded()
+		{
+			Assert.False(null == new AliasData("a", new ArrayList()));
+			Assert.True(null != new DomainData("d.test"));
+			Assert.False(null == new Folder("Inbox", 1, 0));
+			Assert.False(null == UserMailSettingsData.Empty);
+			Assert.False(null == SecurityFlagsData.SystemAdmin);
+			Assert.False(null == UserData.Empty);
+			Assert.False(null == MessageData.Empty);
+			Assert.False(null == MessageInfo.Empty);
+
+			ContactData contact = new ContactData();
+			contact.fullName = "<b>Ann</b>";
+			contact.email = "ann@r.test";
+			Assert.Equal("\"&lt;b&gt;Ann&lt;/b&gt;\" &lt;ann@r.test&gt;", contact.NameAndEmail);
+			MessageData message = new MessageData();
+			message.mainPart.type = "text";
+			message.mainPart.subType = "plain";
+			message.mainPart.text = "a<script>\r\nb";
+			Assert.Equal("a&lt;script&gt;<br>b", message.GetHTML(""));
 		}
 
 		/// <summary>
