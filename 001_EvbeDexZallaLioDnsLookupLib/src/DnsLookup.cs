@@ -54,12 +54,13 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
     public byte[] QueryDnsServer(string dnsServerIp, byte[] queryData)
     {
       byte[] retData = new byte[512];
+      Socket dnsServer = null;
 
       try
       {
         IPEndPoint ipEndPoint = new IPEndPoint(IPAddress.Parse(dnsServerIp), 53);
         
-      Socket dnsServer = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+      dnsServer = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         dnsServer.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 2000);
         dnsServer.SendTo(queryData, ipEndPoint);
 
@@ -69,7 +70,7 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
         {
           int remaining = deadline - Environment.TickCount;
           if(remaining <= 0)
-            break;
+            throw new SocketException((int)SocketError.TimedOut);
           dnsServer.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, remaining);
 
         EndPoint ep = (EndPoint)new IPEndPoint(IPAddress.Any, 0);
@@ -83,8 +84,11 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
           }
         }
       }
-      catch
-      {      }
+      finally
+      {
+        if(dnsServer != null)
+          dnsServer.Close();
+      }
       
       return retData;
     }

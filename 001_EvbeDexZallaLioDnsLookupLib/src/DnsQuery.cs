@@ -47,6 +47,7 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
       data[rrSize++] = 0;         // query QCLASS MSB
       data[rrSize++] = (byte)_class;   // query QCLASS LSB
 
+      Array.Resize(ref data, rrSize);
       return data;
     }
 
@@ -86,6 +87,7 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
       data[rrSize++] = 0;         // query QCLASS MSB
       data[rrSize++] = (byte)DnsClass.IN;   // query QCLASS LSB
 
+      Array.Resize(ref data, rrSize);
       return data;
     }
   }

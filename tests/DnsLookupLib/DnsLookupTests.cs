@@ -25,6 +25,11 @@ namespace Tests.DnsLookupLib
 			Assert.Equal("hello from the test zone", string.Join("", txt[0].textArr));
 			txt = lookup.QueryDnsServer("multi.test", QueryType.TXT).GetTxtRecords();
 			Assert.Equal(new string[] { "first part ", "second part ", "third" }, txt[0].textArr);
+
+			DnsQuery query = new DnsQuery();
+			query.name = "example.test";
+			Assert.Equal(30, query.GetQueryBytes(1).Length);   // header, name, type and class only
+			Assert.ThrowsAny<Exception>(delegate() { lookup.QueryDnsServer("127.0.0.3", query.GetQueryBytes(1)); });
 		}
 	}
 }
