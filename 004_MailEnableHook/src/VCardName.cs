@@ -59,9 +59,8 @@ namespace MailEnableHook
 		{
 			loaded = true;
 			int pos = text.IndexOf(':');
-			// With no colon IndexOf returns -1, so the whole text is parsed as the value. Only a
-			// colon at index 0 skips parsing.
-			if(pos == 0)
+			// Without a colon there is no value and the name stays empty.
+			if(pos == -1)
 			{
 				return;
 			}

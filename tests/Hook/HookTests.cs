@@ -162,6 +162,7 @@ namespace Tests.Hook
 			Assert.Equal("Doe", card.Name.FamilyNames[0].Text);
 			Assert.Equal("Jane", card.Name.GivenNames[0].Text);
 			Assert.Equal("Dr.", card.Name.Prefixes[0].Text);
+			Assert.Equal("Doe", new VCardName(":Doe;Jane").FamilyNames[0].Text);
 			Assert.Equal("Dr. Jane Q. Doe", card.FormattedName.Text);
 			Assert.Equal(new string[] { "Company Ltd", "Sales", "Key Accounts" }, Array.ConvertAll(card.Organization.Parts, p => p.Text));
 			Assert.Equal(2, card.PhoneNumbers.Length);
