@@ -71,7 +71,9 @@ namespace EvbeDex.SMConverterLib
                     }
                 }
             }
-            catch
+            // Only a missing file starts an empty list; any other error is thrown before the
+            // constructor's Rewrite could replace the domains that could not be read.
+            catch (FileNotFoundException)
             { }
         }
 
@@ -126,12 +128,15 @@ namespace EvbeDex.SMConverterLib
             // Names are normalised the same way as when loading so lookups match existing keys.
             domainName = domainName.Trim().ToLower();
 
-            lock (domainHash.SyncRoot)
+            // The same lock as Rewrite, so the tables never change while it writes them out.
+            lock (writeLockObj)
             {
                 // Replacing a known domain changes an entry already in the file, which cannot be
-                // patched in place, so the whole file is rewritten.
+                // patched in place, so the whole file is rewritten; without overwrite it is kept.
                 if (domainHash.Contains(domainName))
                 {
+                    if (!this.overwrite)
+                        return;
                     domainHash[domainName] = domainPath;
                     rewrite = true;
                 }
@@ -164,10 +169,12 @@ namespace EvbeDex.SMConverterLib
             // Alias names get the same trim and lowercase as the keys loaded from the file.
             domainAliasName = domainAliasName.Trim().ToLower();
 
-            lock (domainAliasHash.SyncRoot)
+            lock (writeLockObj)
             {
                 if (domainAliasHash.Contains(domainAliasName))
                 {
+                    if (!this.overwrite)
+                        return;
                     domainAliasHash[domainAliasName] = domainName;
                     rewrite = true;
                 }

@@ -202,6 +202,13 @@ namespace Tests.Wizard
 				XmlDocument doc = Load(domainList);
 				Assert.Equal("company,company.example,home,mail.company.test", Values(doc, "//DomainAlias", "name"));
 				Assert.Equal("company.test", doc.SelectSingleNode("//DomainAlias[@name='company.example']/@domain").Value);
+				// without overwrite a listed domain keeps its folder; a list that can't be read is kept
+				new DomainListXmlWriter(domainList, false).AddDomain("other.test", "moved");
+				Assert.Equal("other", Load(domainList).SelectSingleNode("//Domain[@name='other.test']/@directory").Value);
+				string bad = Path.Combine(dir, "bad.xml");
+				File.WriteAllText(bad, "<DomainList>R&D<Domain name=\"kept.test\" directory=\"kept\" /></DomainList>");
+				Assert.Throws<XmlException>(() => new DomainListXmlWriter(bad, true));
+				Assert.Contains("kept.test", File.ReadAllText(bad));
 
 				string company = Path.Combine(domains, "company.test");
 				doc = Load(Path.Combine(company, "domainConfig.xml"));
