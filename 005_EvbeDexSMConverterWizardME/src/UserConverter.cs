@@ -1,6 +1,7 @@
 using System;
 using System.Text; 
 using System.IO;
+using System.Security;
 using System.Collections; 
 using EvbeDex.SMConverterLib;
 using MailEnableHook; 
@@ -136,7 +137,11 @@ namespace EvbeDex.SMConverterWizard_ME
 
 					folderSize += mailMessageInfo.size;
 				}
-				catch { }
+				catch (Exception exc)
+				{
+					if (errorEvent != null)
+						errorEvent(user.username, exc.Message, exc.StackTrace);
+				}
 
 				uidMax++;
 			}
@@ -249,28 +254,28 @@ namespace EvbeDex.SMConverterWizard_ME
 					contactId); 
 
 				if (contact.Name.GivenNames.Length > 0)
-					sb.AppendFormat("    <firstName>{0}</firstName>\r\n", contact.Name.GivenNames[0].Text); 
+					sb.AppendFormat("    <firstName>{0}</firstName>\r\n", SecurityElement.Escape(contact.Name.GivenNames[0].Text)); 
 
 				if (contact.Name.FamilyNames.Length > 0)
 					sb.AppendFormat(
 					"    <lastName>{0}</lastName>\r\n", 
-					contact.Name.FamilyNames[0].Text);
+					SecurityElement.Escape(contact.Name.FamilyNames[0].Text));
 
 				sb.AppendFormat(
 					"    <fullName>{0}</fullName>\r\n",
-					contact.FormattedName.Text); 
+					SecurityElement.Escape(contact.FormattedName.Text)); 
 
 				if (contact.Organization.Parts.Length > 0)
 				{
 					sb.AppendFormat(
 						"    <company>{0}</company>\r\n", 
-						contact.Organization.Parts[0].Text);
+						SecurityElement.Escape(contact.Organization.Parts[0].Text));
 
 					if (contact.Organization.Parts.Length > 1)
 					{
 						sb.Append("    <jobTitle>");
 						for (int i = 1; i < contact.Organization.Parts.Length; i++)
-							sb.AppendFormat("{0} ",	contact.Organization.Parts[i].Text);
+							sb.AppendFormat("{0} ",	SecurityElement.Escape(contact.Organization.Parts[i].Text));
 						sb.AppendFormat("</jobTitle>\r\n");
 					}
 				}
@@ -282,19 +287,19 @@ namespace EvbeDex.SMConverterWizard_ME
 					if (phoneNumber.Type.home)
 						sb.AppendFormat(
 							"    <homePhone>{0}</homePhone>\r\n",
-							phoneNumber.Number); 
+							SecurityElement.Escape(phoneNumber.Number)); 
 					else if (phoneNumber.Type.work)
 						sb.AppendFormat(
 							"    <busPhone>{0}</busPhone>\r\n",
-							phoneNumber.Number);
+							SecurityElement.Escape(phoneNumber.Number));
 					else if (phoneNumber.Type.cell)
 						sb.AppendFormat(
 							"    <mobilePhone>{0}</mobilePhone>\r\n", 
-							phoneNumber.Number);
+							SecurityElement.Escape(phoneNumber.Number));
 				}
 
 				if (contact.EmailAddresses.Length > 0)
-					sb.AppendFormat("    <email>{0}</email>\r\n", contact.EmailAddresses[0].Address); 
+					sb.AppendFormat("    <email>{0}</email>\r\n", SecurityElement.Escape(contact.EmailAddresses[0].Address)); 
 
 				sb.Append("    <favoriteRating>-1</favoriteRating>\r\n"); 
 				sb.Append("  </Contact>\r\n");

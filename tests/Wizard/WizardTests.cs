@@ -86,6 +86,7 @@ namespace Tests.Wizard
 			Click("nextButton");
 			((TextBox)Get(Page(), "domainPathBox")).Text = domainsPath;
 			((TextBox)Get(Page(), "domainXmlPathBox")).Text = domainListPath;
+			((ComboBox)Get(Page(), "ipComboBox")).Text = "192.0.2.7";
 			((CheckBox)Get(Page(), "autoEnableDomainsCheckBox")).Checked = true;
 			Click("nextButton");
 		}
@@ -93,6 +94,14 @@ namespace Tests.Wizard
 		private void SelectAllAndConvert(string lastServerLine)
 		{
 			((Button)Get(Page(), "selectAllButton")).PerformClick();
+			Convert(lastServerLine);
+		}
+
+		/// <summary>
+		/// From the post office page with its selection made, through the conversion.
+		/// </summary>
+		private void Convert(string lastServerLine)
+		{
 			Click("nextButton");
 			Click("nextButton");
 			Assert.IsType<ConfirmationControl>(Page());
@@ -169,8 +178,8 @@ namespace Tests.Wizard
 		/// <summary>
 		/// Converts the sample install twice into a temporary folder whose domain list already
 		/// holds another domain: the first pass loads each domain into the stand-in, the second
-		/// asks before overwriting, reloads them and leaves well-formed files. A list that can't be
-		/// written is logged and the rest goes on.
+		/// asks before overwriting, reloads them and leaves well-formed files; a third converts HOME
+		/// alone. A list or message that can't be written is logged and the rest goes on.
 		/// </summary>
 		[Fact]
 		public void ConvertsSampleInstall_ThenOverwritesOnlyAfterYes()
@@ -213,6 +222,7 @@ namespace Tests.Wizard
 				string company = Path.Combine(domains, "company.test");
 				doc = Load(Path.Combine(company, "domainConfig.xml"));
 				Assert.Equal("john", doc.SelectSingleNode("//mainDomainAdmin").InnerText);
+				Assert.Equal("192.0.2.7", doc.SelectSingleNode("//serverIP").InnerText);
 				Assert.Equal("True", doc.SelectSingleNode("//showListMenu").InnerText);
 				Assert.Equal("jane,john,mark,news,sales", Values(Load(Path.Combine(company, "accountList.xml")), "//Address", "name"));
 
@@ -227,7 +237,9 @@ namespace Tests.Wizard
 				Assert.Equal(new string[] { "Inbox", "Sent Items" }, subscribed);
 				Assert.Equal(2, EvbeDex.ZallaLio.MailStore.Mailbox.Deserialize(Path.Combine(company, @"Users\john\Inbox\mailbox.cfg")).messages.Length);
 				Assert.NotEmpty(Directory.GetFiles(Path.Combine(company, @"Users\john\Inbox"), "*.grp"));
-				Assert.Equal(2, Load(Path.Combine(company, @"Users\john\addressBook.xml")).GetElementsByTagName("Contact").Count);
+				doc = Load(Path.Combine(company, @"Users\john\addressBook.xml"));
+				Assert.Equal(2, doc.GetElementsByTagName("Contact").Count);
+				Assert.Equal("Company Ltd,Smith & Sons", Values(doc, "//*[local-name()='company']", null));
 				Assert.Equal(3, Load(Path.Combine(company, @"Alias\sales\aliasList.xml")).GetElementsByTagName("Address").Count);
 
 				string news = Path.Combine(company, @"Lists\news");
@@ -252,13 +264,30 @@ namespace Tests.Wizard
 				Click("nextButton");
 				Assert.IsType<ConfirmationControl>(Page());
 
+				// jane's group file is now a folder: her message can't be added and that is logged
+				foreach (string grp in Directory.GetFiles(Path.Combine(company, @"Users\jane\Inbox"), "*.grp"))
+				{
+					File.Delete(grp);
+					Directory.CreateDirectory(grp);
+				}
 				Click("backButton");
 				Click("backButton");
 				this.answers.Enqueue(DialogResult.Yes);
 				SelectAllAndConvert("ReloadDomain home.test: reloaded");
 				Assert.Contains("ReloadDomain company.test: reloaded", this.server.Output.ToArray());
+				Assert.Contains("COMPANY - company.test - jane\r\n", ((TextBox)Get(Page(), "logBox")).Text);
 				Assert.Equal("jane,john,mark,news,sales", Values(Load(Path.Combine(company, "accountList.xml")), "//Address", "name"));
 				Assert.Equal(3, Load(Path.Combine(company, @"Alias\sales\aliasList.xml")).GetElementsByTagName("Address").Count);
+
+				// A third pass of HOME alone: the progress bar's maximum is its one post office
+				this.server.Output.Clear();
+				Click("restartButton");
+				Click("nextButton");
+				Click("nextButton");
+				((ListBox)Get(Page(), "postOfficesBox")).SetSelected(1, true);
+				this.answers.Enqueue(DialogResult.Yes);
+				Convert("ReloadDomain home.test: reloaded");
+				Assert.Equal(1, ((ProgressBar)Get(Page(), "conversionProgressBar")).Maximum);
 				this.form.Close();
 			}
 			finally

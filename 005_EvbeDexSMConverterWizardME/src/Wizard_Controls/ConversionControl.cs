@@ -18,8 +18,8 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
 		private System.Windows.Forms.Label currentDomainLabel;
 		private System.ComponentModel.Container components = null;
 		/// <summary>
-		/// The progress maximum is taken from the first status update only; later totalCount values
-		/// are ignored.
+		/// The progress maximum is taken from the first status update of each conversion; later
+		/// totalCount values are ignored.
 		/// </summary>
 		bool maxSet = false;
 
@@ -124,6 +124,7 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
         /// </summary>
         public override void DoInit()
 		{
+            maxSet = false;
             //Instantiate the converter and set up events
             conversionInfo.meConverter = new MailEnableConversion(conversionInfo.smarterMailSettings.rootDomainPath, 
                 conversionInfo.smarterMailSettings.domainListXmlPath, conversionInfo.smarterMailSettings.defaultDomainIP,

@@ -269,9 +269,8 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
 
 		public override void DoDone()
 		{
-            // Assumes an address is selected; with an empty list SelectedItem is null and this
-            // line throws.
-            string ip = this.ipComboBox.SelectedItem.ToString();
+            // The box's text is the selected or typed address, empty when none was found or typed.
+            string ip = this.ipComboBox.Text;
 
             conversionInfo.smarterMailSettings.domainListXmlPath = this.domainXmlPathBox.Text;
 			conversionInfo.smarterMailSettings.rootDomainPath = this.domainPathBox.Text;
