@@ -77,6 +77,12 @@ namespace Tests.MailStore
 			Assert.False(uids.Contains((uint)3));
 			Assert.False(uids.Contains((uint)150));
 			AssertTexts(after);
+
+			// A rebuild whose temporary file can't be written fails and keeps the group file.
+			Directory.CreateDirectory(Path.Combine(dir, "2026_3_7.grptemp"));
+			Assert.ThrowsAny<Exception>(() => after.Delete(new uint[] { 7 }));
+			Assert.Equal(203, Uids(new GroupFile(path)).Count);
+			Directory.Delete(Path.Combine(dir, "2026_3_7.grptemp"));
 		}
 
 		[Fact]
@@ -122,6 +128,9 @@ namespace Tests.MailStore
 			Assert.Equal("(NIL NIL \"bob\" \"b.test\")", to[1].ToParenthesizedList());
 			Assert.Equal("Lee, Ann, bob@b.test", Parser.GetFriendlyEmail(header["to"]));
 			Assert.Equal("ann", Parser.StripUserName("ann@a.test"));
+
+			// A parameter value may hold "=".
+			Assert.Equal("\"=_a=b\"", new MimeHeaderFieldParameter("boundary=\"=_a=b\"").Value);
 
 			header["Subject"] = "new";
 			Assert.StartsWith("Return-Path: <bounce@a.test>\r\nReceived: from mx.a.test", header.ToString());

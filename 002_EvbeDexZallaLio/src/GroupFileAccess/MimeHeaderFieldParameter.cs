@@ -15,13 +15,13 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 
 
 		/// <summary>
-		/// Exactly one "=" is required; a value that itself holds "=" throws.
+		/// Splits at the first "="; the value may hold more, as a boundary often does.
 		/// </summary>
 		public MimeHeaderFieldParameter( string rawParameter )
 		{
 			// separate name and value
-			string[] nameAndValue = rawParameter.Split( '=' );
-			// Zero or several equal signs both count as malformed here.
+			string[] nameAndValue = rawParameter.Split( new char[] { '=' }, 2 );
+			// A parameter without an equal sign is malformed.
 			if ( nameAndValue.Length != 2 )
 				throw new Exception( "malformed mime header field parameter" );
 

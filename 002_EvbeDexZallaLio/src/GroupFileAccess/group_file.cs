@@ -224,6 +224,8 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 			{
 				string err = ex.Message + "\r\n" + ex.StackTrace;
 				err.Trim();
+				// A failed copy must not pass as stored: a rebuild then keeps the original file.
+				throw;
 			}
 		}
 
