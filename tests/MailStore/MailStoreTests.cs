@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Reflection;
+using System.Threading;
 using EvbeDex.Common;
 using EvbeDex.ZallaLio.GroupFileAccess;
 using EvbeDex.ZallaLio.MailStore;
@@ -78,11 +80,40 @@ namespace Tests.MailStore
 			Assert.False(uids.Contains((uint)150));
 			AssertTexts(after);
 
+			// An add waiting for the lock while a rebuild unloads the index reloads it.
+			File.WriteAllText(src, Text(300));
+			Exception error = null;
+			Thread adder = new Thread(delegate() { try { after.Add(src, 300, true); } catch (Exception e) { error = e; } });
+			lock (typeof(GroupFile).GetField("fileLockObj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(after))
+			{
+				adder.Start();
+				while ((adder.ThreadState & ThreadState.WaitSleepJoin) == 0)
+					Thread.Sleep(10);
+				after.Delete(new uint[] { 5 });
+			}
+			adder.Join();
+			Assert.Null(error);
+			Assert.Equal(203, Uids(new GroupFile(path)).Count);
+			AssertTexts(new GroupFile(path));
+
+			// A copy from a group file that can't be read fails instead of storing an empty message.
+			string gonePath = Path.Combine(dir, "gone", "2026_3_7.grp");
+			Directory.CreateDirectory(Path.GetDirectoryName(gonePath));
+			File.Copy(path, gonePath);
+			GroupFile gone = new GroupFile(gonePath);
+			Assert.NotNull(gone.GetHeaderItem(7));
+			File.Delete(gonePath);
+			Assert.ThrowsAny<Exception>(() => new GroupFile(dir, new DateTime(2026, 3, 8)).Add(gone, 7, 7));
+
 			// A rebuild whose temporary file can't be written fails and keeps the group file.
 			Directory.CreateDirectory(Path.Combine(dir, "2026_3_7.grptemp"));
 			Assert.ThrowsAny<Exception>(() => after.Delete(new uint[] { 7 }));
 			Assert.Equal(203, Uids(new GroupFile(path)).Count);
 			Directory.Delete(Path.Combine(dir, "2026_3_7.grptemp"));
+
+			// Keeping only uids the file does not hold leaves no message and no file.
+			after.Rewrite(new uint[] { 999 });
+			Assert.Empty(Directory.GetFiles(dir, "2026_3_7*"));
 		}
 
 		[Fact]

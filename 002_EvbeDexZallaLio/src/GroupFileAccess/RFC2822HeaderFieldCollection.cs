@@ -63,9 +63,25 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 			}
 			set
 			{
-				// Replacing an item by index does not raise the event.
 				List[index] = value;
+				if ( collectionModifiedEvent != null )
+					collectionModifiedEvent();
 			}
+		}
+
+		/// <summary>
+		/// RemoveAt and Clear, inherited from CollectionBase, raise the event too.
+		/// </summary>
+		protected override void OnRemoveComplete( int index, object value )
+		{
+			if ( collectionModifiedEvent != null )
+				collectionModifiedEvent();
+		}
+
+		protected override void OnClearComplete()
+		{
+			if ( collectionModifiedEvent != null )
+				collectionModifiedEvent();
 		}
 	}
 }

@@ -73,9 +73,6 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 			byte[] buffer = new byte[8192];
 			bool lockTaken = false;
 
-			if( this.items == null )
-				this.Load();
-
 			try
 			{
 				if ( wait )
@@ -86,6 +83,10 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 					if ( !lockTaken )
 						return false;
 				}
+
+				// Loaded under the lock: a rebuild holding it unloads the index.
+				if( this.items == null )
+					this.Load();
 
 				try
 				{
@@ -170,11 +171,11 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 
 		public void AddFromText( ref string messageText, uint uid )
 		{
-			if( this.items == null )
-				this.Load();
-
 			lock( this.fileLockObj )
 			{
+				if( this.items == null )
+					this.Load();
+
 				long startOffset = this.AddHeaderItem( uid );
 
 				using ( StreamWriter sw = new StreamWriter( this.filePath, true, System.Text.Encoding.Default ) )
@@ -231,7 +232,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 
 		/// <summary>
 		/// Appends the stored bytes of the message with this uid to the end of the writer's stream.
-		/// It does nothing if the uid is not present.
+		/// It does nothing if the uid is not present, and throws if the bytes can't be read.
 		/// </summary>
 		public void AppendMessage( uint uid, BinaryWriter bw )
 		{
@@ -281,6 +282,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 				{
 					string err = ex.Message + "\r\n" + ex.StackTrace;
 					err.Trim();
+					throw;
 				}
 				finally
 				{
@@ -303,11 +305,11 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 			int size = 0;
 			string line = "";
 
-			if( this.items == null )
-				this.Load();
-
 			lock( this.fileLockObj )
 			{
+				if( this.items == null )
+					this.Load();
+
 				startOffset = this.AddHeaderItem( uid );
 
 				using( StreamWriter sw = new StreamWriter( this.filePath, true, System.Text.Encoding.Default ) )
@@ -416,13 +418,13 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 		/// </summary>
 		public void Delete( uint[] uids )
 		{
-			if( this.items == null )
-				this.Load();
-
 			string tempFilePath = filePath.Replace( ".grp", ".grptemp" );
 
 			lock( this.fileLockObj )
 			{
+				if( this.items == null )
+					this.Load();
+
 				if( File.Exists( tempFilePath ) )
 					File.Delete( tempFilePath );
 
@@ -467,15 +469,15 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 		}
 
 		/// <summary>
-		/// Keeps only the listed uids. An empty list deletes the whole file.
+		/// Keeps only the listed uids. An empty list, or one naming no stored uid, deletes the whole file.
 		/// </summary>
 		public void Rewrite( uint[] uidsToKeep )
 		{
-			if( this.items == null )
-				this.Load();
-
 			lock( this.fileLockObj )
 			{
+				if( this.items == null )
+					this.Load();
+
 				if( uidsToKeep.Length == 0 )
 				{
 					File.Delete( this.filePath );
@@ -515,7 +517,8 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 						string oldPath = filePath.Replace( ".grp", "grpold" );
 						if( File.Exists( oldPath ) ) File.Delete( oldPath );
 						File.Move( filePath, oldPath );
-						File.Move( tempFilePath, filePath );
+						// No temporary file when none of the uids is stored: nothing is kept.
+						if( File.Exists( tempFilePath ) ) File.Move( tempFilePath, filePath );
 						File.Delete( oldPath );
 						Unload();
 					}
@@ -747,11 +750,11 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 
 		public GroupFileItem GetHeaderItem( uint uid )
 		{
-			if( this.items == null )
-				this.Load();
-
 			lock( this.fileLockObj )
 			{
+				if( this.items == null )
+					this.Load();
+
 				for( int i = 0; i < this.items.Length; i++ )
 				{
 					if( this.items[i] != null && this.items[i].uid == uid )
