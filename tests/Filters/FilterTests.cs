@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using EvbeDex.ZallaLio.GroupFileAccess;
 using EvbeDex.ZallaLio.MailStore;
@@ -177,6 +178,18 @@ namespace Tests.Filters
 			Assert.False(loaded.GetTargetAddress("a.test", out target));
 			loaded.AddBlock("new@example.test", new string[] { "d.test" });
 			Assert.Equal(2, loaded.blocks[1].id);
+
+			// Adds and deletes from two threads at once lose no block.
+			DomainForwarding shared = new DomainForwarding();
+			Thread other = new Thread(delegate() { for (int i = 0; i < 2000; i++) shared.AddBlock("a@example.test", new string[] { "a.test" }); });
+			other.Start();
+			for (int i = 0; i < 2000; i++)
+			{
+				shared.AddBlock("b@example.test", new string[] { "b.test" });
+				shared.DeleteBlock(-1);
+			}
+			other.Join();
+			Assert.Equal(4000, shared.blocks.Length);
 		}
 
 		[Fact]

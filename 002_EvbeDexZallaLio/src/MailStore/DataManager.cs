@@ -286,8 +286,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		{
             string xmlFileName = Path.Combine(directory, string.Format("{0}.xml", fileName));
             string xmlBakFileName = Path.Combine(directory, string.Format("{0}_bak.xml", fileName));
-			// A corrupt main file is ignored and leaves the data set empty; the backup is used
-			// only when the main file is missing.
+			// A corrupt main file is read from the backup, and without a backup its error reaches
+			// the caller; a missing main file is restored from the backup.
 			if (File.Exists(xmlFileName))
 			{
 				try
@@ -295,7 +295,12 @@ namespace EvbeDex.ZallaLio.MailStore
 					dataSet.ReadXml(xmlFileName);
 				}
                 catch
-                { }
+                {
+                    if (!File.Exists(xmlBakFileName))
+                        throw;
+                    dataSet.Clear();
+                    dataSet.ReadXml(xmlBakFileName);
+                }
 			}
             else if (File.Exists(xmlBakFileName))
             {

@@ -7,20 +7,22 @@ namespace EvbeDex.ZallaLio.MailStore
 	{
 		public int nextBlockID = 0;
 		public DomainForwardingBlock[] blocks = new DomainForwardingBlock[0];
+		private object blocksLockObj = new object();
 
 		public DomainForwarding()
 		{}
 
 		public void AddBlock(string targetAddress, string[] domains)
 		{
-			DomainForwardingBlock[] newBlocks = new DomainForwardingBlock[blocks.Length + 1];
+			DomainForwardingBlock[] newBlocks;
 			DomainForwardingBlock block;
 			int i;
 
-			// Each add replaces the array, so later callers lock the SyncRoot of a new array. Two
-			// adds can therefore run at once.
-			lock(blocks.SyncRoot)
+			// Each add replaces the array, so every change and read locks blocksLockObj, not the
+			// array.
+			lock(this.blocksLockObj)
 			{
+				newBlocks = new DomainForwardingBlock[blocks.Length + 1];
 				// Ids come from nextBlockID, which is raised past the loaded maximum when blocks
 				// are added from a file.
 				block = new DomainForwardingBlock(nextBlockID++, targetAddress, domains);
@@ -32,12 +34,13 @@ namespace EvbeDex.ZallaLio.MailStore
 		}
 		public void AddBlock(string targetAddress, ArrayList domainList)
 		{
-			DomainForwardingBlock[] newBlocks = new DomainForwardingBlock[blocks.Length + 1];
+			DomainForwardingBlock[] newBlocks;
 			DomainForwardingBlock block;
 			int i;
 
-			lock(blocks.SyncRoot)
+			lock(this.blocksLockObj)
 			{
+				newBlocks = new DomainForwardingBlock[blocks.Length + 1];
 				block = new DomainForwardingBlock(nextBlockID++, targetAddress, domainList);
 				for(i = 0; i < blocks.Length; i++)
 					newBlocks[i] = blocks[i];
@@ -48,12 +51,13 @@ namespace EvbeDex.ZallaLio.MailStore
 
 		public void AddBlock(DomainForwardingBlock block)
 		{
-			DomainForwardingBlock[] newBlocks = new DomainForwardingBlock[blocks.Length + 1];
+			DomainForwardingBlock[] newBlocks;
 			int maxId = block.id;
 			int i;
 
-			lock(blocks.SyncRoot)
+			lock(this.blocksLockObj)
 			{
+				newBlocks = new DomainForwardingBlock[blocks.Length + 1];
 				for(i = 0; i < blocks.Length; i++)
 				{
 					newBlocks[i] = blocks[i];					
@@ -62,9 +66,9 @@ namespace EvbeDex.ZallaLio.MailStore
 					maxId = (blocks[i].id > maxId) ? blocks[i].id : maxId;
 				}
 				nextBlockID = maxId + 1;
+				newBlocks[newBlocks.Length - 1] = block;
+				blocks = newBlocks;
 			}
-			newBlocks[newBlocks.Length - 1] = block;
-			blocks = newBlocks;
 		}
 
 		public void UpdateBlock(int blockID, string targetAddress, string[] domains)
@@ -72,7 +76,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			DomainForwardingBlock block = null;
 			int i;
 
-			lock(blocks.SyncRoot)
+			lock(this.blocksLockObj)
 			{
 				for(i = 0; i < blocks.Length; i++)
 				{
@@ -97,17 +101,17 @@ namespace EvbeDex.ZallaLio.MailStore
 			ArrayList newBlocksList = new ArrayList();
 			int i;
 
-			lock(blocks.SyncRoot)
+			lock(this.blocksLockObj)
 			{
 				for(i = 0; i < blocks.Length; i++)
 				{
 					if (blocks[i].id != blockID)
 						newBlocksList.Add(blocks[i]);
 				}
-			}
 
-			// Deleting an unknown id is silently a no-op apart from rebuilding the array.
-			blocks = (DomainForwardingBlock[])newBlocksList.ToArray(typeof(DomainForwardingBlock));
+				// Deleting an unknown id is silently a no-op apart from rebuilding the array.
+				blocks = (DomainForwardingBlock[])newBlocksList.ToArray(typeof(DomainForwardingBlock));
+			}
 		}
 
 		public bool GetTargetAddress(string domainName, out string targetAddress)
@@ -119,7 +123,7 @@ namespace EvbeDex.ZallaLio.MailStore
 
 			int i;
 
-			lock(blocks.SyncRoot)
+			lock(this.blocksLockObj)
 			{
 				for(i = 0; i < blocks.Length; i++)
 				{

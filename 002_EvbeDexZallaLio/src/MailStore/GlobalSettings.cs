@@ -454,6 +454,10 @@ namespace EvbeDex.ZallaLio.MailStore
 										//Load AutoCleanOptions
 										Load_AutoCleanOptions(reader);
 										continue;
+									case "whitelist":
+										//Load the e-mail WhiteList that Save_WhiteList writes
+										LoadSection_WhiteList(reader);
+										continue;
 
 								}
 								SkipSection(reader, reader.Name.ToLower());

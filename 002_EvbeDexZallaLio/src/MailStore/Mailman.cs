@@ -875,7 +875,9 @@ namespace EvbeDex.ZallaLio.MailStore
 		public void DeleteDomain(string name, bool deleteFiles)
 		{
 			Domain domain = null;
-			GetDomain(name, out domain);
+			// Only the domain of that name is deleted, not one that an alias or "mail." leads to.
+			if(GetDomain(name, out domain) && domain.GetHashKey() != Domain.GetHashKey(name))
+				domain = null;
 
 			// delete all aliases for the domain
 			try 
