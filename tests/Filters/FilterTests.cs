@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Xml;
 using EvbeDex.ZallaLio.GroupFileAccess;
@@ -190,6 +191,21 @@ namespace Tests.Filters
 			}
 			other.Join();
 			Assert.Equal(4000, shared.blocks.Length);
+
+			// A load waiting on a save still finds the old file; a file cut short is an error.
+			object sfLock = typeof(DomainForwardingXml).GetField("sfLockObj", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Thread save = new Thread(delegate() { DomainForwardingXml.Save(xml, loaded); });
+			lock (sfLock)
+			{
+				save.Start();
+				while (save.ThreadState != ThreadState.WaitSleepJoin)
+					Thread.Sleep(10);
+				Assert.True(File.Exists(xml));
+			}
+			save.Join();
+			File.WriteAllText(xml, File.ReadAllText(xml).Replace("</DomainForwardingDataSet>", ""));
+			Assert.ThrowsAny<XmlException>(() => DomainForwardingXml.Load(xml));
+			Assert.Empty(DomainForwardingXml.Load(Path.Combine(this.dir, "none.xml")).blocks);
 		}
 
 		[Fact]

@@ -144,12 +144,12 @@ namespace EvbeDex.ZallaLio.MailStore
 
 
 		#region Variable Declaration
-		private ArrayList blockedIPRangeArr;
-		private Hashtable blockedIPHash;
-		private ArrayList whiteListedIPRangeArr;
-		private Hashtable whiteListedIPHash;
-		private Hashtable temporaryBlockedIPHash;
-		private Hashtable ipConnectionWatchHash;
+		private ArrayList blockedIPRangeArr = new ArrayList();
+		private Hashtable blockedIPHash = new Hashtable();
+		private ArrayList whiteListedIPRangeArr = new ArrayList();
+		private Hashtable whiteListedIPHash = new Hashtable();
+		private Hashtable temporaryBlockedIPHash = new Hashtable();
+		private Hashtable ipConnectionWatchHash = new Hashtable();
 		private TimeSpan connectionCounterTimeOut;
 		private int connectionCounterThreshold;
 		private TimeSpan tempBlockPeriod;
@@ -231,13 +231,16 @@ namespace EvbeDex.ZallaLio.MailStore
 			tempBlock.timeOut = blockTill;
 			string key = tempBlock.GetHashKey();
 
-			if (!temporaryBlockedIPHash.Contains(key))
+			lock (temporaryBlockedIPHash.SyncRoot)
 			{
-				temporaryBlockedIPHash.Add(key, tempBlock);
-				if (++cleanTempBlockHashCounter > 1000)
+				if (!temporaryBlockedIPHash.Contains(key))
 				{
-					CleanTemporaryHash();
-					cleanTempBlockHashCounter = 0;
+					temporaryBlockedIPHash.Add(key, tempBlock);
+					if (++cleanTempBlockHashCounter > 1000)
+					{
+						CleanTemporaryHash();
+						cleanTempBlockHashCounter = 0;
+					}
 				}
 			}
 		}
@@ -246,8 +249,9 @@ namespace EvbeDex.ZallaLio.MailStore
 		{
 			string key = Block.GetHashKey(ip);
 
-			if (temporaryBlockedIPHash.Contains(key))
-				temporaryBlockedIPHash.Remove(key);
+			lock (temporaryBlockedIPHash.SyncRoot)
+				if (temporaryBlockedIPHash.Contains(key))
+					temporaryBlockedIPHash.Remove(key);
 		}
 
 		private void CleanTemporaryHash()
@@ -530,14 +534,17 @@ namespace EvbeDex.ZallaLio.MailStore
 		{
 			ArrayList removeArr = new ArrayList();
 
-			foreach (ConnectionWatch watch in ipConnectionWatchHash.Values)
+			lock (ipConnectionWatchHash.SyncRoot)
 			{
-				if (watch.timeOut < DateTime.Now)
-					removeArr.Add(watch);
-			}
+				foreach (ConnectionWatch watch in ipConnectionWatchHash.Values)
+				{
+					if (watch.timeOut < DateTime.Now)
+						removeArr.Add(watch);
+				}
 
-			foreach (ConnectionWatch watch in removeArr)
-				ipConnectionWatchHash.Remove(watch.GetHashKey());
+				foreach (ConnectionWatch watch in removeArr)
+					ipConnectionWatchHash.Remove(watch.GetHashKey());
+			}
 		}
 
 		/// <summary>
@@ -581,8 +588,9 @@ namespace EvbeDex.ZallaLio.MailStore
 				builder.Append("No temporary blocks\r\n");
 			else
 			{
-				foreach (TemporaryBlock blk in temporaryBlockedIPHash.Values)
-					builder.Append(blk.ToString() + "\r\n");
+				lock (temporaryBlockedIPHash.SyncRoot)
+					foreach (TemporaryBlock blk in temporaryBlockedIPHash.Values)
+						builder.Append(blk.ToString() + "\r\n");
 			}
 
 			builder.Append("\r\n\t##### IP CONNECTION WATCH #####\r\n");
@@ -590,8 +598,9 @@ namespace EvbeDex.ZallaLio.MailStore
 				builder.Append("No ip connections being watched\r\n");
 			else
 			{
-				foreach (ConnectionWatch blk in ipConnectionWatchHash.Values)
-					builder.Append(blk.ToString() + "\r\n");
+				lock (ipConnectionWatchHash.SyncRoot)
+					foreach (ConnectionWatch blk in ipConnectionWatchHash.Values)
+						builder.Append(blk.ToString() + "\r\n");
 			}
 
 			return builder.ToString();

@@ -13,18 +13,13 @@ namespace EvbeDex.ZallaLio.MailStore
 		private static object sfLockObj = new object();
 		public static void Save(string xmlFilePath, DomainForwarding sf)
 		{
-			// The old file is deleted before the lock is taken. A failed write therefore leaves no
-			// file at all.
-			if (File.Exists(xmlFilePath))
-				File.Delete(xmlFilePath);
-
 			XmlTextWriter writer = null;
 
 			try
 			{
 				lock(sfLockObj)
 				{
-					writer = new XmlTextWriter(xmlFilePath, System.Text.Encoding.UTF8);
+					writer = new XmlTextWriter(xmlFilePath + ".tmp", System.Text.Encoding.UTF8);
 					writer.Formatting = Formatting.Indented;
 
 					writer.WriteStartDocument();
@@ -40,6 +35,10 @@ namespace EvbeDex.ZallaLio.MailStore
 					// Closing twice is harmless; the finally block closes the writer again when an
 					// exception is thrown.
 					writer.Close();
+					// The old file is replaced under the lock, once the new one is written whole.
+					if (File.Exists(xmlFilePath))
+						File.Delete(xmlFilePath);
+					File.Move(xmlFilePath + ".tmp", xmlFilePath);
 				}
 			}
 			finally
@@ -109,8 +108,8 @@ namespace EvbeDex.ZallaLio.MailStore
 						}
 					}
 				}
-				catch
-				{}
+				catch (FileNotFoundException)
+				{}	// No file yet: no forwarding.
 				finally
 				{
 					// Done with the xml reader,  close it
@@ -151,7 +150,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					{
 						case "blockid":
 							// A non-numeric blockID throws here, which aborts the whole Load and
-							// not only this block.
+							// reaches its caller.
 							blockID = int.Parse(reader.Value);
 							break;
 						case "targetaddress":

@@ -587,8 +587,8 @@ namespace EvbeDex.ZallaLio.MailStore
 				#endregion
 
 			}  //end monitor
-			// This runs outside mailConfigLockObj and reads a separate file. Any failure there
-			// yields an empty DomainForwarding instead of an exception.
+			// This runs outside mailConfigLockObj and reads a separate file. A missing file yields
+			// an empty DomainForwarding; a file that can't be read throws, as mailConfig.xml does.
 			LoadDomainForwarding();
 		}
 
@@ -599,7 +599,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				string path = Path.Combine(DataManager.mailRootPath, "domainForwarding.xml");
 				domainForwarding = DomainForwardingXml.Load(path);
 			}
-			catch
+			catch (FileNotFoundException)
 			{
 				domainForwarding = new DomainForwarding();
 			}

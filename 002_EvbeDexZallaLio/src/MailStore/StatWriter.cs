@@ -397,19 +397,22 @@ namespace EvbeDex.ZallaLio.MailStore
 			else if(!File.Exists(filePath))
 				//no file, no stats, return empty
 				return sd;
+			// Another month's blocks may lie in another order, so the positions come from its own header.
+			StatHeader header = new StatHeader();
+			header.Load(filePath);
 			//get the position..legacy..if it is not there..it is -1..that is ok, just don't want to read negative index
-			int pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.BytesReceived);
+			int pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.BytesReceived, header);
 			// The check also skips position 0, which can only mean a missing type, since real
 			// blocks start after the header.
 			if(pos > 0)
 				sd.bytesReceived = Read(pos,filePath);
-			pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.BytesSent);
+			pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.BytesSent, header);
 			if(pos > 0)
 				sd.bytesSent = Read(pos,filePath);
-			pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.MessagesReceived);
+			pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.MessagesReceived, header);
 			if(pos > 0)
 				sd.messagesReceived = Read(pos,filePath);
-			pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.MessagesSent);
+			pos = GetFilePosition(date.Day, date.Hour, StatisticDataType.MessagesSent, header);
 			if(pos > 0)
 				sd.messagesSent = Read(pos,filePath);
 			return sd;
@@ -459,11 +462,12 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// <param name="day"></param>
 		/// <param name="hour"></param>
 		/// <param name="statData"></param>
+		/// <param name="header">the month's header; this month's when null</param>
 		/// <returns></returns>
-		private int GetFilePosition(int day, int hour, StatisticDataType statData)
+		private int GetFilePosition(int day, int hour, StatisticDataType statData, StatHeader header = null)
 		{
 			//where does this type begin?
-			int stringPos = currentHeader.GetBlockStart(statData);
+			int stringPos = (header ?? currentHeader).GetBlockStart(statData);
 			// When the header does not know the type, -1 goes back to callers, and they check for
 			// it before seeking.
 			if(stringPos == -1)

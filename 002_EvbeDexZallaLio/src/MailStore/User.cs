@@ -292,7 +292,7 @@ namespace EvbeDex.ZallaLio.MailStore
 						}
 					}
 				}
-				catch (Exception) { }
+				catch (System.IO.FileNotFoundException) { }
 				finally
 				{
 					if (reader != null) reader.Close();
@@ -854,7 +854,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		{
 			string level = "";
 
-			if (securityFlags.isDomainAdmin) level = "domainAdmin";
+			if (securityFlags.isSystemAdmin) level = "sysAdmin";
+			if (securityFlags.isDomainAdmin) level = (level.Length > 0 ? level + "," : "") + "domainAdmin";
 
 			return level;
 		}
