@@ -9,18 +9,18 @@ namespace EvbeDex.SMConverterWizard_ME
 	{
 		private string path;
 		public string name;
-		public uint uidvv;
+		public uint uidValidity;
 		public bool subscribed;
 
 		public Mailbox()
 		{
 		}
 
-		public Mailbox(string path, string name, uint uidvv, bool subscribed)
+		public Mailbox(string path, string name, uint uidValidity, bool subscribed)
 		{
 			this.path = path;
 			this.name = name;
-			this.uidvv = uidvv;
+			this.uidValidity = uidValidity;
 			this.subscribed = subscribed;
 		}
 	}
@@ -148,12 +148,12 @@ namespace EvbeDex.SMConverterWizard_ME
 
 		private void WriteAliasList(string aliasName, string[] addresses)
 		{
-			EvbeDex.SMConverterLib.AliasListXmlWriter alw = new EvbeDex.SMConverterLib.AliasListXmlWriter(Path.Combine(domainDestPath, "Alias\\" + aliasName));
-			foreach (string add in addresses)
+			EvbeDex.SMConverterLib.AliasListXmlWriter aliasListWriter = new EvbeDex.SMConverterLib.AliasListXmlWriter(Path.Combine(domainDestPath, "Alias\\" + aliasName));
+			foreach (string address in addresses)
 			{
-				alw.AddAddress(add);
+				aliasListWriter.AddAddress(address);
 			}
-			alw.Close();
+			aliasListWriter.Close();
 		}
 
 		/// <summary>
@@ -166,8 +166,8 @@ namespace EvbeDex.SMConverterWizard_ME
 			string firstUser = "";
 			foreach (User user in users)
 			{
-				string s = user.username.ToLower();
-				if (s == "root" || s == "postmaster")
+				string userName = user.username.ToLower();
+				if (userName == "root" || userName == "postmaster")
 					continue;
 
 				if (firstUser.Length == 0)
