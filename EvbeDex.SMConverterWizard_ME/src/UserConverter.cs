@@ -51,7 +51,7 @@ namespace EvbeDex.SMConverterWizard_ME
 					if (folder.name.Trim().ToLower() == "contacts")
 						hasContacts = true; 
 					else
-						mailboxInfos.Add(ConvertFolder(folder));;
+						mailboxInfos.Add(ConvertFolder(folder));
 				}
 				
 				MailboxInfo[] mailboxInfoArray = (MailboxInfo[])mailboxInfos.ToArray(typeof(MailboxInfo));
@@ -154,8 +154,7 @@ namespace EvbeDex.SMConverterWizard_ME
 			//serialize the folder info
 			EvbeDex.ZallaLio.MailStore.Mailbox.SerializeV2(destFolderPath, folderInfo);
 
-			MailboxInfo mbInfo = new MailboxInfo(folder.name, folderSize); 
-			return mbInfo;
+			return new MailboxInfo(folder.name, folderSize);
 
 		}
 
