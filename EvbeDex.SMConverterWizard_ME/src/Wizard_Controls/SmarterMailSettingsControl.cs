@@ -239,18 +239,18 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
 					if (netCardKey == null)
 						return new System.Net.IPAddress[0];
 
-					string sName = (string)netCardKey.GetValue("ServiceName");
-					string sDesc = (string)netCardKey.GetValue("Description");
-					string BINDKeyPath2 = BINDKeyPath + sName + @"\Parameters\Tcpip";
-					Microsoft.Win32.RegistryKey BINDKey = reg.OpenSubKey(BINDKeyPath2);
+					string serviceName = (string)netCardKey.GetValue("ServiceName");
+					string description = (string)netCardKey.GetValue("Description");
+					string tcpipKeyPath = BINDKeyPath + serviceName + @"\Parameters\Tcpip";
+					Microsoft.Win32.RegistryKey BINDKey = reg.OpenSubKey(tcpipKeyPath);
 					if (BINDKey != null)
 					{
 						// IPAddress is read as a multi-string value, so one adapter can contribute
 						// several addresses.
-						string[] sValue = (string[])BINDKey.GetValue("IPAddress");
-						foreach (string sAddress in sValue)
+						string[] addressValues = (string[])BINDKey.GetValue("IPAddress");
+						foreach (string addressValue in addressValues)
 						{
-							string trimAddress = sAddress.Trim();
+							string trimAddress = addressValue.Trim();
 							if (trimAddress != "0.0.0.0" && trimAddress != "127.0.0.1")
 							{
 								addressList.Add(System.Net.IPAddress.Parse(trimAddress));
