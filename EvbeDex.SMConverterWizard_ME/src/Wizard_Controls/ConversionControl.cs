@@ -129,9 +129,9 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
             conversionInfo.meConverter = new MailEnableConversion(conversionInfo.smarterMailSettings.rootDomainPath, 
                 conversionInfo.smarterMailSettings.domainListXmlPath, conversionInfo.smarterMailSettings.defaultDomainIP,
                 conversionInfo.smarterMailSettings.autoActivateDomains);
-			conversionInfo.meConverter.completionEvent += new CompletionDelegate(mmConverter_completionEvent);
-			conversionInfo.meConverter.errorEvent += new ErrorDelegate(mmConverter_errorEvent);
-			conversionInfo.meConverter.statusUpdateEvent += new StatusUpdateDelegate(mmConverter_statusUpdateEvent);
+			conversionInfo.meConverter.completionEvent += new CompletionDelegate(meConverter_completionEvent);
+			conversionInfo.meConverter.errorEvent += new ErrorDelegate(meConverter_errorEvent);
+			conversionInfo.meConverter.statusUpdateEvent += new StatusUpdateDelegate(meConverter_statusUpdateEvent);
 
 			//Do the conversion
             conversionInfo.meConverter.DoConversion(conversionInfo.postOffices);
@@ -141,7 +141,7 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
 		/// Callback method for when the conversion is complete
 		/// </summary>
 		/// <param name="sender">The converter</param>
-        private void mmConverter_completionEvent(object sender)
+        private void meConverter_completionEvent(object sender)
         {
             currentDomainLabel.Text = "Finished";
             // Fills the bar on completion even if the last completionCount was below Maximum.
@@ -154,7 +154,7 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
 		/// <param name="name">Name of the domain on which we encountered an error</param>
 		/// <param name="errorMessage">Message explaining the nature of the error</param>
 		/// <param name="errorDetails">Additional details on the nature of the error</param>
-		private void mmConverter_errorEvent(string name, string errorMessage, string errorDetails)
+		private void meConverter_errorEvent(string name, string errorMessage, string errorDetails)
 		{
 			// Only the name and message are logged; errorDetails is not shown.
 			logBox.Text += string.Format("{0}\r\n{1}\r\n\r\n", name, errorMessage);
@@ -165,7 +165,7 @@ namespace EvbeDex.SMConverterWizard_ME.Wizard_Controls
 		/// </summary>
 		/// <param name="sender">The converter object</param>
 		/// <param name="args">Contains a count of how many processes to go through, how many processes have been gone through, and the current domain.</param>
-		private void mmConverter_statusUpdateEvent(object sender, StatusUpdateEventArgs args)
+		private void meConverter_statusUpdateEvent(object sender, StatusUpdateEventArgs args)
 		{
 			if(!maxSet)
 			{
