@@ -37,12 +37,12 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// </summary>
 		public int CompareTo(object obj)
 		{
-			int _fr;
+			int otherRating;
 
-			_fr = ((Contact)obj).favoriteRating;
+			otherRating = ((Contact)obj).favoriteRating;
 
-			if(favoriteRating == _fr) return 0;
-			else if(favoriteRating < _fr) return -1;
+			if(favoriteRating == otherRating) return 0;
+			else if(favoriteRating < otherRating) return -1;
 			else return 1;
 		}
 
