@@ -152,7 +152,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		{
 			// Declare our objects
 			string text = "";
-			string s;
+			string searchText;
 			bool addFilter;
 			// Filters are tested in order and the first match wins, so order in the array sets
 			// priority.
@@ -182,28 +182,28 @@ namespace EvbeDex.ZallaLio.MailStore
                     {
 
                         // Both sides are uppercased for a case-insensitive compare.
-                        s = filter.searchString.ToUpper();
+                        searchText = filter.searchString.ToUpper();
                         text = GetFilterText(filter.field, message);
                         addFilter = false;
                         switch (filter.type)
                         {
                             case ContentFilterType.BeginsWith:
-                                addFilter = text.StartsWith(s);
+                                addFilter = text.StartsWith(searchText);
                                 break;
                             case ContentFilterType.Contains:
-                                addFilter = (text.IndexOf(s) != -1);
+                                addFilter = (text.IndexOf(searchText) != -1);
                                 break;
                             case ContentFilterType.DoesntEqual:
-                                addFilter = (text != s);
+                                addFilter = (text != searchText);
                                 break;
                             case ContentFilterType.DoesntContain:
-                                addFilter = (text.IndexOf(s) == -1);
+                                addFilter = (text.IndexOf(searchText) == -1);
                                 break;
                             case ContentFilterType.EndsWith:
-                                addFilter = text.EndsWith(s);
+                                addFilter = text.EndsWith(searchText);
                                 break;
                             case ContentFilterType.Equals:
-                                addFilter = (text == s);
+                                addFilter = (text == searchText);
                                 break;
                         }
                         // No match on any filter falls through to a None action with bypassInbox
