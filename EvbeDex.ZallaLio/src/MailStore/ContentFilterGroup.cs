@@ -74,8 +74,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// Loads content filter group information from an xml stream
 		/// </summary>
 		/// <param name="reader">xml reader</param>
-		/// <param name="al">array list</param>
-		private static void LoadSection_ContentFilterGroups_Group(XmlTextReader reader, ArrayList al)
+		/// <param name="groups">list the group is added to</param>
+		private static void LoadSection_ContentFilterGroups_Group(XmlTextReader reader, ArrayList groups)
 		{
 			// Get our settings from the xml reader
 			int id = 0;
@@ -126,7 +126,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				filterGroup.matchType = matchType == "or" ? ContentFilterGroupMatchType.Or : ContentFilterGroupMatchType.And;
 
 				// Add this new object to our byrefarray
-				al.Add(filterGroup);
+				groups.Add(filterGroup);
 			}
 		}
 
@@ -134,8 +134,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// Loads filter from xml into an array list
 		/// </summary>
 		/// <param name="reader">Xml reader</param>
-		/// <param name="al">array list</param>
-		private static void LoadSection_ContentFilterGroups_Group_Filter(XmlTextReader reader, ArrayList al)
+		/// <param name="filters">list the filter is added to</param>
+		private static void LoadSection_ContentFilterGroups_Group_Filter(XmlTextReader reader, ArrayList filters)
 		{
 			// Get our settings from the xml reader
 			string field = "";
@@ -166,20 +166,20 @@ namespace EvbeDex.ZallaLio.MailStore
 			// Create a new object and add it to the byref array
 			ContentFilter2 newFilter = new ContentFilter2((string[]) searchStrings.ToArray(typeof(string)), field, type);
 			newFilter.wildCard = wildcard;
-			al.Add(newFilter);
+			filters.Add(newFilter);
 		}
 
 		/// <summary>
 		/// Loads an action from an xml reader into an array list
 		/// </summary>
 		/// <param name="reader">Xml reader</param>
-		/// <param name="al">array list</param>
-		private static void LoadSection_ContentFilterGroups_Group_Action(XmlTextReader reader, ArrayList al)
+		/// <param name="actions">list the action is added to</param>
+		private static void LoadSection_ContentFilterGroups_Group_Action(XmlTextReader reader, ArrayList actions)
 		{
 			// Get our settings from the xml reader
 			ContentFilterAction2 action = ContentFilterAction2.LoadFromXml(reader, "action");
 			if (action != null)
-				al.Add(action);
+				actions.Add(action);
 		}
 
 		/// <summary>
