@@ -11,7 +11,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		}
 
 		private static object sfLockObj = new object();
-		public static void Save(string xmlFilePath, DomainForwarding sf)
+		public static void Save(string xmlFilePath, DomainForwarding forwarding)
 		{
 			XmlTextWriter writer = null;
 
@@ -25,7 +25,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					writer.WriteStartDocument();
 					writer.WriteStartElement("DomainForwardingDataSet");
 
-					foreach (DomainForwardingBlock block in sf.blocks)
+					foreach (DomainForwardingBlock block in forwarding.blocks)
 					{
 						WriteBlock(writer, block);
 					}
@@ -69,10 +69,9 @@ namespace EvbeDex.ZallaLio.MailStore
 
 		public static DomainForwarding Load(string xmlFilePath)
 		{
-			DomainForwarding sf = new DomainForwarding();
+			DomainForwarding forwarding = new DomainForwarding();
 			DomainForwardingBlock block;
 			XmlTextReader reader = null;
-			System.Collections.ArrayList list = new System.Collections.ArrayList();
 
 			lock(sfLockObj)
 			{
@@ -97,7 +96,7 @@ namespace EvbeDex.ZallaLio.MailStore
 								case "domainforwardingblock":
 									block = LoadBlock(reader);
 									if (block != null)
-										sf.AddBlock(block);
+										forwarding.AddBlock(block);
 									break;
 								default:
 									// Any unknown non-empty element is skipped up to its end tag,
@@ -118,7 +117,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				}
 			}
 			
-			return sf;
+			return forwarding;
 		}
 
 		private static DomainForwardingBlock LoadBlock(XmlTextReader reader)
