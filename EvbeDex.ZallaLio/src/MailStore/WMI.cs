@@ -20,12 +20,12 @@ namespace EvbeDex.ZallaLio.MailStore
 			{
 				ObjectQuery objectQuery = new ObjectQuery("select dnsserversearchorder from win32_networkadapterconfiguration where ipenabled = 'true'");
 
-				ManagementScope ms = new ManagementScope("\\\\" + System.Environment.MachineName + "\\root\\cimv2");
-				ManagementObjectSearcher ob = new ManagementObjectSearcher(ms, objectQuery); 
-				System.Management.ManagementObjectCollection oc = ob.Get();
-				foreach(ManagementObject ma in oc)
-					if (ma["dnsserversearchorder"]!=null)
-						foreach(string server in (string[])ma["dnsserversearchorder"])
+				ManagementScope scope = new ManagementScope("\\\\" + System.Environment.MachineName + "\\root\\cimv2");
+				ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, objectQuery); 
+				System.Management.ManagementObjectCollection adapters = searcher.Get();
+				foreach(ManagementObject adapter in adapters)
+					if (adapter["dnsserversearchorder"]!=null)
+						foreach(string server in (string[])adapter["dnsserversearchorder"])
 							if (!retVal.Contains(server))
 								retVal.Add(server);
 			}
