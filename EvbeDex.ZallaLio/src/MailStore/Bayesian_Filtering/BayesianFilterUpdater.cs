@@ -94,12 +94,12 @@ public class BayesianFilterUpdater
     {
         // The thread runs on this instance, so the per-run counters and tokenizers are shared with
         // any other call.
-        Thread t = new Thread(new ThreadStart(DoUpdate));
+        Thread updateThread = new Thread(new ThreadStart(DoUpdate));
 
         if (highPriority)
-            t.Priority = ThreadPriority.AboveNormal;
+            updateThread.Priority = ThreadPriority.AboveNormal;
 
-        t.Start();
+        updateThread.Start();
     }
 
     public void DoUpdate()
@@ -204,11 +204,11 @@ public class BayesianFilterUpdater
 
         // Both header counts are written as 10000 to match the BIAS scale used for the weighted
         // counts.
-        using (BinaryWriter fs = new BinaryWriter(File.OpenWrite(savePath)))
+        using (BinaryWriter writer = new BinaryWriter(File.OpenWrite(savePath)))
         {
             // Write to the file
-            fs.Write(10000); // spamCount
-            fs.Write(10000); // goodCount
+            writer.Write(10000); // spamCount
+            writer.Write(10000); // goodCount
             foreach( Token tokenItem in tokenItems )
             {
                 // Same minimum of 5 occurrences that Load uses, applied before weighting.
@@ -220,11 +220,11 @@ public class BayesianFilterUpdater
                 UpdateWeightedCounts(tokenItem);
 
                 // Write the token and counts
-                fs.Write( tokenItem.token );
+                writer.Write( tokenItem.token );
                 // Written as uint after weighting; Load reads the spam count first, then the ham
                 // count.
-                fs.Write( tokenItem.spamCount );
-                fs.Write( tokenItem.hamCount );
+                writer.Write( tokenItem.spamCount );
+                writer.Write( tokenItem.hamCount );
             }
         }
     }
@@ -234,27 +234,27 @@ public class BayesianFilterUpdater
         // Counts are rescaled to a base of 10000 messages. Example: a token in 30 of 300 new spam
         // files gives 0.1 * 10000 = 1000, averaged with an old count of 400 to 700.
         const int BIAS = 10000;
-        uint sc = 0;
-        uint gc = 0;
+        uint spamSum = 0;
+        uint hamSum = 0;
 
         // A side with no files read keeps its old counts.
         if (spamFilesProcessed > 0)
         {
             // Update the spam count
             double factor = ((double)tokenItem.newSpamCount/(double)spamFilesProcessed);
-            sc = (uint)(factor * BIAS);
-            sc += tokenItem.spamCount;
+            spamSum = (uint)(factor * BIAS);
+            spamSum += tokenItem.spamCount;
             // Halving averages the new and old counts with equal weight.
-            tokenItem.spamCount = sc/2;
+            tokenItem.spamCount = spamSum/2;
         }
 
         if (hamFilesProcessed > 0)
         {
             // Update the non spam count
             double factor = ((double)tokenItem.newHamCount/(double)hamFilesProcessed);
-            gc = (uint)(factor*BIAS);
-            gc += tokenItem.hamCount;
-            tokenItem.hamCount = gc/2;
+            hamSum = (uint)(factor*BIAS);
+            hamSum += tokenItem.hamCount;
+            tokenItem.hamCount = hamSum/2;
         }
     }
 
@@ -276,23 +276,23 @@ public class BayesianFilterUpdater
     {
         // Called once per distinct token per file, so counts are files containing the token, not
         // occurrences.
-        Token t;
+        Token tokenItem;
 
         // Lock the has table while we use it
         lock (tokensHT.SyncRoot)
         {
             // if the token exists then use its value in the hash table
             if (tokensHT.Contains(token))
-                t = (Token) tokensHT[token];
+                tokenItem = (Token) tokensHT[token];
             else
             {
                 // No token exists so just create a new one and add it to the table
-                t = new Token(token);
-                tokensHT.Add(token, t);
+                tokenItem = new Token(token);
+                tokensHT.Add(token, tokenItem);
             }
 
             // Increment the new spam count
-            t.newSpamCount++;
+            tokenItem.newSpamCount++;
         }
     }
 
@@ -302,23 +302,23 @@ public class BayesianFilterUpdater
     /// <param name="token">token to lookup</param>
     private void hamTokenizer_newTokensEvent(string token)
     {
-        Token t;
+        Token tokenItem;
 
         // Lock the has table while we use it
         lock (tokensHT.SyncRoot)
         {
             // if the token exists then use its value in the hash table
             if (tokensHT.Contains(token))
-                t = (Token) tokensHT[token];
+                tokenItem = (Token) tokensHT[token];
             else
             {
                 // New tokens start with all counts at 0.
-                t = new Token(token);
-                tokensHT.Add(token, t);
+                tokenItem = new Token(token);
+                tokensHT.Add(token, tokenItem);
             }
 
             // Increment the new non spam count
-            t.newHamCount++;
+            tokenItem.newHamCount++;
         }
     }
 }
