@@ -98,22 +98,22 @@ public class BayesianFilter
             try
             {
                 // Setup the file read
-                using (BinaryReader fs = new BinaryReader( File.OpenRead(statFilePath)))
+                using (BinaryReader reader = new BinaryReader( File.OpenRead(statFilePath)))
                 {
                     // Read the two counters
-                    spamCount = fs.ReadUInt32();
+                    spamCount = reader.ReadUInt32();
                     // Both counts are divisors in the token formulas; a header count of 0 makes
                     // the matching formula return 0.
-                    goodCount = fs.ReadUInt32();
+                    goodCount = reader.ReadUInt32();
 
                     // Loop through the file feeding in the hash table starting with a
-                    while (fs.PeekChar() != -1)
+                    while (reader.PeekChar() != -1)
                     {
                         // PeekChar decodes a character to test for end of data, so it is the
                         // end-of-stream check for this loop.
-                        tokenHash = fs.ReadString();
-                        spamFreq = fs.ReadUInt32();
-                        goodFreq = fs.ReadUInt32();
+                        tokenHash = reader.ReadString();
+                        spamFreq = reader.ReadUInt32();
+                        goodFreq = reader.ReadUInt32();
 
                         // Every token keeps its counts, so the next update averages with them;
                         // tokens left without a probability yield the default.
@@ -204,9 +204,8 @@ public class BayesianFilter
                 // probability.
                 loaded = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string exmsg = ex.Message;
                 loaded = false;
                 // The table may hold entries added before the failure; loaded stays false.
                 return;
