@@ -51,12 +51,12 @@ namespace EvbeDex.ZallaLio.MailStore
 			messagesPageRefreshRate = DEFAULT_messagesPageRefreshRate;
 			textEncoding = DEFAULT_textEncoding;
 			allowForeignCharacterSets = DEFAULT_allowForeignCharacterSets;
-			deleteOption = DeleteOptions.MoveToDeletedFolder;
+			deleteOption = DEFAULT_deleteOption;
 			composeRows = DEFAULT_composeRows;
-			replyToAddress = "";
+			replyToAddress = DEFAULT_replyToAddress;
 			viewMessagesAs = DEFAULT_viewMessagesAs;
 			forwardAs = DEFAULT_forwardAs;
-			composeMethod = "html";
+			composeMethod = DEFAULT_composeMethod;
 			dictionaryLanguage = DEFAULT_dictionaryLanguage;
 			folderSortBy = DEFAULT_folderSortBy;
 			folderSortDescending = DEFAULT_folderSortDescending;
@@ -128,9 +128,9 @@ namespace EvbeDex.ZallaLio.MailStore
 			useAutoResponse = DEFAULT_useAutoResponse;
 			messagesPageRefreshRate = DEFAULT_messagesPageRefreshRate;
 			allowForeignCharacterSets = DEFAULT_allowForeignCharacterSets;
-			deleteOption = DeleteOptions.MoveToDeletedFolder;
+			deleteOption = DEFAULT_deleteOption;
 			composeRows = DEFAULT_composeRows;
-			replyToAddress = "";
+			replyToAddress = DEFAULT_replyToAddress;
 			viewMessagesAs = DEFAULT_viewMessagesAs;
 			forwardAs = DEFAULT_forwardAs;
 			composeMethod = DEFAULT_composeMethod;
@@ -142,7 +142,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			isEnabled = DEFAULT_isEnabled;			
 			spamCheckOverrideActive = false;
 			// The three spam level actions start disabled, with action "None".
-			spamLevelLowAction = new ContentFilterAction2(false, "None", "");;
+			spamLevelLowAction = new ContentFilterAction2(false, "None", "");
 			spamLevelMedAction = new ContentFilterAction2(false, "None", "");
 			spamLevelHighAction = new ContentFilterAction2(false, "None", "");
 			autoCleanOverrideActive = false;
