@@ -32,8 +32,8 @@ namespace EvbeDex.ZallaLio.MailStore
                 ArrayList retVal = new ArrayList();
                 lock (temporarySenderBlockHash.SyncRoot)
                 {
-                    foreach (string s in temporarySenderBlockHash.Keys)
-                        retVal.Add(s);
+                    foreach (string sender in temporarySenderBlockHash.Keys)
+                        retVal.Add(sender);
                 }
                 
                 return retVal;
