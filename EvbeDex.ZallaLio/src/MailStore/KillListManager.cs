@@ -327,24 +327,24 @@ namespace EvbeDex.ZallaLio.MailStore
             string addy = address.Trim().ToUpper();
             foreach(KillListItem ki in killList)
             {
-                bool retVal = false;
+                bool matched = false;
                 switch(ki.ComparisonType)
                 {
                     case KillListComparisonType.BeginsWith:
                         if(addy.StartsWith(ki.CompareStr.ToUpper()))
-                            retVal = true;
+                            matched = true;
                         break;
                     case KillListComparisonType.EndsWith:
                         if(addy.EndsWith(ki.CompareStr.ToUpper()))
-                            retVal = true;
+                            matched = true;
                         break;
                     case KillListComparisonType.Equals:
                         if(addy == ki.CompareStr.ToUpper())
-                            retVal = true;
+                            matched = true;
                         break;
                 }
 
-                if(retVal)
+                if(matched)
                     return true;
             }
 
