@@ -11,7 +11,7 @@ using EvbeDex.Common;
 public class StatUpdater
 {
     /// <summary>
-    /// These tables and tokenizers are not read or written by any shown member.
+    /// These tables and tokenizers are not read or written by any member of this class.
     /// </summary>
     private Hashtable spamHT = new Hashtable();
     private Hashtable nonSpamHT = new Hashtable();
