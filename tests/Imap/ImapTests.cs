@@ -93,7 +93,7 @@ namespace Tests.Imap
 			Assert.StartsWith("INTERNALDATE \"07-Mar-2024 09:05:00 ", reply);
 			Assert.EndsWith(" NIL NIL \"<m0@example.test>\" \"<m1@example.test>\")", reply);
 			// A list's end is found past a quoted subject holding a lone parenthesis.
-			Assert.Equal(16, ImapHelper.GetQuotedStringEndIndex("(\"Re: a :-)\" NIL)", 0));
+			Assert.Equal(16, ImapHelper.GetParenthesizedListEndIndex("(\"Re: a :-)\" NIL)", 0));
 		}
 
 		[Fact]

@@ -7,7 +7,7 @@ namespace EvbeDex.ZallaLio.MailStore
 	{
 		//FindIndex strats on startIndex (starting from 0) and returns the ending parenthisis index
 		//Will account for nested parenthesized lists
-		public static int GetQuotedStringEndIndex(string text, int startIndex)
+		public static int GetParenthesizedListEndIndex(string text, int startIndex)
 		{
 			if(text[startIndex] != '(')
 				throw new Exception("startIndex does not reference the start of a parenthesized list in the text string.");
