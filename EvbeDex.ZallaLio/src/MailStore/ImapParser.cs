@@ -81,15 +81,15 @@ namespace EvbeDex.ZallaLio.MailStore
             {
                 // Takes the text between '<' and the trailing '>', then splits "100.50" into
                 // exactly two numbers; any other shape leaves the defaults.
-                string[] ss = partItem.Substring(start + 1, partItem.Length - start - 2).Split('.');
-                if(ss.Length == 2)
+                string[] range = partItem.Substring(start + 1, partItem.Length - start - 2).Split('.');
+                if(range.Length == 2)
                 {
                     // A number that fails to convert is ignored, so startOffset may be set
                     // while maxBytes keeps its default.
                     try
                     {
-                        retVal.startOffset = Convert.ToInt32(ss[0]);
-                        retVal.maxBytes = Convert.ToInt32(ss[1]);
+                        retVal.startOffset = Convert.ToInt32(range[0]);
+                        retVal.maxBytes = Convert.ToInt32(range[1]);
                     }
                     catch
                     {
