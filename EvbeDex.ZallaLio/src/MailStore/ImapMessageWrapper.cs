@@ -202,7 +202,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			string date = header["date"];
 			string subject = QuoteWrap(header["subject"]);
 			string from = AddressWrap(header["from"]);
-			string sender = header["reply-to"].Length == 0 ? from : AddressWrap(header["reply-to"]);
+			string replyTo = header["reply-to"].Length == 0 ? from : AddressWrap(header["reply-to"]);
 			string to = AddressWrap(header["to"]);
 			string cc = AddressWrap(header["cc"]);
 			string bcc = AddressWrap(header["bcc"]);
@@ -224,7 +224,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			partValue = "ENVELOPE ({0} {1} {2} {3} {4} {5} {6} {7} {8} {9})";
 			// from fills both the from and the sender slots; the reply-to slot takes the reply-to
 			// value, or from when there is none.
-			partValue = string.Format(partValue, date, subject, from, from, sender, to, cc, bcc, inReplyTo, messageId);
+			partValue = string.Format(partValue, date, subject, from, from, replyTo, to, cc, bcc, inReplyTo, messageId);
 		}
 
 		private void GetComplexPart(string partItem)
@@ -465,12 +465,10 @@ namespace EvbeDex.ZallaLio.MailStore
 
 				if (contentType != null)
 				{
-					MimeHeaderField field = contentType;
-
 					// process paramaters
-					for (int ii=0; ii<field.Parameters.Count; ii++)
+					for (int ii=0; ii<contentType.Parameters.Count; ii++)
 					{
-						MimeHeaderFieldParameter param = field.Parameters[ii];
+						MimeHeaderFieldParameter param = contentType.Parameters[ii];
 
 						// quote
 						items.Add(RFC2822Helper.EnQuote(param.Attribute));
@@ -568,12 +566,10 @@ namespace EvbeDex.ZallaLio.MailStore
 
 				if (contentType != null)
 				{
-					MimeHeaderField field = contentType;
-
 					// process paramaters
-					for (int ii=0; ii<field.Parameters.Count; ii++)
+					for (int ii=0; ii<contentType.Parameters.Count; ii++)
 					{
-						MimeHeaderFieldParameter param = field.Parameters[ii];
+						MimeHeaderFieldParameter param = contentType.Parameters[ii];
 
 						// quote
 						items.Add(RFC2822Helper.EnQuote(param.Attribute));
