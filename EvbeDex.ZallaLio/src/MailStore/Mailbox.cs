@@ -419,8 +419,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		public void Expunge(ArrayList expungedIndices)
 		{
 			Hashtable dateHT = new Hashtable();
-			ArrayList al;
-			uint[] uida;
+			ArrayList dayMessages;
+			uint[] dayUids;
 			MailMessage m;
 			GroupFile gf;
 			int i=-1;
@@ -457,28 +457,28 @@ namespace EvbeDex.ZallaLio.MailStore
 					m = (MailMessage)messageArr[j];
 					if(dateHT.Contains(m.InternalDate.Date))
 					{
-						al = (ArrayList)dateHT[m.InternalDate.Date];
-						al.Add(m);
+						dayMessages = (ArrayList)dateHT[m.InternalDate.Date];
+						dayMessages.Add(m);
 					}
 				}
 				foreach(DateTime date in dateHT.Keys)
 				{
-					al = (ArrayList)dateHT[date];
+					dayMessages = (ArrayList)dateHT[date];
 					gf = GetGroupFile(date);
 					if(gf != null)
 					{
 						try
 						{
-							uida = new uint[al.Count];
-							for(int j=0;j < al.Count;j++)
-								uida[j] = ((MailMessage)al[j]).Uid;
+							dayUids = new uint[dayMessages.Count];
+							for(int j=0;j < dayMessages.Count;j++)
+								dayUids[j] = ((MailMessage)dayMessages[j]).Uid;
 							// Rewrite is given the uids of the surviving messages for that day. A
 							// day whose messages were all removed gets an empty array.
-							gf.Rewrite(uida);
+							gf.Rewrite(dayUids);
 							// Update messages with new group file object.
-							for(int j=0;j < al.Count;j++)
+							for(int j=0;j < dayMessages.Count;j++)
 							{
-								m = (MailMessage)al[j];
+								m = (MailMessage)dayMessages[j];
 								m.SetGroupFile(gf);
 							}
 						}
@@ -504,8 +504,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		{
 			long numBytes = (long)sizeInMB * 1024 * 1024;
 			Hashtable dateHT = new Hashtable();
-			ArrayList al;
-			uint[] uida;
+			ArrayList dayMessages;
+			uint[] dayUids;
 			MailMessage m;
 			GroupFile gf;
 			int i=-1;
@@ -551,26 +551,26 @@ namespace EvbeDex.ZallaLio.MailStore
 					m = (MailMessage)messageArr[j];
 					if(dateHT.Contains(m.InternalDate.Date))
 					{
-						al = (ArrayList)dateHT[m.InternalDate.Date];
-						al.Add(m);
+						dayMessages = (ArrayList)dateHT[m.InternalDate.Date];
+						dayMessages.Add(m);
 					}
 				}
 				foreach(DateTime date in dateHT.Keys)
 				{
-					al = (ArrayList)dateHT[date];
+					dayMessages = (ArrayList)dateHT[date];
 					gf = GetGroupFile(date);
 					if(gf != null)
 					{
 						try
 						{
-							uida = new uint[al.Count];
-							for(int j=0;j < al.Count;j++)
-								uida[j] = ((MailMessage)al[j]).Uid;
-							gf.Rewrite(uida);
+							dayUids = new uint[dayMessages.Count];
+							for(int j=0;j < dayMessages.Count;j++)
+								dayUids[j] = ((MailMessage)dayMessages[j]).Uid;
+							gf.Rewrite(dayUids);
 							// Update messages with new group file object.
-							for(int j=0;j < al.Count;j++)
+							for(int j=0;j < dayMessages.Count;j++)
 							{
-								m = (MailMessage)al[j];
+								m = (MailMessage)dayMessages[j];
 								m.SetGroupFile(gf);
 							}
 						}
@@ -824,7 +824,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			uint endsAt;
 			MailMessage m = null;
 			// Sequence numbers are clamped to the message count, since positions run 1..Count.
-			uint messageArrMaxUid = (uint)messageArr.Count;
+			uint messageCount = (uint)messageArr.Count;
 			MessageID mID;
 			ArrayList messageArrTemp;
 			
@@ -917,8 +917,8 @@ namespace EvbeDex.ZallaLio.MailStore
 						}
 						else
 						{
-							if(endsAt > messageArrMaxUid)
-								endsAt = messageArrMaxUid;
+							if(endsAt > messageCount)
+								endsAt = messageCount;
 							m = GetMessage((int)endsAt);
 						}
 						if(m == null)
@@ -965,7 +965,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			FileInfo fi;
 			GroupFileItem[] gFileItems;
 			long newSize = 0;
-			bool flag;
+			bool uidTaken;
 
 			lock(serialLockObj)
 			{
@@ -989,16 +989,16 @@ namespace EvbeDex.ZallaLio.MailStore
 								break;
 							lastUid = Math.Max(lastUid,gFileItems[i].uid);
 							hashKey = MailMessage.GetHashKey(gFileItems[i].uid);
-							flag = false;
+							uidTaken = false;
 							// A uid already taken by an earlier group file is replaced with a
 							// fresh one above lastUid, and the group file item is renumbered to
 							// match. Note that the message object below still uses the item's uid.
 							while(newMessageHT.Contains(hashKey))
 							{
-								flag=true;
+								uidTaken=true;
 								hashKey = MailMessage.GetHashKey(++lastUid);
 							}
-							if(flag)
+							if(uidTaken)
 								gF.ChangeUid(i,lastUid);
 							m = new MailMessage(gF,gFileItems[i].uid,gF.Date,(int)gFileItems[i].Size,new MessageFlags(true,false,false,false,false,false));
 							
