@@ -653,9 +653,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// <param name="messageText">Message to add.</param>
 		public void AppendMessage(string flagsStr,DateTime internalDate,string messageText)
 		{
-			string flagsUpper = flagsStr.ToUpper();
 			// Get flags
-			string[] flags = flagsUpper.Split(' ');
+			string[] flags = flagsStr.ToUpper().Split(' ');
 			uint uid = GetUid();
 			MessageFlags mFlags = new MessageFlags();
 			GroupFile gFile = GetGroupFile(internalDate);
@@ -815,8 +814,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		public MessageID[] GetMessageSet(string messageSetStr,bool byUid)
 		{
 			ArrayList messageIDAL = new ArrayList();
-			string msgSetStr = messageSetStr;
-			string[] msgSets = msgSetStr.Split(',');
+			string[] msgSets = messageSetStr.Split(',');
 			string msgSetPart1;
 			string msgSetPart2;
 			int colonIndex;
@@ -1692,7 +1690,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				// The static writers choose the header id themselves: this one writes the older
 				// id, which on load triggers the .eml-to-group-file conversion, while SerializeV2
 				// writes the current id.
-				bW.Write((long)1144920696791929707);
+				bW.Write(1144920696791929707);
 				bW.Write(folderInfo.uidValidityValue);
 				bW.Write(folderInfo.lastUid);
 				bW.Write(folderInfo.noSelect);
@@ -1740,7 +1738,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				// Open the file using a FileStream.
 				s = new BufferedStream(new FileStream(cfgFilename, FileMode.Create, FileAccess.Write, FileShare.None));
 				bW = new BinaryWriter(s,Encoding.Default);
-				bW.Write((long)1098820046022180099);
+				bW.Write(1098820046022180099);
 				bW.Write(folderInfo.uidValidityValue);
 				bW.Write(folderInfo.lastUid);
 				bW.Write(folderInfo.noSelect);
