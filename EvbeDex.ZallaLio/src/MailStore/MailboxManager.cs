@@ -129,7 +129,7 @@ namespace EvbeDex.ZallaLio.MailStore
             ArrayList directoryList=new ArrayList();
             string subFolderName;
             // An Inbox directory is always created, so the rebuilt list never lacks an Inbox.
-            string root=System.IO.Path.Combine(path,"Inbox");
+            string inboxPath=System.IO.Path.Combine(path,"Inbox");
 
             subMailboxPaths.Clear();
             // The cached Mailbox objects are dropped under the same lock other readers use, so no
@@ -140,8 +140,8 @@ namespace EvbeDex.ZallaLio.MailStore
                 mailboxHash.Clear();
             }
             size=0;
-            if(!Directory.Exists(root))
-                Directory.CreateDirectory(root);
+            if(!Directory.Exists(inboxPath))
+                Directory.CreateDirectory(inboxPath);
 
 			FillDirectoryList(directoryList,path);
 			foreach(string dir in directoryList)
@@ -515,7 +515,7 @@ namespace EvbeDex.ZallaLio.MailStore
 
                 ow.Write(subscribedList.Length);
                 for (int m = 0; m < subscribedList.Length; m++)
-                    ow.Write(((string)subscribedList[m]).Replace("/", "\\"));
+                    ow.Write(subscribedList[m].Replace("/", "\\"));
             }
             catch { }
             finally
@@ -989,7 +989,7 @@ namespace EvbeDex.ZallaLio.MailStore
                                 mailboxHash.Remove(key);
                                 for (int m = 0; m < mailboxArr.Count; m++)
                                 {
-                                    if ((Mailbox)mailboxArr[m] == mbox)
+                                    if (mailboxArr[m] == mbox)
                                     {
                                         mailboxArr.RemoveAt(m);
                                         break;
