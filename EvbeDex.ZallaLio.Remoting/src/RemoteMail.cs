@@ -541,18 +541,12 @@ namespace EvbeDex.ZallaLio.Remoting
 			mail.SetForwardList(sessionStr, emailAddress, forwardList);
 		}
 
-		/// <summary>
-		/// AliasData.Empty is replaced by the service result whenever the call returns. If the
-		/// connection check throws, nothing is returned.
-		/// </summary>
 		public static AliasData GetAlias(string sessionStr, string domainName, string forwardName)
 		{
-			AliasData aliasData = AliasData.Empty;
 			if(!IsConnected)
 				throw new Exception("Not connected to remote server.");
 
-			aliasData = mail.GetAlias(sessionStr, domainName, forwardName);
-			return aliasData;
+			return mail.GetAlias(sessionStr, domainName, forwardName);
 		}
 
 		public static void AddAlias(string sessionStr, string domainName, AliasData aliasData)
@@ -593,7 +587,6 @@ namespace EvbeDex.ZallaLio.Remoting
 
 		public static UserMailSettingsData GetUsersMailSettings(string sessionStr, string email)
 		{
-			UserMailSettingsData userMailSettings = UserMailSettingsData.Empty;
 			if(!IsConnected)
 				throw new Exception("Not connected to remote server.");
 			
