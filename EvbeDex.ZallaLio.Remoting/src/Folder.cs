@@ -233,13 +233,9 @@ namespace EvbeDex.ZallaLio.Remoting
 		/// </summary>
 		public override int GetHashCode()
 		{
-			string tmp;
-
 			//Note all values passed in constructor must be hashed but only one must change to have a different hash result
-			tmp = string.Concat(name, uidValidityValue.ToString(), totalMessages.ToString(), size.ToString(), 
-				recent.ToString(), unRead.ToString());
-            
-			return tmp.GetHashCode();
+			return string.Concat(name, uidValidityValue.ToString(), totalMessages.ToString(), size.ToString(), 
+				recent.ToString(), unRead.ToString()).GetHashCode();
 		}
 
 		public static Folder Empty = new Folder("**/Empty/**", 0xFFFFFFFF, 0);

@@ -296,15 +296,14 @@ namespace EvbeDex.ZallaLio.Remoting
         {
             // The hash leaves out maxSize, which Equals does compare. That is still consistent,
             // since equal objects give the same hash.
-            string id=replyMessageIndicator + 
+            return (replyMessageIndicator + 
                 headerDisplay + 
                 sortBy + 
                 signature + 
                 messagesPerPage + 
                 embedReplies + 
                 saveCopyAsSent + 
-                textEncoding;
-            return id.GetHashCode();
+                textEncoding).GetHashCode();
         }
         public static bool operator ==(UserMailSettingsData lhs, UserMailSettingsData rhs)
         {
@@ -411,8 +410,7 @@ namespace EvbeDex.ZallaLio.Remoting
         {
             // The date goes into the hash as short date and time, so values within the same minute
             // hash the same.
-            string id=this.header + this.internalDate.ToShortDateString() + this.internalDate.ToShortTimeString();
-            return id.GetHashCode();
+            return (this.header + this.internalDate.ToShortDateString() + this.internalDate.ToShortTimeString()).GetHashCode();
         }
         public static bool operator ==(MessageData lhs, MessageData rhs)
         {

@@ -181,13 +181,9 @@ namespace EvbeDex.ZallaLio.Remoting
         /// </summary>
         public override int GetHashCode()
         {
-            string tmp;
-
             //Note all values passed in constructor must be hashed but only one must change to have a different hash result
-            tmp = string.Concat(this.uid.ToString(), this.uidValidityValue.ToString(), this.from, this.subject, 
-                this.internalDate.ToShortDateString(), this.internalDate.ToShortTimeString());
-            
-            return tmp.GetHashCode();
+            return string.Concat(this.uid.ToString(), this.uidValidityValue.ToString(), this.from, this.subject, 
+                this.internalDate.ToShortDateString(), this.internalDate.ToShortTimeString()).GetHashCode();
         }
 
         /// <summary>

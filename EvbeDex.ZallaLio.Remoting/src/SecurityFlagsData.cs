@@ -61,9 +61,7 @@ namespace EvbeDex.ZallaLio.Remoting
 		{
 			// Joins the two bools as text, e.g. "FalseTrue" for a domain admin, so each
 			// combination hashes differently.
-			string tmp = isDomainAdmin.ToString() + isSystemAdmin.ToString();
-            
-			return tmp.GetHashCode();
+			return (isDomainAdmin.ToString() + isSystemAdmin.ToString()).GetHashCode();
 		}
 
 		/// <summary>

@@ -85,8 +85,7 @@ namespace EvbeDex.ZallaLio.Remoting
         {
             // The hash joins the same three fields Equals compares, so equal objects hash the
             // same.
-            string id=this.userName + this.domain + this.password;
-            return id.GetHashCode();
+            return (this.userName + this.domain + this.password).GetHashCode();
         }
         /// <summary>
         /// This operator compares more than Equals does: the admin flags, the full name and
