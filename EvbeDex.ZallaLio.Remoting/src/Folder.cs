@@ -60,7 +60,7 @@ namespace EvbeDex.ZallaLio.Remoting
 					return "0 k";
 
 				// Rounds down, e.g. 5000 bytes gives "4 k".
-				return System.Convert.ToString(size / (long)1024) + " k";
+				return System.Convert.ToString(size / 1024) + " k";
 			}
 		}
 

@@ -198,8 +198,7 @@ namespace EvbeDex.ZallaLio.Remoting
             this.spamLevelMedAction=new ContentFilterAction2("None","");
             this.spamLevelHighAction=new ContentFilterAction2("None","");
             this.autoCleanOverrideActive=false;
-            AutoCleanSetting[] settings=new AutoCleanSetting[0];
-            this.autoCleanUserSettings=settings;
+            this.autoCleanUserSettings=new AutoCleanSetting[0];
             this.contentFilterRules=new ContentFilterRule[0];
             this.customVars=new CustomVariableData[0];
             this.whitelistAddresses=new string[0];
@@ -245,8 +244,7 @@ namespace EvbeDex.ZallaLio.Remoting
             this.spamLevelMedAction=new ContentFilterAction2("None","");
             this.spamLevelHighAction=new ContentFilterAction2("None","");
             this.autoCleanOverrideActive=false;
-            AutoCleanSetting[] settings=new AutoCleanSetting[0];
-            this.autoCleanUserSettings=settings;
+            this.autoCleanUserSettings=new AutoCleanSetting[0];
             this.contentFilterRules=new ContentFilterRule[0];
             this.customVars=new CustomVariableData[0];
             this.whitelistAddresses=new string[0];

@@ -155,8 +155,7 @@ namespace EvbeDex.ZallaLio.Remoting
 
         public override string ToString()
         {
-            string str = "uid = {0}\r\ninternal date = {1}\r\nfrom = {2}\r\ndate = {3}\r\nsubject = {4}";
-            return string.Format(str, this.uid, this.internalDate.ToShortDateString(), this.from, this.dateSent.ToShortDateString(), this.subject);
+            return string.Format("uid = {0}\r\ninternal date = {1}\r\nfrom = {2}\r\ndate = {3}\r\nsubject = {4}", this.uid, this.internalDate.ToShortDateString(), this.from, this.dateSent.ToShortDateString(), this.subject);
         }
 
         public override bool Equals(object obj)
