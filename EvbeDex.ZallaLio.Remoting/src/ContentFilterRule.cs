@@ -34,15 +34,13 @@ namespace EvbeDex.ZallaLio.Remoting
         /// </summary>
         public string GetHash()
         {
-            string str=HttpUtility.UrlEncode(SearchString) + "|" +
+            return HttpUtility.UrlEncode(SearchString) + "|" +
                 Field.ToString() + "|" +
                 Type.ToString() + "|" +
                 Action.ToString() + "|" +
                 ((Action==ContentFilterAction.MoveToFolder || 
                 Action==ContentFilterAction.ForwardMessage)?HttpUtility.UrlEncode(ActionArgument):"") + "|" +
                 SpamWeight;
-
-            return str;
         }
 
         /// <summary>
@@ -86,23 +84,23 @@ namespace EvbeDex.ZallaLio.Remoting
         /// Turns an enum name such as "MoveToFolder" into words. For move and forward actions the
         /// ActionArgument is appended, giving for example "move to " plus the folder.
         /// </summary>
-        protected string GetFriendlyString(string s,bool ToLower)
+        protected string GetFriendlyString(string enumName,bool ToLower)
         {
-            string g=s.ToLower();
+            string text=enumName.ToLower();
             // The apostrophe cannot appear in an enum name, so "doesnt...contain" names are
             // replaced as a whole rather than split on capitals.
-            if(g.IndexOf("doesnt") > -1 && g.IndexOf("contain") > -1)
+            if(text.IndexOf("doesnt") > -1 && text.IndexOf("contain") > -1)
             {
-                g="Doesn't Contain";
+                text="Doesn't Contain";
                 if(ToLower)
-                    g=g.ToLower();
-                return g;
+                    text=text.ToLower();
+                return text;
             }
 
             // Divide the filed action into words and then extract the appended folder string.
-            StringBuilder sb=new StringBuilder(s.Length*2);
+            StringBuilder sb=new StringBuilder(enumName.Length*2);
 
-            foreach(char c in s)
+            foreach(char c in enumName)
             {
                 // A space goes before each capital except the first, so "ForwardMessage" becomes
                 // "Forward Message".
@@ -111,28 +109,28 @@ namespace EvbeDex.ZallaLio.Remoting
                 sb.Append(c);
             }
 
-            bool e=false;
+            bool appendArgument=false;
             if(sb.ToString().ToLower().EndsWith("to folder"))
             {
                 // Cuts the last six characters, "Folder", leaving "Move To " so that the folder
                 // name can follow.
                 sb.Length-=6;
-                e=true;
+                appendArgument=true;
             }
             else if(sb.ToString().ToLower().EndsWith("forward message"))
             {
                 sb.Append(" to ");
-                e=true;
+                appendArgument=true;
             }
 
-            string l=sb.ToString();
+            string friendly=sb.ToString();
             if(ToLower)
-                l=l.ToLower();
+                friendly=friendly.ToLower();
 
-            if(e)
-                l+=ActionArgument;
+            if(appendArgument)
+                friendly+=ActionArgument;
 
-            return l;
+            return friendly;
         }
 
         /// <summary>
@@ -142,22 +140,22 @@ namespace EvbeDex.ZallaLio.Remoting
         /// </summary>
         public void SetField(string val)
         {
-            string ts=val.ToLower().Replace(" ","");
-            if(ts.IndexOf("subject") > -1)
+            string normalized=val.ToLower().Replace(" ","");
+            if(normalized.IndexOf("subject") > -1)
                 Field=ContentFilterField.Subject;
-            else if(ts.IndexOf("fromaddress") > -1)
+            else if(normalized.IndexOf("fromaddress") > -1)
                 Field=ContentFilterField.FromAddress;
-            else if(ts.IndexOf("body") > -1)
+            else if(normalized.IndexOf("body") > -1)
                 Field=ContentFilterField.BodyText;
-            else if(ts.IndexOf("toaddress") > -1)
+            else if(normalized.IndexOf("toaddress") > -1)
                 Field=ContentFilterField.ToAddress;
-            else if(ts.IndexOf("sender") > -1)
+            else if(normalized.IndexOf("sender") > -1)
                 Field=ContentFilterField.Sender;
-            else if(ts.IndexOf("header") > -1)
+            else if(normalized.IndexOf("header") > -1)
                 Field=ContentFilterField.HeaderText;
-            else if(ts.IndexOf("sending") > -1 && ts.IndexOf("server") > -1)
+            else if(normalized.IndexOf("sending") > -1 && normalized.IndexOf("server") > -1)
                 Field=ContentFilterField.SendingServerIP;
-            else if(ts.IndexOf("spam") > -1)
+            else if(normalized.IndexOf("spam") > -1)
                 Field=ContentFilterField.SpamWeight;
             else
                 throw new Exception("Invalid Content Filter Field: '" + val + "'");
@@ -165,21 +163,21 @@ namespace EvbeDex.ZallaLio.Remoting
 
         public void SetType(string val)
         {
-            string ts=val.ToLower().Replace(" ","");
+            string normalized=val.ToLower().Replace(" ","");
             // "equals" is tested before "doesntequal", and "doesntequal" contains "equal" but not
             // "equals", so the two stay apart. "doesntcontain" has to come before "contain"
             // because it contains it.
-            if(ts.IndexOf("equals") > -1)
+            if(normalized.IndexOf("equals") > -1)
                 Type=ContentFilterType.Equals;
-            else if(ts.IndexOf("doesntequal") > -1)
+            else if(normalized.IndexOf("doesntequal") > -1)
                 Type=ContentFilterType.DoesntEqual;
-            else if(ts.IndexOf("begin") > -1)
+            else if(normalized.IndexOf("begin") > -1)
                 Type=ContentFilterType.BeginsWith;
-            else if(ts.IndexOf("end") > -1)
+            else if(normalized.IndexOf("end") > -1)
                 Type=ContentFilterType.EndsWith;
-            else if(ts.IndexOf("doesntcontain") > -1)
+            else if(normalized.IndexOf("doesntcontain") > -1)
                 Type=ContentFilterType.DoesntContain;
-            else if(ts.IndexOf("contain") > -1)
+            else if(normalized.IndexOf("contain") > -1)
                 Type=ContentFilterType.Contains;
             else
                 throw new Exception("Invalid Content Filter Field: '" + val + "'");
@@ -187,16 +185,16 @@ namespace EvbeDex.ZallaLio.Remoting
 
         public void SetAction(string val)
         {
-            string ts=val.ToLower().Replace(" ","");
+            string normalized=val.ToLower().Replace(" ","");
             // The first keyword found decides the action. Text with none of the four keywords
             // throws.
-            if(ts.IndexOf("delete") > -1)
+            if(normalized.IndexOf("delete") > -1)
                 Action=ContentFilterAction.DeleteMessage;
-            else if(ts.IndexOf("forward") > -1)
+            else if(normalized.IndexOf("forward") > -1)
                 Action=ContentFilterAction.ForwardMessage;
-            else if(ts.IndexOf("bounce") > -1)
+            else if(normalized.IndexOf("bounce") > -1)
                 Action=ContentFilterAction.BounceMessageToSender;
-            else if(ts.IndexOf("move") > -1)
+            else if(normalized.IndexOf("move") > -1)
                 Action=ContentFilterAction.MoveToFolder;
             else
                 throw new Exception("Invalid Content Filter Field: '" + val + "'");
