@@ -51,13 +51,13 @@ namespace EvbeDex.ZallaLio.Remoting
         public static SmtpKillItem FromHash( string hash )
 		{
 			// Splits on the first '|' only, so a search string that itself holds '|' survives the
-			// round trip. Input without '|' leaves temp[1] missing and throws; a non-numeric
+			// round trip. Input without '|' leaves parts[1] missing and throws; a non-numeric
 			// prefix makes int.Parse throw.
-			string[] temp = hash.Split( new char[] { '|' }, 2 );
+			string[] parts = hash.Split( new char[] { '|' }, 2 );
 			
 			SmtpKillItem item = new SmtpKillItem();
-			item.CompareType = (KillListCompareType)int.Parse( temp[0] );
-			item._SearchString = temp[1];
+			item.CompareType = (KillListCompareType)int.Parse( parts[0] );
+			item._SearchString = parts[1];
 
 			return item;
 		}
