@@ -477,25 +477,25 @@ namespace EvbeDex.ZallaLio.Remoting
                 string[] parts=original.Split(new char[]{'='});
                 for(int i=0;i<parts.Length;i++)
                 {
-                    string str=parts[i];
+                    string part=parts[i];
                     if(i==0)
-                        sb.Append(str);
-                    else if(str.Length > 2) // look for the "=" notation mainly to make this work with encoded linefeeds as well
+                        sb.Append(part);
+                    else if(part.Length > 2) // look for the "=" notation mainly to make this work with encoded linefeeds as well
                     {
                         // Example: "3Dabc" gives '=' followed by "abc".
-                        string s2=str.Substring(0,2);
-                        char c=Convert.ToChar(Convert.ToInt32(s2,16));
+                        string hexDigits=part.Substring(0,2);
+                        char c=Convert.ToChar(Convert.ToInt32(hexDigits,16));
                         sb.Append(c);
-                        sb.Append(str.Substring(2));
+                        sb.Append(part.Substring(2));
                     }
-                    else if(str.Length == 2)
+                    else if(part.Length == 2)
                     {
-                        char c=Convert.ToChar(Convert.ToInt32(str,16));
+                        char c=Convert.ToChar(Convert.ToInt32(part,16));
                         sb.Append(c);
 
                     }
                     else
-                        sb.Append(str);
+                        sb.Append(part);
                 }
                 return sb.ToString();
             }
@@ -570,11 +570,11 @@ namespace EvbeDex.ZallaLio.Remoting
             get
             {
                 // Check for format: <blah@blah>
-                string s = this.contentId.Trim();
+                string trimmed = this.contentId.Trim();
                 // Strips the angle brackets from "<id@host>". Values of two characters or fewer
                 // are left as they are.
-                if(s.StartsWith("<") && s.EndsWith(">") && s.Length > 2)
-                    return s.Substring(1,s.Length-2);
+                if(trimmed.StartsWith("<") && trimmed.EndsWith(">") && trimmed.Length > 2)
+                    return trimmed.Substring(1,trimmed.Length-2);
                 return this.contentId;
             }
         }
@@ -666,9 +666,9 @@ namespace EvbeDex.ZallaLio.Remoting
                     {
                         // A bad hex pair or a '=' at the end of the text is written as a literal
                         // '='.
-                        string str =  text[i+1].ToString() + text[i+2].ToString();
-                        byte nr = (byte)Convert.ToInt32(str, 16 );
-                        ms.WriteByte(nr);
+                        string hexDigits =  text[i+1].ToString() + text[i+2].ToString();
+                        byte decodedByte = (byte)Convert.ToInt32(hexDigits, 16 );
+                        ms.WriteByte(decodedByte);
 
                         i += 2;
                     }
