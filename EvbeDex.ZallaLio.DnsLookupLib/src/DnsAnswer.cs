@@ -137,7 +137,7 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
 
           rdataIndex += data[rdataIndex] + 1;
           str = new byte[data[rdataIndex]];
-          Array.Copy(data, rdataIndex + 1, str, 0, data[rdataIndex]); ;
+          Array.Copy(data, rdataIndex + 1, str, 0, data[rdataIndex]);
           os = System.Text.Encoding.ASCII.GetString(str);
 
           hInfoRecords.Add(new HInfoRecord(cpu, os));
@@ -392,17 +392,17 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
         {
           int newIndex = (len & 0x3f) << 8;
           newIndex += (int)data[index++];
-          string tmp;
-          GetName(data, newIndex, depth + 1, out tmp);
-          name = name + tmp;
+          string suffix;
+          GetName(data, newIndex, depth + 1, out suffix);
+          name = name + suffix;
           return index;
         }
         else
         {
-          string tmp = System.Text.Encoding.ASCII.GetString(data, index, len);
+          string label = System.Text.Encoding.ASCII.GetString(data, index, len);
           index += len;
           len = (int)data[index++];
-          name += (len > 0) ? tmp + "." : tmp;
+          name += (len > 0) ? label + "." : label;
         }
 
       return index;
@@ -410,30 +410,30 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
 
     private uint GetUInt(byte[] data, int index)
     {
-      uint num = (uint)data[index++] << 24;
-      num += (uint)data[index++] << 16;
-      num += (uint)data[index++] << 8;
-      num += (uint)data[index++];
+      uint value = (uint)data[index++] << 24;
+      value += (uint)data[index++] << 16;
+      value += (uint)data[index++] << 8;
+      value += (uint)data[index++];
       
-      return num;
+      return value;
     }
 
     private int GetInt(byte[] data, int index)
     {
-      int num = (int)data[index++] << 24;
-      num += (int)data[index++] << 16;
-      num += (int)data[index++] << 8;
-      num += (int)data[index++];
+      int value = (int)data[index++] << 24;
+      value += (int)data[index++] << 16;
+      value += (int)data[index++] << 8;
+      value += (int)data[index++];
 
-      return num;
+      return value;
     }
 
     private int Get16bitInt(byte[] data, int index)
     {
-      int num = (int)data[index++] << 8;
-      num += (int)data[index++];
+      int value = (int)data[index++] << 8;
+      value += (int)data[index++];
 
-      return num;
+      return value;
     }
   }
 }
