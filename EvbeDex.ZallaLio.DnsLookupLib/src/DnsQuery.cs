@@ -20,7 +20,6 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
     public byte[] GetQueryBytes(int id)
     {
       string[] rrNameList = name.Split(new char[]{'.'});
-      DnsHeader dnsHeader = new DnsHeader();
       byte[] header = DnsHeader.GetStandardQueryHeaderBytes(id, 1);  // 1 = # of queries
       byte[] data = new byte[512];
       int rrSize = 0;
@@ -35,9 +34,9 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
         data[rrSize++] = (byte)rrNameList[i].Length;
         
         // place string into the byte array
-        byte[] name = System.Text.Encoding.ASCII.GetBytes(rrNameList[i]);
-        name.CopyTo(data, rrSize);
-        rrSize += name.Length;
+        byte[] labelBytes = System.Text.Encoding.ASCII.GetBytes(rrNameList[i]);
+        labelBytes.CopyTo(data, rrSize);
+        rrSize += labelBytes.Length;
       }
       data[rrSize++] = 0;   // indicate the end of the rr name
       
@@ -75,14 +74,14 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
         data[rrSize++] = (byte)rrNameList[i].Length;
         
         // place string into the byte array
-        byte[] name = System.Text.Encoding.ASCII.GetBytes(rrNameList[i]);
-        name.CopyTo(data, rrSize);
-        rrSize += name.Length;
+        byte[] labelBytes = System.Text.Encoding.ASCII.GetBytes(rrNameList[i]);
+        labelBytes.CopyTo(data, rrSize);
+        rrSize += labelBytes.Length;
       }
       data[rrSize++] = 0;   // indicate the end of the rr name
       
       data[rrSize++] = 0;   // query QTYPE MSB
-      data[rrSize++] = 15;   // query QTYPE LSB
+      data[rrSize++] = (byte)QueryType.MX;   // query QTYPE LSB
 
       data[rrSize++] = 0;         // query QCLASS MSB
       data[rrSize++] = (byte)DnsClass.IN;   // query QCLASS LSB
