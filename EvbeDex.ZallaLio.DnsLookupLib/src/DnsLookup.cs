@@ -45,9 +45,8 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
     byte[]    queryData = query.GetQueryBytes(id);
       
       byte[] retData = QueryDnsServer(dnsServers[0], queryData);
-    DnsAnswer answer = new DnsAnswer(retData);
 
-    return answer;
+    return new DnsAnswer(retData);
   }
 
 
@@ -73,7 +72,7 @@ namespace EvbeDex.ZallaLio.DnsLookupLib
             throw new SocketException((int)SocketError.TimedOut);
           dnsServer.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, remaining);
 
-        EndPoint ep = (EndPoint)new IPEndPoint(IPAddress.Any, 0);
+        EndPoint ep = new IPEndPoint(IPAddress.Any, 0);
         int packetByteLength = dnsServer.ReceiveFrom(buffer, ref ep);
           IPEndPoint from = ep as IPEndPoint;
           if(from != null && from.Address.Equals(ipEndPoint.Address) && from.Port == ipEndPoint.Port
