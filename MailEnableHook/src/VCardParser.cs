@@ -140,8 +140,7 @@ namespace MailEnableHook
 
 		public static VCardTextValue GetTextValue(ref string parseLine)
 		{
-			string textVal = StripTextValue(ref parseLine);
-			return new VCardTextValue(textVal);
+			return new VCardTextValue(StripTextValue(ref parseLine));
 		}
 		public static string StripTextValue(ref string parseLine)
 		{

@@ -47,8 +47,7 @@ namespace MailEnableHook
 				{
 					// Matching ignores case, but a custom type is stored exactly as written.
 					// Tokens such as "TYPE=CELL" land here as custom types.
-					string up = typeStr.ToUpper();
-					switch(up)
+					switch(typeStr.ToUpper())
 					{
 						case "HOME":
 							type.home = true;
