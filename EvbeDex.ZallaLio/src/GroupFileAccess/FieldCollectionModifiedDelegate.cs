@@ -1,0 +1,4 @@
+namespace EvbeDex.ZallaLio.GroupFileAccess
+{
+	public delegate void FieldCollectionModifiedDelegate();
+}
