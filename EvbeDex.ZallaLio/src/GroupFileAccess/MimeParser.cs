@@ -69,17 +69,17 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 					// detected.
 					int boundaryIndexCount = boundaryList.Count;
 					bool digest = part.Header.ContentSubtype.ToLower() == "digest";
-					string defaultContentType1 = "text";
-					string defaultContentSubtype1 = "plain";
+					string subPartDefaultType = "text";
+					string subPartDefaultSubtype = "plain";
 					// A multipart without a content-type field uses the boundary "no boundary".
-					string b = GetBoundary( part.Header[ "content-type" ] );
-					boundaryList.Add( b );
+					string boundary = GetBoundary( part.Header[ "content-type" ] );
+					boundaryList.Add( boundary );
 
 					// Parts of a digest default to message/rfc822 as in MIME digests.
 					if ( digest )
 					{
-						defaultContentType1 = "message";						
-						defaultContentSubtype1 = "rfc822";
+						subPartDefaultType = "message";						
+						subPartDefaultSubtype = "rfc822";
 					}
 
 					GoToNextBoundary(); // skip to the start of the first part contained in this one
@@ -88,7 +88,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 					{
 						MimePart subPart = new MimePart();
 						part.Parts.Add( subPart );
-						ReadPart( subPart, depth + 1, defaultContentType1, defaultContentSubtype1 );
+						ReadPart( subPart, depth + 1, subPartDefaultType, subPartDefaultSubtype );
 
 						if ( eof )// if message is unterminated, stop
 							break;
@@ -148,28 +148,28 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 					break;
 			}
 
-			string s = sb.ToString();
-			return new MimeHeader( ref s, defaultContentType, defaultContentSubtype );
+			string headerText = sb.ToString();
+			return new MimeHeader( ref headerText, defaultContentType, defaultContentSubtype );
 		}
 
 
 		// advances the stream to the start of the nearest boundary
 		private void GoToNextBoundary()
 		{
-			string testLine = "";
+			string boundary = "";
 			closingBoundary = false;
 
 			while ( mlf.ReadLine( out currentLine ) )
 				if ( currentLine.StartsWith( "--" ) )
 					for ( int i = boundaryList.Count - 1; i >= 0; i-- )
 					{
-						testLine = (string)boundaryList[ i ];
-						if ( currentLine.IndexOf( testLine ) != -1 )
+						boundary = (string)boundaryList[ i ];
+						if ( currentLine.IndexOf( boundary ) != -1 )
 						{
 							boundaryIndex = i;
 
 							// A trailing "--" after the boundary marks the end of that multipart.
-							if ( currentLine.IndexOf( testLine + "--" ) != -1 )
+							if ( currentLine.IndexOf( boundary + "--" ) != -1 )
 								closingBoundary = true;
 							return;
 						}
