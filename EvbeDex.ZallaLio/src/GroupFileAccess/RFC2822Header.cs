@@ -57,8 +57,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
             }
             set
             {
-                string valueString = value;
-                SetField( fieldName, valueString );
+                SetField( fieldName, value );
             }
         }
 
@@ -214,7 +213,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
             if ( fields == null )
                 Parse();
 
-            bool hasField = true;
+            bool isNewField = true;
             fieldName = fieldName.Replace( ":", "" ).Trim();
 
             // Only the first field with a matching name is updated.
@@ -223,13 +222,13 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
                 if ( fieldName.ToUpper() == fields[ i ].Name.ToUpper() )
                 {
                     fields[ i ].Value = newValue;
-                    hasField = false;
+                    isNewField = false;
                     break;
                 }
             }
 
             // An unknown name is appended as a new field.
-            if ( hasField )
+            if ( isNewField )
                 fields.Add( new RFC2822HeaderField( fieldName, newValue ) );
 
             isDirty = true;
@@ -258,16 +257,16 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
             if ( traceFields.Length == 0 )
                 return;
 
-            string s = traceFields[ 0 ].ToUnfoldedString();
+            string receivedLine = traceFields[ 0 ].ToUnfoldedString();
 
-            int start = s.IndexOf( '[', 0 );
+            int start = receivedLine.IndexOf( '[', 0 );
             // Searches for the closing bracket from the opening one so an earlier "]" is ignored.
-            int end = s.IndexOf( ']', ( start == -1 ) ? 0 : start );
+            int end = receivedLine.IndexOf( ']', ( start == -1 ) ? 0 : start );
 
             // Empty brackets "[]" leave the IP empty.
             if ( start != -1 && end > start + 1 )
             {
-                sendersIp = s.Substring( start + 1, end - start - 1 );
+                sendersIp = receivedLine.Substring( start + 1, end - start - 1 );
                 if ( sendersIp.Split( '.' ).Length != 4 )
                     sendersIp = "";
             }
