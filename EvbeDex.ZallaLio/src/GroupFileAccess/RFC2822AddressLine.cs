@@ -84,9 +84,9 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 						string atom = addressLine.Substring(atomStart, parseIndex - atomStart + 1);
                         if (atom.IndexOf('@') != -1)
                         {
-                            string[] temp = atom.Split('@');
-                            currentAddress.localPart = temp[0];
-                            currentAddress.domain = temp[1];
+                            string[] atomParts = atom.Split('@');
+                            currentAddress.localPart = atomParts[0];
+                            currentAddress.domain = atomParts[1];
                         }
                         else if (currentAddress.displayName == "NIL")
                         {
