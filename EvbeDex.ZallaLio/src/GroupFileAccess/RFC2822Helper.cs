@@ -84,8 +84,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 				} 
 				else if (text[cnt] == '"') 
 				{ // Skip over encapsulated strings
-					int quote_end = GetQuotedStringEndIndex(text, cnt);
-					cnt = quote_end;
+					cnt = GetQuotedStringEndIndex(text, cnt);
 				}
 			}
 			throw new Exception("comment does not end.");
