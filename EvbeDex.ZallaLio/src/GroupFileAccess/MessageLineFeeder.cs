@@ -14,7 +14,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
         /// Any line of 2097152 bytes or more is dropped: ReadLine returns false and yields an empty
         /// string.
         /// </summary>
-        const int maxLineLenth = 2097152; // 2 MB max line length for parsing
+        const int maxLineLength = 2097152; // 2 MB max line length for parsing
         /// <summary>
         /// Lines are assembled across 500 byte reads, so a line may span several buffer refills.
         /// </summary>
@@ -134,7 +134,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
                     lineLength += tempLineLength;
                     filePosition += tempLineLength;
                     lineNumber++;
-                    if ( lineLength < maxLineLenth )
+                    if ( lineLength < maxLineLength )
                         sb.Append( System.Text.Encoding.Default.GetString( buffer, bufferIndex, tempLineLength ) );
                     else
                     {
@@ -152,7 +152,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
             lineLength += tempLineLength; // there was either no line terminator or we've hit the end of the buffered data
             filePosition += tempLineLength;
 
-            if ( lineLength < maxLineLenth )
+            if ( lineLength < maxLineLength )
                 sb.Append( System.Text.Encoding.Default.GetString( buffer, bufferIndex, tempLineLength ) );
             else
             {
