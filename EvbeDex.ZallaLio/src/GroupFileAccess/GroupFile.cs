@@ -1079,7 +1079,6 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 
 		public string ExtractPart( MimePart messagePart )
 		{
-			string partText;
 			StringBuilder sb = new StringBuilder();
 			Stream fileStream = null;
 			StreamReader messageReader = null;
@@ -1102,8 +1101,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 						fileStream.Close();
 				}
 			}
-			partText = sb.ToString();
-			return partText;
+			return sb.ToString();
 		}
 
 		/// <summary>
