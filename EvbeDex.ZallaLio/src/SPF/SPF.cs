@@ -77,8 +77,8 @@ namespace EvbeDex.ZallaLio.SPF
 			else if (text.StartsWith("ptr")) 
 			{
 				type = MechanismType.Ptr;
-				int ind = text.IndexOf(":");
-				if (ind != -1) matchDomain = text.Substring(ind + 1);
+				int colonIndex = text.IndexOf(":");
+				if (colonIndex != -1) matchDomain = text.Substring(colonIndex + 1);
 				return true;
 			} 
 			else if (text.StartsWith("ip4")) 
@@ -190,9 +190,9 @@ namespace EvbeDex.ZallaLio.SPF
 		public MechanismResult MatchA(string matchDomain, int cidr) 
 		{						
 			string[] addresses = DnsLookup.GetARecords(matchDomain);
-			foreach(string a in addresses) 
+			foreach(string address in addresses) 
 			{
-				if (MatchIp(a, cidr, 32)) return MechanismResult.Match;
+				if (MatchIp(address, cidr, 32)) return MechanismResult.Match;
 			}
 			return MechanismResult.NotMatch;
 		}
@@ -205,9 +205,9 @@ namespace EvbeDex.ZallaLio.SPF
 				// Each MX host name is resolved to its addresses, and the sender IP is checked
 				// against every one.
 				string[] addresses = DnsLookup.GetARecords(mx);
-				foreach(string a in addresses) 
+				foreach(string address in addresses) 
 				{
-					if (MatchIp(a, cidr, 32)) return MechanismResult.Match;
+					if (MatchIp(address, cidr, 32)) return MechanismResult.Match;
 				}
 			}
 			return MechanismResult.NotMatch;
@@ -249,9 +249,9 @@ namespace EvbeDex.ZallaLio.SPF
 		private bool ValidateHostname(string hostName, string ip) 
 		{
 			string[] ips = DnsLookup.GetARecords(hostName);
-			foreach(string i in ips) 
+			foreach(string address in ips) 
 			{
-				if (i == ip) return true;
+				if (address == ip) return true;
 			}
 			return false;
 		}
@@ -653,8 +653,7 @@ namespace EvbeDex.ZallaLio.SPF
 
 		private MechanismResult ProcessMechanism(string spfItem) 
 		{
-			MechanismResult result = MechanismResult.NotMatch;
-			return result;
+			return MechanismResult.NotMatch;
 		}
 
 		private bool IsFQDN(string domain) 
