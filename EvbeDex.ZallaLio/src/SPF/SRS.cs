@@ -179,9 +179,9 @@ namespace EvbeDex.ZallaLio.SPF
 			private static int FromBase32(string val)
 			{
 				System.Diagnostics.Debug.Assert(val.Length == 2);
-				int v1 = Base32Vals.IndexOf(val[0]);
-				int v2 = Base32Vals.IndexOf(val[1]);
-				return (v1 * 32 + v2);
+				int highDigit = Base32Vals.IndexOf(val[0]);
+				int lowDigit = Base32Vals.IndexOf(val[1]);
+				return (highDigit * 32 + lowDigit);
 			}
 		}
 
