@@ -15,8 +15,8 @@ namespace EvbeDex.Common
 		/// </summary>
 		public static string StripUserName( string emailAddress )
 		{
-			string[] arrTemp = emailAddress.Split( '@' );
-			return ( arrTemp.Length == 2 ? arrTemp[0] : emailAddress ).Trim();
+			string[] addressParts = emailAddress.Split( '@' );
+			return ( addressParts.Length == 2 ? addressParts[0] : emailAddress ).Trim();
 		}
 
 		/// <summary>
