@@ -348,21 +348,21 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 		public long AddHeaderItem( uint uid )
 		{
 			long itemOffset;
-			long nextBlockOffset;
+			long entryOffset;
 
 			lock( this.fileLockObj )
 			{
 				if( this.nextBlockIndex >= GroupFileConstants.ITEMS_PER_BLOCK )
 					this.StartNewBlock();
 
-				nextBlockOffset = currentBlockOffset + this.nextBlockIndex * GroupFileConstants.ITEM_SIZE;
+				entryOffset = currentBlockOffset + this.nextBlockIndex * GroupFileConstants.ITEM_SIZE;
 
 				using( BinaryWriter bw = new BinaryWriter( File.OpenWrite( this.filePath ) ) )
 				{
 					if( bw.BaseStream.Length == 0 )
 					{
 						this.Initialize();
-						nextBlockOffset = 0;
+						entryOffset = 0;
 					}
 
 					if( this.items.Length == 0 )
@@ -371,7 +371,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 					// Take the file end before seeking back to the entry slot. This value is where
 					// the body will begin.
 					itemOffset = bw.Seek( 0, SeekOrigin.End );
-					bw.Seek( (int)nextBlockOffset, SeekOrigin.Begin );
+					bw.Seek( (int)entryOffset, SeekOrigin.Begin );
 					bw.Write( uid );
 					bw.Write( itemOffset );
 				}
@@ -389,20 +389,20 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 		public long AddHeaderItemAlreadyLocked( uint uid, BinaryWriter bw )
 		{
 			long itemOffset;
-			long nextBlockOffset;
+			long entryOffset;
 
 			// System is assumed to be locked
 
 			if( this.nextBlockIndex >= GroupFileConstants.ITEMS_PER_BLOCK )
 				this.StartNewBlock( bw );
 
-			nextBlockOffset = currentBlockOffset + this.nextBlockIndex * GroupFileConstants.ITEM_SIZE;
+			entryOffset = currentBlockOffset + this.nextBlockIndex * GroupFileConstants.ITEM_SIZE;
 
 			if( this.items.Length == 0 )
 				this.StartNewBlock( bw );
 
 			itemOffset = bw.Seek( 0, SeekOrigin.End );
-			bw.Seek( (int)nextBlockOffset, SeekOrigin.Begin );
+			bw.Seek( (int)entryOffset, SeekOrigin.Begin );
 			bw.Write( uid );
 			bw.Write( itemOffset );
 
