@@ -8,29 +8,29 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
         /// <summary>
         /// Typed wrapper over CollectionBase so callers get MimeHeaderField items without casts.
         /// </summary>
-        public int Add( MimeHeaderField part )
+        public int Add( MimeHeaderField field )
 		{
-			return List.Add( part );
+			return List.Add( field );
 		}
 
-		public void Insert( int index, MimeHeaderField part )
+		public void Insert( int index, MimeHeaderField field )
 		{
-			List.Insert( index, part );
+			List.Insert( index, field );
 		}
 		
-		public void Remove( MimeHeaderField part )
+		public void Remove( MimeHeaderField field )
 		{
-			List.Remove( part );
+			List.Remove( field );
 		}
 		
-		public bool Contains( MimeHeaderField part )
+		public bool Contains( MimeHeaderField field )
 		{
-			return ( List.Contains( part ) );
+			return ( List.Contains( field ) );
 		}
 
-		public int IndexOf(  MimeHeaderField part )
+		public int IndexOf(  MimeHeaderField field )
 		{
-			return List.IndexOf( part );
+			return List.IndexOf( field );
 		}
 
 		/// <summary>

@@ -8,29 +8,29 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
         /// <summary>
         /// Typed wrapper over CollectionBase holding MimeHeaderFieldParameter items in parse order.
         /// </summary>
-        public int Add( MimeHeaderFieldParameter part )
+        public int Add( MimeHeaderFieldParameter parameter )
 		{
-			return List.Add( part );
+			return List.Add( parameter );
 		}
 
-		public void Insert( int index, MimeHeaderFieldParameter part )
+		public void Insert( int index, MimeHeaderFieldParameter parameter )
 		{
-			List.Insert( index, part );
+			List.Insert( index, parameter );
 		}
 		
-		public void Remove( MimeHeaderFieldParameter part )
+		public void Remove( MimeHeaderFieldParameter parameter )
 		{
-			List.Remove( part );
+			List.Remove( parameter );
 		}
 		
-		public bool Contains( MimeHeaderFieldParameter part )
+		public bool Contains( MimeHeaderFieldParameter parameter )
 		{
-			return ( List.Contains( part ) );
+			return ( List.Contains( parameter ) );
 		}
 
-		public int IndexOf(  MimeHeaderFieldParameter part )
+		public int IndexOf(  MimeHeaderFieldParameter parameter )
 		{
-			return List.IndexOf( part );
+			return List.IndexOf( parameter );
 		}
 
 		/// <summary>

@@ -13,38 +13,38 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
         /// </summary>
         public FieldCollectionModifiedDelegate collectionModifiedEvent = null;
 
-        public int Add( RFC2822HeaderField part )
+        public int Add( RFC2822HeaderField field )
 		{
 			// The event fires before the item is added, while Insert and Remove fire after the
 			// change.
 			if ( collectionModifiedEvent != null )
 				collectionModifiedEvent();
 			
-			return List.Add( part );
+			return List.Add( field );
 		}
 
-		public void Insert( int index, RFC2822HeaderField part )
+		public void Insert( int index, RFC2822HeaderField field )
 		{
-			List.Insert( index, part );
+			List.Insert( index, field );
 			if ( collectionModifiedEvent != null )
 				collectionModifiedEvent();
 		}
 		
-		public void Remove( RFC2822HeaderField part )
+		public void Remove( RFC2822HeaderField field )
 		{
-			List.Remove( part );
+			List.Remove( field );
 			if ( collectionModifiedEvent != null )
 				collectionModifiedEvent();
 		}
 		
-		public bool Contains( RFC2822HeaderField part )
+		public bool Contains( RFC2822HeaderField field )
 		{
-			return ( List.Contains( part ) );
+			return ( List.Contains( field ) );
 		}
 
-		public int IndexOf(  RFC2822HeaderField part )
+		public int IndexOf(  RFC2822HeaderField field )
 		{
-			return List.IndexOf( part );
+			return List.IndexOf( field );
 		}
 
 		public void CopyTo( RFC2822HeaderField[] array, int index )
