@@ -80,7 +80,7 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 			string	text = UnfoldedValue;
 			string	attribute = "";
 			string	parameterValue = "";
-			string	subString = "";
+			string	parameterText = "";
 			bool	primaryValueFound = false;
 
 			parameters = new MimeHeaderFieldParameterCollection();
@@ -107,16 +107,16 @@ namespace EvbeDex.ZallaLio.GroupFileAccess
 						 
 							// The parameter ends just before the next unquoted semicolon, so a
 							// quoted ";" stays inside its value. The scan goes on from there.
-							subString = text.Substring( start, end - start + 1 );
+							parameterText = text.Substring( start, end - start + 1 );
 							i = end;
 
 							// get attribute and parameter value
-							int equalSignIndex = subString.IndexOf( '=' );
+							int equalSignIndex = parameterText.IndexOf( '=' );
 							// A parameter without "=" is dropped silently.
 							if ( equalSignIndex != -1 )
 							{
-								attribute = subString.Substring( 0, equalSignIndex ).Trim();
-								parameterValue = subString.Substring( equalSignIndex + 1 ).Trim();
+								attribute = parameterText.Substring( 0, equalSignIndex ).Trim();
+								parameterValue = parameterText.Substring( equalSignIndex + 1 ).Trim();
 								parameters.Add( new MimeHeaderFieldParameter( attribute, parameterValue ) );
 							}
 							break;
