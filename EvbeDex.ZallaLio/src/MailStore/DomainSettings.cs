@@ -121,8 +121,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			autoCleanOverrideActive = false;
 			// Empty arrays rather than null, so callers can take Length or loop over these
 			// collections on a new instance without a null check.
-			AutoCleanSetting[] temp = new AutoCleanSetting[0];
-			autoCleanDomainSettings = temp;
+			autoCleanDomainSettings = new AutoCleanSetting[0];
 			spfSettings = new SPF_Settings();
 			isSmtpAuthRequired = false;
 			emailWhitelist = new EmailWhitelist();
