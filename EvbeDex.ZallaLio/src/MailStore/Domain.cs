@@ -193,10 +193,10 @@ namespace EvbeDex.ZallaLio.MailStore
 
                 // Start from scratch
                 long tempSize = 0;
-                bool userFound = true;
+                bool userNotFound = true;
 
                 // The total is rebuilt from every cached entry on each call, so entries added
-                // elsewhere are always counted. userFound is inverted: it stays true only when no
+                // elsewhere are always counted. userNotFound stays true only when no
                 // entry matched, which is what triggers the append below.
                 lock (mailboxManagerInfoList.SyncRoot)
                 {
@@ -210,7 +210,7 @@ namespace EvbeDex.ZallaLio.MailStore
                                         // Every entry with this name is updated and the loop keeps
                                         // going, because each entry's size is still needed for the
                                         // running total.
-                                        userFound = false;
+                                        userNotFound = false;
                                 }
 
                                 // Keep track of the total size
@@ -218,7 +218,7 @@ namespace EvbeDex.ZallaLio.MailStore
                         }
 
                         // If mailbox wasn't in the list, create one for it
-                        if (userFound == true)
+                        if (userNotFound == true)
                         {
                                 this.mailboxManagerInfoList.Add(new MailboxManagerInfo(mailboxAddress, mailboxSize));
                                 tempSize += mailboxSize;
@@ -313,7 +313,7 @@ namespace EvbeDex.ZallaLio.MailStore
             long tempSize = 0;
 
             // Users already taken from the file
-            Hashtable invalidUserHash = new Hashtable();
+            Hashtable loadedUserHash = new Hashtable();
 
             try
             {
@@ -344,10 +344,10 @@ namespace EvbeDex.ZallaLio.MailStore
                         // If the User does not exist anymore, skip the file
                         // or duplicate users
                         // This prevents possible exploits where invalid users are injected into the size mailbox manager config file
-                        if (this.UserExists(mailToLogin) && (invalidUserHash.Contains(mailToLogin) == false))
+                        if (this.UserExists(mailToLogin) && (loadedUserHash.Contains(mailToLogin) == false))
                         {
                                 // Add the users to the table of successful messages, this 'users' mailbox size will be cached
-                                invalidUserHash.Add(mailToLogin, mailToLogin);
+                                loadedUserHash.Add(mailToLogin, mailToLogin);
 
                                 // Add the users to the cached message size manager
                                 this.mailboxManagerInfoList.Add(new MailboxManagerInfo(mailToLogin, mailToLoginSize));
@@ -703,7 +703,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			long tempSize = 0;
 			// Mailbox manager entries are stored trimmed and in lower case, so the user name is
 			// normalised the same way before comparing.
-			string tempDirectory = userName.Trim().ToLower();
+			string mailboxName = userName.Trim().ToLower();
 			int userIndex = -1;
 
 			// The total is recomputed without the removed entry. It is assigned only when an entry
@@ -718,7 +718,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					MailboxManagerInfo userMBInfo = (MailboxManagerInfo)this.mailboxManagerInfoList[i];
 
 					// Check to see if we've found the mailbox
-					if (userMBInfo.Name == tempDirectory)
+					if (userMBInfo.Name == mailboxName)
 					{
 						// Keep track of it for deletion
 						userIndex = i;
@@ -842,9 +842,9 @@ namespace EvbeDex.ZallaLio.MailStore
 				foreach (string theAddress in addresses)
 					if (theAddress.Trim().Length > 0)
 						writer.WriteElementString("address", theAddress.Trim());
-				foreach (string theAddress in domains)
-					if (theAddress.Trim().Length > 0)
-						writer.WriteElementString("domain", theAddress.Trim());
+				foreach (string theDomain in domains)
+					if (theDomain.Trim().Length > 0)
+						writer.WriteElementString("domain", theDomain.Trim());
 
 				writer.WriteEndElement();
 			}
@@ -878,7 +878,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					writer.WriteStartElement("DomainConfigDataSet");
 
 					writer.WriteStartElement("DomainConfig");
-					string tempString;
+					string checkName;
 					writer.WriteElementString("altSmtpPort", settings.altSmtpPort.ToString());
 					writer.WriteElementString("bypassforwardblacklist", settings.bypassForwardBlackList.ToString());
 					writer.WriteElementString("catchAll", settings.catchAll);
@@ -990,13 +990,13 @@ namespace EvbeDex.ZallaLio.MailStore
 						//custom
 						foreach (SpamFilter spamFilter in settings.spamFilters)
 						{
-							tempString = spamFilter.check.name.ToLower().Trim();
+							checkName = spamFilter.check.name.ToLower().Trim();
 							// Built-in checks are written above, so they are skipped here to avoid
 							// writing them twice. The single "_SPF" entry stands in for all of the
 							// _SPF_* weights.
-							if (tempString != "bayesian filtering" &&
-								tempString != "_spf" &&
-								tempString != "reverse dns lookup")
+							if (checkName != "bayesian filtering" &&
+								checkName != "_spf" &&
+								checkName != "reverse dns lookup")
 							{
 								writer.WriteStartElement("SpamWeight");
 								writer.WriteElementString("name", spamFilter.check.name);
@@ -1547,9 +1547,9 @@ namespace EvbeDex.ZallaLio.MailStore
 					}
 			}
 
-			ArrayList a = new ArrayList(settings.customVars);
-			a.Add(new CustomVariable(cvName, cvVal));
-			settings.customVars = (CustomVariable[])a.ToArray(typeof(CustomVariable));
+			ArrayList variables = new ArrayList(settings.customVars);
+			variables.Add(new CustomVariable(cvName, cvVal));
+			settings.customVars = (CustomVariable[])variables.ToArray(typeof(CustomVariable));
 		}
 
 		/// <summary>
@@ -1876,7 +1876,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// <returns>An array of matching aliases</returns>
 		public ArrayList ListAlias(string searchStr)
 		{
-			ArrayList users = new ArrayList();
+			ArrayList aliases = new ArrayList();
 
 			if (!searchStr.EndsWith("%"))
 				searchStr = searchStr + "%";
@@ -1891,16 +1891,16 @@ namespace EvbeDex.ZallaLio.MailStore
 				foreach (DataRow currentRow in rows)
 				{
 					AddressesDataSet.AddressRow rAddress = (AddressesDataSet.AddressRow)currentRow;
-					string userName = rAddress.name;
+					string aliasName = rAddress.name;
 					// Uses the User hash key to look up aliases. This relies on User.GetHashKey
 					// and Alias.GetHashKey producing the same key for the same name.
-					string hash = User.GetHashKey(userName);
+					string hash = User.GetHashKey(aliasName);
 					if (aliasHash.Contains(hash))
-						users.Add(aliasHash[hash]);
+						aliases.Add(aliasHash[hash]);
 				}
 			}
 
-			return users;
+			return aliases;
 		}
 		#endregion
 
