@@ -251,9 +251,7 @@ namespace EvbeDex.ZallaLio.MailStore
             // The binary layout is: an Int64 signature, an Int32 entry count, then count pairs of
             // (length-prefixed string name, Int64 size). LoadConfig reads the same fields in the
             // same order, so both methods must change together.
-            string C_01_FILENAME = "domain.cfg";
-
-            string strFilePath = System.IO.Path.Combine(this.directory, C_01_FILENAME);
+            string strFilePath = System.IO.Path.Combine(this.directory, "domain.cfg");
             Stream fileStream = null;
             BinaryWriter writer = null;
 
@@ -462,8 +460,7 @@ namespace EvbeDex.ZallaLio.MailStore
             StatData data;
             // Stats are keyed by the lower-cased local part, so "Bob@x" and "bob" add to the same
             // counters.
-            string tempAddress = StripUserName( address );
-            string statsKey = tempAddress.ToLower();
+            string statsKey = StripUserName( address ).ToLower();
 
             // log domain traffic stats
             lock (trafficStats)
@@ -1495,8 +1492,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					switch (tagName.ToLower())
 					{
 						case "autocleanoption":
-							AutoCleanSetting setting = AutoCleanSetting.LoadFromXml(reader, "autocleanoption");
-							domainSettingsList.Add(setting);
+							domainSettingsList.Add(AutoCleanSetting.LoadFromXml(reader, "autocleanoption"));
 							break;
 					}
 				}
