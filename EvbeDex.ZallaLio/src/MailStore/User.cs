@@ -714,7 +714,7 @@ namespace EvbeDex.ZallaLio.MailStore
 
 			if (settings.allowForeignCharacterSets) writer.WriteElementString("allowForeignCharacterSets", this.settings.allowForeignCharacterSets.ToString());
 			if (settings.composeMethod != "html") writer.WriteElementString("composeMethod", this.settings.composeMethod);
-			if (settings.composeRows != 11) writer.WriteElementString("composeRows", this.settings.composeRows.ToString());
+			if (settings.composeRows != MailSettings.DEFAULT_composeRows) writer.WriteElementString("composeRows", this.settings.composeRows.ToString());
 			if (settings.deleteMailOnForward) writer.WriteElementString("deleteMailOnForward", this.settings.deleteMailOnForward.ToString());
 			if (settings.spamForwardOption != "none") writer.WriteElementString("spamForwardOption", this.settings.spamForwardOption.ToString());
 			if (settings.deleteOption != DeleteOptions.MoveToDeletedFolder) writer.WriteElementString("deleteOption", settings.deleteOption.ToString());
@@ -724,17 +724,17 @@ namespace EvbeDex.ZallaLio.MailStore
 			if (settings.folderSortBy != "name") writer.WriteElementString("folderSortBy", settings.folderSortBy);
 			if (settings.folderSortDescending) writer.WriteElementString("folderSortDescending", this.settings.folderSortDescending.ToString());
 			if (settings.forwardAs != "normal") writer.WriteElementString("forwardAs", settings.forwardAs);
-			if (settings.headerDisplay != 0) writer.WriteElementString("headerDisplay", settings.headerDisplay.ToString());
+			if (settings.headerDisplay != MailSettings.DEFAULT_headerDisplay) writer.WriteElementString("headerDisplay", settings.headerDisplay.ToString());
 			if (!settings.isEnabled) writer.WriteElementString("isEnabled", this.settings.isEnabled.ToString());
-			if (settings.messagesPageRefreshRate != 0) writer.WriteElementString("messagesPageRefreshRate", this.settings.messagesPageRefreshRate.ToString());
-			if (settings.messagesPerPage != 20) writer.WriteElementString("messagesPerPage", this.settings.messagesPerPage.ToString());
+			if (settings.messagesPageRefreshRate != MailSettings.DEFAULT_messagesPageRefreshRate) writer.WriteElementString("messagesPageRefreshRate", this.settings.messagesPageRefreshRate.ToString());
+			if (settings.messagesPerPage != MailSettings.DEFAULT_messagesPerPage) writer.WriteElementString("messagesPerPage", this.settings.messagesPerPage.ToString());
 			if (settings.replyMessageIndicator != ">") writer.WriteElementString("replyIndicator", settings.replyMessageIndicator);
 			if (settings.replyToAddress != "") writer.WriteElementString("replyToAddress", settings.replyToAddress);
 			if (!settings.saveCopyAsSent) writer.WriteElementString("saveCopyAsSent", this.settings.saveCopyAsSent.ToString());
 			if (settings.signature != "") writer.WriteElementString("signature", this.settings.signature);
 			if (settings.sortBy != MessageSortingOptions.InternalDate) writer.WriteElementString("sortBy", settings.sortBy.ToString());
 			if (settings.sortDescending) writer.WriteElementString("sortDescending", settings.sortDescending.ToString());
-			if (settings.textEncoding != 28591) writer.WriteElementString("textEncoding", this.settings.textEncoding.ToString());
+			if (settings.textEncoding != MailSettings.DEFAULT_textEncoding) writer.WriteElementString("textEncoding", this.settings.textEncoding.ToString());
 			if (settings.useAutoResponse) writer.WriteElementString("useAutoResponse", this.settings.useAutoResponse.ToString());
 			if (settings.viewMessagesAs != "html") writer.WriteElementString("viewMessageAs", this.settings.viewMessagesAs);
 			writer.WriteElementString("spamCheckOverrideActive", this.settings.spamCheckOverrideActive.ToString());
