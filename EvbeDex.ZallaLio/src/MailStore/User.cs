@@ -444,9 +444,7 @@ namespace EvbeDex.ZallaLio.MailStore
 							catch { this.password = DEFAULT_password; }
 							break;
 						case "securitylevel":
-							string securityLevel = reader.Value;
-
-							foreach (string level in securityLevel.Split(','))
+							foreach (string level in reader.Value.Split(','))
 							{
 								switch (level.Trim().ToUpper())
 								{
