@@ -1215,8 +1215,8 @@ namespace EvbeDex.ZallaLio.MailStore
 		private void Load_KillList(XmlTextReader reader, ArrayList newKillList)
 		{
 			string s_elementname = "";
-			string tempStr1 = "";
-			string tempStr2 = "";
+			string comparisonType = "";
+			string compareStr = "";
 			while (reader.Read())
 			{
 				if (reader.NodeType == XmlNodeType.EndElement && reader.Name.ToLower() == "killlist")
@@ -1232,17 +1232,17 @@ namespace EvbeDex.ZallaLio.MailStore
 					switch (s_elementname.ToLower())
 					{
 						case "comparisontype":
-							tempStr1 = reader.Value;
+							comparisonType = reader.Value;
 							continue;
 						case "comparestr":
-							tempStr2 = reader.Value;
+							compareStr = reader.Value;
 							continue;
 					}
 				}
 			} //End while Read
 			// The constructor takes the compare string first and the comparison type second, the
 			// reverse of the order in which the element values are read.
-			newKillList.Add(new KillListItem(tempStr2, tempStr1));
+			newKillList.Add(new KillListItem(compareStr, comparisonType));
 		}
 
 		private void Load_ForwardBlackList(XmlTextReader reader, ArrayList newForwardBlackList)
@@ -1480,8 +1480,8 @@ namespace EvbeDex.ZallaLio.MailStore
 					// Disabled Ip4r lookups are still included, since they carry their own enabled
 					// flag. A null spamIp4rLookups would throw here, but Load always assigns an
 					// array.
-					foreach(Ip4rLookup lItem in spamIp4rLookups)
-						tempSpamChecks.Add(lItem);
+					foreach(Ip4rLookup lookup in spamIp4rLookups)
+						tempSpamChecks.Add(lookup);
 
 					spamChecks = (SpamCheck[])tempSpamChecks.ToArray(typeof(SpamCheck));
 				}
@@ -1912,21 +1912,21 @@ namespace EvbeDex.ZallaLio.MailStore
 					}
 					writer.WriteEndElement(); //End SmtpIPAccessList
 					writer.WriteStartElement("PopIPAccessList");
-					foreach(IPAccess acceItem in popIPAccessList)
+					foreach(IPAccess accessItem in popIPAccessList)
 					{
-						if (acceItem.type == IPAccessType.WhiteList)
-							writer.WriteElementString("WhiteList", acceItem.ip);
+						if (accessItem.type == IPAccessType.WhiteList)
+							writer.WriteElementString("WhiteList", accessItem.ip);
 						else
-							writer.WriteElementString("BlackList", acceItem.ip);
+							writer.WriteElementString("BlackList", accessItem.ip);
 					}
 					writer.WriteEndElement(); //End PopIPAccessList
 					writer.WriteStartElement("ImapIPAccessList");
-					foreach(IPAccess acceItem in imapIPAccessList)
+					foreach(IPAccess accessItem in imapIPAccessList)
 					{
-						if (acceItem.type == IPAccessType.WhiteList)
-							writer.WriteElementString("WhiteList", acceItem.ip);
+						if (accessItem.type == IPAccessType.WhiteList)
+							writer.WriteElementString("WhiteList", accessItem.ip);
 						else
-							writer.WriteElementString("BlackList", acceItem.ip);
+							writer.WriteElementString("BlackList", accessItem.ip);
 					}
 					writer.WriteEndElement(); //End ImapIPAccessList
 
