@@ -227,8 +227,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			dns2				= "";
 			dnsLookupType		= DnsLookupOption.Dart;
 			domainForwarding	= new DomainForwarding();
-			Ip4rLookup[] ip4rLookups = null;
-			spamIp4rLookups = ip4rLookups;
+			spamIp4rLookups = null;
 			doubleBounceOption	= DoubleBounceOption.Delete;
 			emailWhitelist		= new EmailWhitelist();
 			enableAsSmarthost	= false;
@@ -251,8 +250,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			ipArr				= new IPAddress[0];
 			isActivated			= false;
 			localIPStrArr		= new string[0];
-			KillListManager temp = new KillListManager();
-			killListManager		= temp;
+			killListManager		= new KillListManager();
 			killList			= new KillListItem[0];
 			licenseKey			= "";
 			logCleaningInterval = 0;
@@ -566,10 +564,9 @@ namespace EvbeDex.ZallaLio.MailStore
 					tempKillListManager.Add(item);
 
 				// Forward Black List
-				string[] temp = (string[])tempForwardBlackList.ToArray(typeof(string));
 				// The existing forwardBlackList object is updated in place with Set rather than
 				// replaced, unlike the access managers.
-				forwardBlackList.Set(temp);
+				forwardBlackList.Set((string[])tempForwardBlackList.ToArray(typeof(string)));
 
 				// Set first start up default kill list item
 				if(firstStartUp && tempKillList.Count == 0)
@@ -1947,8 +1944,7 @@ namespace EvbeDex.ZallaLio.MailStore
 						writer.WriteEndElement();
 					}
 
-					string[] forwardBlackListItems = forwardBlackList.Items;
-					foreach (string item in forwardBlackListItems)
+					foreach (string item in forwardBlackList.Items)
 					{
 						writer.WriteStartElement("ForwardBlackList");
 						writer.WriteElementString("domainName", item);
