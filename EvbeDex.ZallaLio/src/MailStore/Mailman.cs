@@ -312,19 +312,19 @@ namespace EvbeDex.ZallaLio.MailStore
 				{
 					if(testStr.StartsWith("postmaster@"))
 					{
-						string str = StripDomain(testStr);
-						if(str.Split('.').Length == 4)
+						string domainPart = StripDomain(testStr);
+						if(domainPart.Split('.').Length == 4)
 						{
 							//Begins with [ and ends with ]
-							if(str.StartsWith("[") && str.EndsWith("]"))
-								str = str.Substring(1, str.Length-2);
+							if(domainPart.StartsWith("[") && domainPart.EndsWith("]"))
+								domainPart = domainPart.Substring(1, domainPart.Length-2);
 
 							// Trim leading and ending spaces
-							str = str.Trim();
+							domainPart = domainPart.Trim();
 						
 							foreach(IPAddress ipa in settings.LocalIpList)
 							{
-								if(str == ipa.ToString())
+								if(domainPart == ipa.ToString())
 									return true;
 							}
 						}
@@ -424,12 +424,12 @@ namespace EvbeDex.ZallaLio.MailStore
 			if(!this.GetMailboxManager(logicalAddress, out mailboxManager))
 				return MailboxAccessReplyType.NotFound;
 
-			MailboxAccessReplyType mar = mailboxManager.RequestAccess(sessionID, exclusiveAccess);
+			MailboxAccessReplyType reply = mailboxManager.RequestAccess(sessionID, exclusiveAccess);
 
-			if(mar != MailboxAccessReplyType.OK)
+			if(reply != MailboxAccessReplyType.OK)
 				mailboxManager = null;
 
-			return mar;
+			return reply;
 		}
 
 		public bool GetMailboxManager(string domainName, string userName, out MailboxManager mm)
@@ -894,8 +894,8 @@ namespace EvbeDex.ZallaLio.MailStore
 
 				foreach(DataRow row in rows)
 				{
-					DataSets.DomainsDataSet.DomainRow aliasRow = (DataSets.DomainsDataSet.DomainRow)row;
-					domainsDS.Domain.RemoveDomainRow(aliasRow);
+					DataSets.DomainsDataSet.DomainRow domainRow = (DataSets.DomainsDataSet.DomainRow)row;
+					domainsDS.Domain.RemoveDomainRow(domainRow);
 				}
 
 				DataManager.Save(domainsDS);
@@ -968,10 +968,10 @@ namespace EvbeDex.ZallaLio.MailStore
 			foreach(DataRow row in this.domainsDS.Domain.Select(string.Format("name like '{0}'", EscapeFilterValue(searchStr))))
 			{
 				string name = ((DataSets.DomainsDataSet.DomainRow)row).name;
-				string lpath = Domain.GetHashKey(name);
+				string hashKey = Domain.GetHashKey(name);
 
-				if(domainsHash.Contains(lpath))
-					retVal.Add(domainsHash[lpath]);
+				if(domainsHash.Contains(hashKey))
+					retVal.Add(domainsHash[hashKey]);
 			}
 		
 			return retVal;
@@ -1469,7 +1469,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			{
 				int hamCount = 0;
 				int spamCount = 0;
-				int ham2Count = 0;
+				int spamType1Count = 0;
 				string[] fileArr;
 
 				if(Directory.Exists(DataManager.BayesianType1HamPath))
@@ -1493,7 +1493,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				if(Directory.Exists(DataManager.BayesianType1SpamPath))
 				{
 					fileArr = Directory.GetFiles(DataManager.BayesianType1SpamPath);
-					ham2Count = fileArr.Length;
+					spamType1Count = fileArr.Length;
 					spamCount += fileArr.Length;
 				}
 
@@ -1503,7 +1503,7 @@ namespace EvbeDex.ZallaLio.MailStore
 					spamCount += fileArr.Length;
 				}					
 
-				if(hamCount >= settings.spamProcessBayesianStatsThreshold && spamCount >= settings.spamProcessBayesianStatsThreshold && ham2Count >= settings.spamProcessBayesianStatsThreshold / 2)
+				if(hamCount >= settings.spamProcessBayesianStatsThreshold && spamCount >= settings.spamProcessBayesianStatsThreshold && spamType1Count >= settings.spamProcessBayesianStatsThreshold / 2)
 					doUpdate = true;
 			}
 
@@ -1661,9 +1661,9 @@ namespace EvbeDex.ZallaLio.MailStore
 
 		private string StripDomain(string email)
 		{
-			int domlen = email.LastIndexOf('@');
-			if(domlen != -1)
-				return email.Substring(domlen + 1);
+			int atIndex = email.LastIndexOf('@');
+			if(atIndex != -1)
+				return email.Substring(atIndex + 1);
 			else
 				return email;
 		}
