@@ -1512,8 +1512,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				lastBayesianUpdate = DateTime.Now;
 				if(bayesianFilterThread == null || !this.bayesianFilterThread.IsAlive)
 				{
-					MailStore.Bayesian_Filtering.BayesianFilter bFilter = this.BayesianFilter;
-					MailStore.Bayesian_Filtering.BayesianFilterUpdater bfu = new MailStore.Bayesian_Filtering.BayesianFilterUpdater(bFilter, new string[] {DataManager.BayesianType1SpamPath, DataManager.BayesianType2SpamPath},
+					MailStore.Bayesian_Filtering.BayesianFilterUpdater bfu = new MailStore.Bayesian_Filtering.BayesianFilterUpdater(this.BayesianFilter, new string[] {DataManager.BayesianType1SpamPath, DataManager.BayesianType2SpamPath},
 						new string[] {DataManager.BayesianType1HamPath, DataManager.BayesianType2HamPath, DataManager.BayesianType3HamPath},DataManager.BayesianStatFileTempPath, 3000);
 					bfu.updateCompletionEvent += new MailStore.Bayesian_Filtering.UpdateCompletionDelegate(bfu_updateCompletionEvent);
 					
