@@ -345,7 +345,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		public string[] GetSubscribers()
 		{
 			string tmpEmail;
-			ArrayList arrayList = new ArrayList();
+			ArrayList subscriberList = new ArrayList();
 
 			if (!File.Exists(subscribedFilePath))
 				return new string[] { };
@@ -357,12 +357,12 @@ namespace EvbeDex.ZallaLio.MailStore
 					tmpEmail = fin.ReadLine();
 					while(tmpEmail != null)
 					{
-						arrayList.Add(tmpEmail);
+						subscriberList.Add(tmpEmail);
 						tmpEmail = fin.ReadLine();
 					}
 				}
 			}
-			return (string[])arrayList.ToArray(typeof(string));
+			return (string[])subscriberList.ToArray(typeof(string));
 		}
 
 		/// <summary>
@@ -539,7 +539,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		public string[] GetDigestSubscribers()
 		{
 			string tmpEmail;
-			ArrayList arrayList = new ArrayList();
+			ArrayList subscriberList = new ArrayList();
 
 			if (!File.Exists(digestSubscribedFilePath))
 				return new string[] { };
@@ -551,12 +551,12 @@ namespace EvbeDex.ZallaLio.MailStore
 					tmpEmail = fin.ReadLine();
 					while(tmpEmail != null)
 					{
-						arrayList.Add(tmpEmail);
+						subscriberList.Add(tmpEmail);
 						tmpEmail = fin.ReadLine();
 					}
 				}
 			}
-			return (string[])arrayList.ToArray(typeof(string));
+			return (string[])subscriberList.ToArray(typeof(string));
 		}
 
 		/// <summary>
@@ -721,20 +721,20 @@ namespace EvbeDex.ZallaLio.MailStore
 
 		private void LoadKillList(ListDataSet listDS)
 		{
-			ArrayList arrayList = new ArrayList();
-			foreach (ListDataSet.KillListRow baseRow in listDS.KillList.Rows)
-				arrayList.Add(baseRow.address);
+			ArrayList addresses = new ArrayList();
+			foreach (ListDataSet.KillListRow killRow in listDS.KillList.Rows)
+				addresses.Add(killRow.address);
 
-			killList = (string[])arrayList.ToArray(typeof(string));			
+			killList = (string[])addresses.ToArray(typeof(string));			
 		}
 
 		private void LoadPosterList(ListDataSet listDS)
 		{
-			ArrayList arrayList = new ArrayList();
-			foreach (ListDataSet.PostListRow baseRow in listDS.PostList.Rows)
-				arrayList.Add(baseRow.address);
+			ArrayList addresses = new ArrayList();
+			foreach (ListDataSet.PostListRow postRow in listDS.PostList.Rows)
+				addresses.Add(postRow.address);
 
-			posterList = (string[])arrayList.ToArray(typeof(string));
+			posterList = (string[])addresses.ToArray(typeof(string));
 		}
 
 		private void LoadBaseSettings(ListDataSet listDS)
