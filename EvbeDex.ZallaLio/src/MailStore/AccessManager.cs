@@ -599,8 +599,8 @@ namespace EvbeDex.ZallaLio.MailStore
 			else
 			{
 				lock (ipConnectionWatchHash.SyncRoot)
-					foreach (ConnectionWatch blk in ipConnectionWatchHash.Values)
-						builder.Append(blk.ToString() + "\r\n");
+					foreach (ConnectionWatch watch in ipConnectionWatchHash.Values)
+						builder.Append(watch.ToString() + "\r\n");
 			}
 
 			return builder.ToString();
@@ -752,8 +752,8 @@ namespace EvbeDex.ZallaLio.MailStore
 				foreach (IPRange ipRg in bypassIPRangeArr)
 					builder.AppendFormat("{0}\r\n", ipRg.ToString());
 
-				foreach (Bypass wl in bypassIPHash.Values)
-					builder.Append(wl.ToString() + "\r\n");
+				foreach (Bypass bypass in bypassIPHash.Values)
+					builder.Append(bypass.ToString() + "\r\n");
 			}
 
 			return builder.ToString();
