@@ -915,8 +915,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		{
 			get
 			{
-				ArrayList arr = (ArrayList)aliasList.Clone();
-				return arr;
+				return (ArrayList)aliasList.Clone();
 			}
 			set
 			{
