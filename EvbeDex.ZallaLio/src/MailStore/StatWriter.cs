@@ -193,9 +193,9 @@ namespace EvbeDex.ZallaLio.MailStore
 
 
 			int pos;
-			// writeText and writeHtml are computed here but never read in this method.
-			int writeText = GetFilePosition(d.Day, d.Hour, StatisticDataType.BytesReceived);
-			int writeHtml = GetFilePosition(d.Day, d.Hour, StatisticDataType.MessagesReceived);
+			// writeBytes and writeMessages are computed here but never read in this method.
+			int writeBytes = GetFilePosition(d.Day, d.Hour, StatisticDataType.BytesReceived);
+			int writeMessages = GetFilePosition(d.Day, d.Hour, StatisticDataType.MessagesReceived);
 
 			BinaryWriter bw = null;
 			FileStream fs = null;
@@ -467,10 +467,10 @@ namespace EvbeDex.ZallaLio.MailStore
 		private int GetFilePosition(int day, int hour, StatisticDataType statData, StatHeader header = null)
 		{
 			//where does this type begin?
-			int stringPos = (header ?? currentHeader).GetBlockStart(statData);
+			int blockStart = (header ?? currentHeader).GetBlockStart(statData);
 			// When the header does not know the type, -1 goes back to callers, and they check for
 			// it before seeking.
-			if(stringPos == -1)
+			if(blockStart == -1)
 				//this stat type doesn't exist yet
 				return -1;
 
@@ -481,7 +481,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			int dayPos = ((day - 1) * (24*8));
 			
 			//the day position (inside the data part we are writing, summed with the position of the stat data array..
-			return stringPos + dayPos + hourPos;
+			return blockStart + dayPos + hourPos;
 		}
 
 		/// <summary>
