@@ -760,7 +760,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				sb.Append("\r\n\r\n");
 
 				//Print each statistic
-				br.BaseStream.Seek(602, System.IO.SeekOrigin.Begin);
+				br.BaseStream.Seek(StatHeader.headerSize, System.IO.SeekOrigin.Begin);
 
 				// The blocks are printed by reading straight through from 602, which matches the
 				// file layout only when the blocks are stored contiguously in header order.

@@ -517,7 +517,7 @@ namespace EvbeDex.ZallaLio.MailStore
 				fs = File.Create(filePath);
 				bw = new BinaryWriter(fs);
 				//write 602 zeros for the length of the header block
-				for(int i=0;i<602;i++)
+				for(int i=0;i<StatHeader.headerSize;i++)
 					bw.Write((Byte)0);
 
 				for(int i=0;i<typeArr.Length;i++)
