@@ -490,10 +490,7 @@ namespace EvbeDex.ZallaLio.MailStore
 		/// </summary>
 		private bool CreateNewStatFile(string filePath)
 		{
-			string file = filePath;
-
-			StatisticDataType[] typeArr = new StatisticDataType[0];
-			return CreateNewStatFile(file, typeArr);
+			return CreateNewStatFile(filePath, new StatisticDataType[0]);
 		}
 
 		/// <summary>
