@@ -805,7 +805,7 @@ namespace EvbeDex.ZallaLio.MailStore
 			StatData oneHour;
 			System.IO.BinaryReader binCmdReader = null;
 			int day, hour, filePosition;
-			System.IO.FileStream f = null;
+			System.IO.FileStream fs = null;
 
 			if (dayStart > dayEnd || (dayStart == dayEnd && hourStart > hourEnd))
 				throw new Exception("The start day/hour parameters must be earlier then the end day/hour parameters.");
@@ -815,8 +815,8 @@ namespace EvbeDex.ZallaLio.MailStore
 
 			try
 			{
-				f = new System.IO.FileStream(this.filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-				binCmdReader = new System.IO.BinaryReader(f);
+				fs = new System.IO.FileStream(this.filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+				binCmdReader = new System.IO.BinaryReader(fs);
 
 				// Both ends are inclusive and the hour wraps into the next day. Day 2 hour 22
 				// through day 3 hour 1 reads four hours.
@@ -870,8 +870,8 @@ namespace EvbeDex.ZallaLio.MailStore
 			{
 				if (binCmdReader != null)
 					binCmdReader.Close();
-				else if (f != null)
-					f.Close();
+				else if (fs != null)
+					fs.Close();
 			}
 
 			return statData;
