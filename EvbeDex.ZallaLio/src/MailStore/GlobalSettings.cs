@@ -1568,9 +1568,9 @@ namespace EvbeDex.ZallaLio.MailStore
 				string sHostName = Dns.GetHostName();
 				// Any DNS failure yields an empty list, so the local list still holds loopback and
 				// the registry addresses.
-				IPHostEntry ipE = Dns.GetHostByName(sHostName);
+				IPHostEntry hostEntry = Dns.GetHostByName(sHostName);
 				
-				retVal = ipE.AddressList;
+				retVal = hostEntry.AddressList;
 			} 
 			catch
 			{
