@@ -302,17 +302,17 @@ namespace EvbeDex.ZallaLio.MailStore
 
 		public bool IsLocalPostmasterAddress(string email)
 		{
-			string testStr = email.ToLower();
+			string lowerEmail = email.ToLower();
 
-			if(testStr == "postmaster")
+			if(lowerEmail == "postmaster")
 				return true;
 			else
 			{
 				try 
 				{
-					if(testStr.StartsWith("postmaster@"))
+					if(lowerEmail.StartsWith("postmaster@"))
 					{
-						string domainPart = StripDomain(testStr);
+						string domainPart = StripDomain(lowerEmail);
 						if(domainPart.Split('.').Length == 4)
 						{
 							//Begins with [ and ends with ]
